@@ -1,0 +1,152 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using TeltaNex.Core;
+
+namespace TeltaNex.Core
+{
+    /// <summary>
+    /// A position in the 800x600 design layout that can be mapped to and from the real viewport.
+    /// </summary>
+    public class GameWindowPosition
+    {
+        private static float sHalfWidth;
+        private static float sHalfHeight;
+        private static float sScaleFactor = 1.0f;
+
+        private Vector2 iPos = new Vector2();
+        
+        public GameWindowPosition()
+        {
+        }
+
+        public GameWindowPosition(float aX, float aY)
+        {
+            set(aX, aY);
+        }
+
+        public float X
+        {
+            get
+            {
+                return iPos.X;
+            }
+            set
+            {
+                iPos.X = value;
+            }
+        }
+
+        public float Y
+        {
+            get
+            {
+                return iPos.Y;
+            }
+            set
+            {
+                iPos.Y = value;
+            }
+        }
+
+        public void set(Vector2 aRHS) 
+        {
+            iPos = aRHS;
+        }
+
+        public void set(float aX, float aY) 
+        {
+            iPos.X = aX; 
+            iPos.Y = aY;
+        }
+
+        public Vector2 Position
+        {
+            get { return iPos; }
+            set { iPos = value; }
+        }
+
+        /// <summary>
+        /// Must run after each viewport size change; the static scale and centre are shared by all
+        /// positions.
+        /// </summary>
+        public static void notifyScreenResize()
+        {
+            float v_width_to_height_ratio;
+
+            v_width_to_height_ratio =  (float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width / (float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height;
+
+            // The shorter side sets the scale: a 1280x720 viewport gives 720/600 = 1.2, so the
+            // layout fits without clipping.
+            if (v_width_to_height_ratio > 1.0f)
+            {
+                sScaleFactor = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height / (float)600);
+            }
+            else
+            {
+                sScaleFactor = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width / (float)800);
+            }
+
+            sHalfWidth = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width / (float)2);
+            sHalfHeight = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height / (float)2);
+        }
+
+        /// <summary>
+        /// Widescreen scales about the layout centre (400,300); otherwise it scales about the
+        /// viewport centre. Example: 1280x720, design (500,300) maps to 640 + 100*1.2 = 760.
+        /// </summary>
+        public void toViewportPosition(ref Vector2 aOut)
+        {
+            if (
+                (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TELEVISION_TYPE_WIDE_SCREEN)
+               )
+            {
+                aOut.X = (((float)iPos.X - 400.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + 400.0f;
+                aOut.Y = (((float)iPos.Y - 300.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + 300.0f;
+            }
+            else
+            {
+                // A scale of exactly 1 skips the centre offset, so the position is passed through
+                // unchanged.
+                if (sScaleFactor == 1.0f)
+                {
+                    aOut.X = iPos.X;
+                    aOut.Y = iPos.Y;
+                }
+                else
+                {
+                    aOut.X = ((float)sHalfWidth + ((float)iPos.X - 400.0f) * sScaleFactor);
+                    aOut.Y = ((float)sHalfHeight + ((float)iPos.Y - 300.0f) * sScaleFactor);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Exact inverse of toViewportPosition for each mode; GameWindowScaleFactor and
+        /// sScaleFactor must not be zero here.
+        /// </summary>
+        public void fromViewportPosition(Vector2 aVPPos)
+        {
+            if (
+                (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TELEVISION_TYPE_WIDE_SCREEN)
+               )
+            {
+                iPos.X = (((float)aVPPos.X - 400.0f) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 400.0f;
+                iPos.Y = (((float)aVPPos.Y - 300.0f) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 300.0f;
+            }
+            else
+            {
+                if (sScaleFactor == 1.0f)
+                {
+                    X = aVPPos.X;
+                    Y = aVPPos.Y;
+                }
+                else
+                {
+                    X = ((((float)aVPPos.X - (float)sHalfWidth) / sScaleFactor) + 400.0f);
+                    Y = ((((float)aVPPos.Y - (float)sHalfHeight) / sScaleFactor) + 300.0f);
+                }
+            }
+        }
+    }
+}

@@ -1,0 +1,421 @@
+using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Storage;
+using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Input;
+#if !XBOX
+using FarseerGames.FarseerPhysics;
+using FarseerGames.FarseerPhysics.Factories;
+using FarseerGames.FarseerPhysics.Collisions;
+#else
+using FarseerGames.FarseerPhysics;
+using FarseerGames.FarseerPhysics.Factories;
+using FarseerGames.FarseerPhysics.Collisions;
+#endif
+
+using TeltaNex.Core;
+using TeltaNex.Events;
+using TeltaNex.Input;
+using TeltaNex.Entities;
+using TeltaNex.Utility;
+using TeltaNex.Graphics;
+using TeltaNex.Core.SpecialEffects;
+
+namespace Game_01
+{
+    partial class Stage_Gameplay : TeltaNex.Events.IEntityEventReportTarget
+    {
+        private void startCannonballZoomSequence(ref EntityCameraRig aZoomToCameraRig)
+        {
+            if (iCannonballZoomInProgress) return;
+            if (!iAllowCannonballZoomSequence) return;
+            iCannonballZoomInProgress = true;
+            iZoomToCameraRig = aZoomToCameraRig;
+            Globals.CurrentCameraRig.moveTo(ref aZoomToCameraRig, 600.0f, ValueModifier.InterpolationStyleType.Linear, MoveToCannonCameraRigComplete);
+            Globals.iGameSpeedFactor = SLOWMO_SPEED_FACTOR;
+            MasterGameController.Audio.Sfx_ApproachFinalPeg.play();
+            if (Globals.BloomEffect != null)
+            {
+                Globals.BloomEffect.moveTo(7, 600, ValueModifier.InterpolationStyleType.Flat);
+            }
+            GameplayFloatingTextItem.disposeAll();
+        }
+
+        private void cancelCannonballZoomSequence()
+        {   
+            iCannonballZoomSequenceCancelled = true;
+            if (Globals.BloomEffect != null)
+            {
+                Globals.BloomEffect.cancelMove();
+                Globals.BloomEffect.CurrentSettingsIndex = 6;
+            }
+            
+            if (iSlowMoModifier != null)
+            {
+                iSlowMoModifier.cancel();
+            }
+            iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, 3000, SlowMoValueUpdate);
+        }
+
+        private void MoveToCannonCameraRigComplete()
+        {
+            Globals.CurrentCameraRig = iZoomToCameraRig;
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, zoomOnCannonballTimeout), 150, false);
+        }
+
+        private void zoomOnCannonballTimeout(EntityBase aEntity, EventBase aEvent)
+        {
+            Vector3 backPos = Globals.CurrentCameraRig.Camera.WorldTransform.Position;
+            Vector3 defaultCameraPos = Globals.CurrentSceneGraph.iDefaultCameraRig.Camera.WorldTransform.Position;
+            Globals.CurrentCameraRig = Globals.CurrentSceneGraph.iDefaultCameraRig;
+            Globals.CurrentCameraRig.Camera.WorldTransform.Position = backPos;
+
+            Globals.CurrentCameraRig.moveTo(
+                defaultCameraPos,
+                600, ValueModifier.InterpolationStyleType.Linear, endCannonballZoomSequence
+            );
+
+            if (!iCannonballZoomSequenceCancelled)
+            {
+
+                if (Globals.BloomEffect != null)
+                {
+                    Globals.BloomEffect.moveTo(6, 600, ValueModifier.InterpolationStyleType.Flat);
+                }
+
+                iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, 600, SlowMoValueUpdate);
+            }
+
+        }
+
+        private void SlowMoValueUpdate(float aNewValue)
+        {
+            Globals.iGameSpeedFactor = aNewValue;
+        }
+
+        private void endCannonballZoomSequence()
+        {
+            iCannonballZoomInProgress = false;
+            iCannonballZoomSequenceCancelled = false;
+        }
+
+        private void startGhostBallSequence()
+        {
+
+            if (!CannonReadyForLaunch) return;
+            if (!iGhostBallReadyToLaunch) return;
+            
+            relaunchGhostBall(iLatestClickZoneIntersectionPosition);
+            iGhostBallReadyToLaunch = false;
+            iGhostBallEventManager.scheduleEvent(
+                new EventTimerExpiry(
+                    this, endGhostBallSequence
+                ), 2000.0f, false
+            );
+        }
+
+        public void endGhostBallSequence(EntityBase aEntity, EventBase aEvent)
+        {
+            iGhostBallReadyToLaunch = true;
+            showGhostBall(false);
+        }
+
+        private void startMagicSpellSequence()
+        {
+            pauseMotion();
+            GameplayFloatingTextItem.disposeAll();
+            iMessageTicker.addMessage(iMessage_MagicSpell, MULTIBALL_INTERVAL, 1000, MULTIBALL_INTERVAL);
+            MasterGameController.Audio.Sfx_MagicSpell.play();
+            if (Globals.BloomEffect != null)
+            {
+                Globals.BloomEffect.moveTo(9, 1000, ValueModifier.InterpolationStyleType.Flat);
+            }
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellIn), 1000, false);
+        }
+
+        public void endMagicSpellIn(EntityBase aEntity, EventBase aEvent)
+        {
+            if (Globals.BloomEffect != null)
+            {
+                Globals.BloomEffect.moveTo(6, 1000, ValueModifier.InterpolationStyleType.Flat);
+            }
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellSequence), 1000, false);
+        }
+
+        public void endMagicSpellSequence(EntityBase aEntity, EventBase aEvent)
+        {
+            for (int i = 8880; i < 8885; i++)
+            {
+                List<EntityBase> dest = new List<EntityBase>();
+                Globals.CurrentSceneGraph.findDescendantsByUserTag(i, ref dest);
+                dest[0].Base_Data.Visible = false;
+            }
+
+            switch (iCharacterIdx)
+            {
+                case 0:  // multiball
+                    startMultiBallSpellSequence();
+                    break;
+
+                case 1: // explosion
+                    startExplosionSpellSequence();
+                    break;
+
+                case 2: // teleport
+                    iTeleportMode = true;
+                    unpauseMotion();
+                    break;
+
+                case 3: // magic bumpers
+                    startMagicBumpersSpellSequence();
+                    break;
+            }
+        }
+
+        private void startMultiBallSpellSequence()
+        {
+            if (iMultiballInProgress) return;
+            if (iMultiballsRemaining > 0) return; // if there are already balls in play, this one is picked up by the currently active session
+            unpauseMotion();
+            iMultiballInProgress = true;
+            iMultiballsLaunched = 0;
+            iMultiballsRemaining = 5;
+            multiBallTimeout(null, null);
+        }
+
+        public void multiBallTimeout(EntityBase aEntity, EventBase aEvent)
+        {
+            if (!iMultiballInProgress) return;
+            
+            double t = 0.3 * Math.PI + iMultiballsLaunched * (0.35 * Math.PI);
+
+            float i = (float)(-20 * Math.Sin(t));
+            float j = (float)(20 * Math.Cos(t));
+            j += 30;
+            Vector3 targetPt = new Vector3(i, j, 0);
+            EventMouseMove move = new EventMouseMove(targetPt,  this);
+            reportEvent(iClickzone, move);
+
+            launchMultiball(targetPt);
+            iMultiballsLaunched++;
+            if (iMultiballsLaunched == 5)
+            {
+                endMultiBallSpellSequence();
+            }
+            else
+            {
+                Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, multiBallTimeout), MULTIBALL_INTERVAL, false);
+            }
+        }
+
+        public void endMultiBallSpellSequence()
+        {
+            iMultiballInProgress = false;
+        }
+
+        private void startExplosionSpellSequence()
+        {
+            if (iExplosionInProgress) return;
+            iExplosionInProgress = true;
+
+            Entity3DTransform pivot = new Entity3DTransform();
+            pivot.ExemptFromAllPause = true;
+            pivot.iTransform.Position = iMagicSpellStartCannonballPos;
+            pivot.RotationSpeed = 480.0f;
+            pivot.Base_Data.LifeTimeRemaining = 5000.0f;
+            pivot.addChild(iMagicExplosionParticles);
+            iDynamicEntities.addChild(pivot);
+
+            ((EntityParticleEmitter)iMagicExplosionParticles.Children[0]).Base_Data.Enabled = true;
+            ((EntityParticleEmitter)iMagicExplosionParticles.Children[1]).Base_Data.Enabled = true;
+            ((EntityParticleEmitter)iMagicExplosionParticles.Children[2]).Base_Data.Enabled = true;
+
+            ((EntityParticleEmitter)(iMagicExplosionParticles.Children[0])).flagForRebuild();
+            ((EntityParticleEmitter)(iMagicExplosionParticles.Children[1])).flagForRebuild();
+            ((EntityParticleEmitter)(iMagicExplosionParticles.Children[2])).flagForRebuild();
+
+            MasterGameController.Audio.Sfx_Magic_Explosion.play();
+
+            Globals.EventManager.scheduleEvent(
+                new EventTimerExpiry(this, endExplosionSpellSequence), 3000, false
+            );
+        }
+
+        public void endExplosionSpellSequence(EntityBase aEntity, EventBase aEvent)
+        {
+            List<EntityBase> greenPegs = new List<EntityBase>();
+            iLevelObjectsPivot.findDescendantsByUserTag(USERTAG_GREEN_PEG, ref greenPegs);
+
+            for (int i = 0; i < greenPegs.Count; i++)
+            {
+                if (!((UserData_Peg)greenPegs[i].UserData).IsDead)
+                {
+                    Vector3 gPos = greenPegs[i].Parent.Parent.getWorldTransform().Translation;
+                    Vector3 distVect = gPos - iMagicSpellStartCannonballPos;
+
+                    if (distVect.Length() < 40)
+                    {
+                        EntityFarseerGeometry listItem = (EntityFarseerGeometry)greenPegs[i];
+                        
+                        iCounter_ConsecutiveHits.increment();
+                        iConsecHitBar.increment();
+
+                        updateMultiplier(true);
+
+                        processGreenPegHit(listItem);
+                    }
+                }
+            }
+
+            unpauseMotion();
+            iExplosionInProgress = false;
+        }
+
+        private void startDroppingBubbles()
+        {
+            if (iDroppingBonusBubbles) return;
+            iDroppingBonusBubbles = true;
+            EntityFarseerBody body = new EntityFarseerBody();
+            makeBonusBubble(ref body, 0);
+            body.Transform.Position = new Vector3(-20, -50, 0);
+            body.moveBodyToTransformMatrix(Matrix.Identity);
+            
+            EntityFarseerBody body2 = new EntityFarseerBody();
+            makeBonusBubble(ref body2, 0);
+            body2.Transform.Position = new Vector3(20, -50, 0);
+            body2.moveBodyToTransformMatrix(Matrix.Identity);
+
+            dropBonusBubble();
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), 1000, false);
+        }
+        private void startBonusBubbleDropSequence()
+        {
+            iMessageTicker.addMessage(iMessage_CosmicTrance, MULTIBALL_INTERVAL, 2000, MULTIBALL_INTERVAL, true);
+            startDroppingBubbles();
+            unpauseMotion();
+        }
+
+        public void dropNextBonusBubble(EntityBase aEntity, EventBase aEvent)
+        {
+            if (!iDroppingBonusBubbles) return;
+            dropBonusBubble();
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), 1000, false);
+        }
+
+        private void stopBonusBubbleDropSequence()
+        {
+            iDroppingBonusBubbles = false;
+        }
+
+        private void startTeleportSequence(EntityBase aBallGeom)
+        {
+            if (iTeleporting) return;
+            iTeleporting = true;
+            iCannonballAlreadyTeleported = true;
+            iMessageTicker.addMessage(iMessage_TeleportSpell, MULTIBALL_INTERVAL, 1000, MULTIBALL_INTERVAL);
+
+            iTeleportSwirl = new Entity3DTransform();
+            iTeleportSwirl.iTransform.Position = new Vector3(-13, 44, -2);
+            iTeleportSwirl.RotationSpeed = -250.0f;
+
+            Wave3 wave = new Wave3();
+            wave.X = new Wave(Wave.WaveformType.Sine, 0.5, 3.0, 0, 0);
+            wave.Y = new Wave(Wave.WaveformType.Sine, 0.5, 3.0, 0, 0);
+            wave.Z = new Wave(Wave.WaveformType.Triangle, 0.5, 2.0, 0, -1);
+            iTeleportSwirl.triggerScaleModifier(wave, 3000);
+
+            EntityStaticModel model = new EntityStaticModel();
+            model.setModel("Models/teleport_swirl");
+            iTeleportSwirl.addChild(model);
+            iDynamicEntities.addChild(iTeleportSwirl);
+
+            EntityFarseerBody body = (EntityFarseerBody)aBallGeom.Parent;
+            body.Data.Body.Position = new Vector2(-13, 44);
+            pauseMotion();
+            
+
+            iTeleportSwirl.ExemptFromAllPause = true;
+            MasterGameController.Audio.Sfx_Teleport.play();
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, stopTeleportSequence), 2900, false);
+        }
+
+        private void stopTeleportSequence(EntityBase aEntity, EventBase aEvent)
+        {
+            if (!iTeleporting) return;
+            iTeleportSwirl.flagForDelete();
+            iTeleportSwirl = null;
+            unpauseMotion();
+            iTeleporting = false;
+        }
+
+        private void startMagicBumpersSpellSequence()
+        {
+            if (iMagicBumpersActivated) return;
+            iMagicBumpersActivated = true;
+
+            hideBigBumpers();
+
+            // disable free ball bonus if present
+            List<EntityBase> freeBallTriggerList = new List<EntityBase>();
+            iLevelObjectsPivot.findDescendantsByUserTag(USERTAG_FREE_BALL_BUCKET, ref freeBallTriggerList);
+            if (freeBallTriggerList.Count > 0)
+            {
+                freeBallTriggerList[0].Parent.Parent.flagForDelete();
+            }
+
+            // remove paddle if present (to prevent pinball x-physics glitches)
+            if (iPaddle != null)
+            {
+                iPaddle.Parent.Parent.flagForDelete();
+                iPaddle = null;
+            }
+
+            iMagicBumpers = new EntityGroup();
+
+            for (int i = 0; i < 13; i++)
+            {
+                Entity3DTransform direction3DTransform = new Entity3DTransform();
+                direction3DTransform.iTransform.Position = new Vector3(-60 + i * 10, -65, 0);
+                direction3DTransform.iTransform.moveTo(new Vector3(-60 + i * 10, -53, 0), 2000.0f,
+                    ValueModifier.InterpolationStyleType.Sinusoidal);
+                
+                EntityFarseerBody eb = new EntityFarseerBody();
+                eb.makeCircle(5, 10);
+                eb.Data.Body.IgnoreGravity = true;
+                eb.Data.Body.IsStatic = true;
+                eb.Base_Data.Visible = false;
+                
+                EntityFarseerGeometry eg = new EntityFarseerGeometry();
+                eg.UserData = new UserDataBase(UserDataBase.UserDataType.MagicBumperUserDataType);
+                eb.addChild(eg);
+                eg.Data.CollisionCategories = CollisionCategory.Cat2;
+                eg.Data.CollidesWith = CollisionCategory.Cat4 | CollisionCategory.Cat5;
+                eg.makeCircle(5, 32);
+                eg.EventReportTarget = this;
+                eg.Base_Data.Visible = false;
+
+                EntityStaticModel em = new EntityStaticModel();
+                em.setModel("Models/magic_bumper");
+                
+                direction3DTransform.addChild(eb);
+                direction3DTransform.addChild(em);
+                
+                iMagicBumpers.addChild(direction3DTransform);
+            }
+            
+            iDynamicEntities.addChild(iMagicBumpers);
+
+            MasterGameController.Audio.Sfx_PresentMagicBumpers.play();
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, stopMagicBumpersSpellSequence), 2000, false);
+        }
+
+        private void stopMagicBumpersSpellSequence(EntityBase aEntity, EventBase aEvent)
+        {
+            unpauseMotion();
+        }
+
+
+    }
+}
