@@ -1,13 +1,10 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using TeltaNex.Core;
 using TeltaNex.Events;
 using TeltaNex.Entities;
-using TeltaNex.Shapes;
-using Physics2DDotNet.Shapes;
 
 namespace Game_01
 {

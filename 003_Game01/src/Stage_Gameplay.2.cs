@@ -1,11 +1,9 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using FarseerPhysics.Dynamics;
 using TeltaNex.Core;
 using TeltaNex.Entities;
 using TeltaNex.Events;
-using TeltaNex.Collision;
 
 namespace Game_01
 {

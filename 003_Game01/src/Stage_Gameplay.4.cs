@@ -3,27 +3,13 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Net;
-using Microsoft.Xna.Framework.Storage;
 
-using GameStateManagement;
 
 using TeltaNex.Events;
 using TeltaNex.Entities;
-using TeltaNex.Transform3D;
 using TeltaNex.Core;
-using TeltaNex.GameSession;
-using TeltaNex.PhysicsSupport;
-using TeltaNex.Particles;
-using TeltaNex.ScreenGUIComponents;
 
-using FarseerGames.FarseerPhysics.Dynamics;
-using FarseerGames.FarseerPhysics.Factories;
-using FarseerGames.FarseerPhysics.Collisions;
-using FarseerGames.FarseerPhysics.Mathematics;
-using FarseerGames.FarseerPhysics;
 
 #endregion
 

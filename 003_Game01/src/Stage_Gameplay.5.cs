@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using TeltaNex.Transform3D;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -9,11 +8,8 @@ using Microsoft.Xna.Framework.Content;
 using TeltaNex.Core;
 using TeltaNex.Entities;
 using TeltaNex.Events;
-using TeltaNex.Input;
 using FarseerGames.FarseerPhysics.Collisions;
-using FarseerGames.FarseerPhysics;
-using FarseerGames.FarseerPhysics.Dynamics;
-using TeltaNex.Core.ValueModifier;
+using static TeltaNex.Core.ValueModifier;
 
 namespace Game_01
 {

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using FarseerGames.FarseerPhysics.Collisions;
 using TeltaNex.Core;
 using TeltaNex.Entities;
-using TeltaNex.Render;
 using TeltaNex.Events;
 
 namespace Game_01

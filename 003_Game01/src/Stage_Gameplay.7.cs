@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Storage;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
 #if !XBOX
 using FarseerGames.FarseerPhysics;
-using FarseerGames.FarseerPhysics.Factories;
-using FarseerGames.FarseerPhysics.Collisions;
 #else
 using FarseerGames.FarseerPhysics;
 using FarseerGames.FarseerPhysics.Factories;
@@ -17,10 +14,7 @@ using FarseerGames.FarseerPhysics.Collisions;
 
 using TeltaNex.Core;
 using TeltaNex.Events;
-using TeltaNex.Input;
 using TeltaNex.Entities;
-using TeltaNex.Utility;
-using TeltaNex.Graphics;
 using TeltaNex.Core.SpecialEffects;
 
 namespace Game_01

@@ -4,12 +4,10 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using FarseerPhysics.Dynamics;
 
 using TeltaNex.Core;
 using TeltaNex.Entities;
 using TeltaNex.Events;
-using TeltaNex.Graphics;
 
 using Microsoft.Xna.Framework.GamerServices;
 

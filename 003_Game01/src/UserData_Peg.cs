@@ -1,5 +1,4 @@
 using TeltaNex.Core;
-using TeltaNex.Core.Graphics3D;
 using Microsoft.Xna.Framework;
 
 namespace Game_01

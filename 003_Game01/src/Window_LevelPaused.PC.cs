@@ -1,9 +1,6 @@
 using Microsoft.Xna.Framework;
 using TeltaNex;
 using TeltaNex.Core;
-using TeltaNex.Core.Graphics2D;
-using TeltaNex.Core.MessageQueue;
-using TeltaNex.Core.Script;
 using TeltaNex.Events;
 using TeltaNex.Entities;
 using System.Collections.Generic;

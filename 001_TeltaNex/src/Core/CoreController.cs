@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
@@ -8,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Storage;
 using TeltaNex.Entities;
 using TeltaNex.Events;
-using TeltaNex.UserInterface;
 using Microsoft.Xna.Framework.GamerServices;
 
 namespace TeltaNex.Core

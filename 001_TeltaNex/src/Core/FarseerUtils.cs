@@ -1,9 +1,4 @@
-using FarseerPhysics.Dynamics;
-using FarseerPhysics.Dynamics.Joints;
-using FarseerPhysics.Factories;
 using Microsoft.Xna.Framework;
-using FarseerPhysics.Collision.Shapes;
-using FarseerPhysics.Collision;
 
 namespace TeltaNex.Core
 {

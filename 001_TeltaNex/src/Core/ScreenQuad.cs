@@ -4,7 +4,6 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Xml;
 using TeltaNex.Entities;
 using TeltaNex.Util;
-using TeltaNex.Core.StateSystem;
 
 namespace TeltaNex.Core
 {

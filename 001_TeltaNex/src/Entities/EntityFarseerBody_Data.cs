@@ -6,10 +6,7 @@ using Microsoft.Xna.Framework;
 
 using TeltaNex.Core;
 using TeltaNex.Util;
-using FarseerGames.FarseerPhysics;
 using FarseerGames.FarseerPhysics.Dynamics;
-using FarseerGames.FarseerPhysics.Collisions;
-using FarseerGames.FarseerPhysics.Factories;
 
 namespace TeltaNex.Entities
 {

@@ -2,14 +2,9 @@ using System;
 
 using Microsoft.Xna.Framework;
 using TeltaNex.Core;
-using TeltaNex.Core.Constraints;
 using TeltaNex.Events;
 using TeltaNex.Util;
 using System.Xml;
-using TeltaNex.Core.XNAnim;
-using RolePlaying.UI;
-using RolePlaying.Scripting;
-using TeltaNex.UserInterface;
 
 namespace TeltaNex.Entities
 {

@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework;
 using TeltaNex;
 using Microsoft.Xna.Framework.Graphics;
 using TeltaNex.Core;
-using TeltaNex.Core.ComponentSystem;
 using TeltaNex.Core.SpecialEffects;
 using TeltaNex.Events;
 

@@ -6,7 +6,6 @@ using System.Xml;
 using TeltaNex.Core;
 using TeltaNex.Events;
 using TeltaNex.Util;
-using TeltaNex.UserInterface;
 namespace TeltaNex.Entities
 {
     /// <summary>

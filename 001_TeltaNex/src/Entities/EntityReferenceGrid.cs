@@ -2,7 +2,6 @@ using System;
 
 using Microsoft.Xna.Framework;
 using TeltaNex.Core;
-using TeltaNex.Core.Constraints;
 using TeltaNex.Events;
 
 namespace TeltaNex.Entities

@@ -2,12 +2,6 @@ using Microsoft.Xna.Framework;
 using TeltaNex;
 using Microsoft.Xna.Framework.Graphics;
 using TeltaNex.Core;
-using TeltaNex.Core.ComponentSystem;
-using TeltaNex.Core.Meshes;
-using FarseerGames.FarseerPhysics.Factories;
-using FarseerGames.FarseerPhysics.Collisions;
-using FarseerGames.FarseerPhysics.Dynamics;
-using FarseerGames.FarseerPhysics;
 using TeltaNex.Util;
 using TeltaNex.Events;
 

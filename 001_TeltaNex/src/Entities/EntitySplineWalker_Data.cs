@@ -1,10 +1,8 @@
 using System;
 using System.Xml;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Storage;
 using TeltaNex;
 using TeltaNex.Core;
-using TeltaNex.Core.ComponentSystem;
 using Microsoft.Xna.Framework.Graphics;
 using TeltaNex.Util;
 using TeltaNex.Entities;
