@@ -1,5 +1,6 @@
 using TeltaNex.Util;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework;
 
 namespace TeltaNex
 {

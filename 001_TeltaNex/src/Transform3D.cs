@@ -153,7 +153,7 @@ public class Transform3D
 	public void moveTo(Vector3 aTargetPos, 
 						float aTransitionTime,
 						ValueModifier.InterpolationStyleType aInterpolationType, 
-						MoveToCompleteCallbackType aCallback)
+						MoveToCompleteCallbackType aCallback = null)
 	{
 		iMoveToPos = aTargetPos;
 		iMoveToCompleteCB = aCallback;

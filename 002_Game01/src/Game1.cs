@@ -45,12 +45,12 @@ namespace Game_01
             // Initialise TeltaNex settings
             Globals.CurrentGraphicsDeviceManager = graphics;
             Globals.CurrentViewportSettings = iViewportSettings;
-            Globals.CurrentViewportSettings.CurrentTelevisionType = ViewportSettings.TelevisionType.Hidef16_9;
+            Globals.CurrentViewportSettings.CurrentTelevisionType = ViewportSettings.TelevisionType.TelevisionTypeWidescreen;
 
 
             // The television type is set to Hidef16_9 just above, so with this code the 1280x720
             // branch is the one that runs.
-            if (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.CRT4_3_Standard)
+            if (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeStandard)
             {
                 Globals.CurrentGraphicsDeviceManager.PreferredBackBufferWidth = 800;
                 Globals.CurrentGraphicsDeviceManager.PreferredBackBufferHeight = 600;
@@ -83,7 +83,7 @@ namespace Game_01
 
             Globals.MouseInputHandler = new MouseInputHandlerDefault();
             Globals.MouseInputHandler.CursorVisible = false;
-            Globals.SceneGraphPath = "Content\\SceneGraphs\\";
+            Globals.SceneGraphPath = System.AppContext.BaseDirectory + "Content/SceneGraphs/";
             Globals.GamePaused = false;
 
             // GetTitleSafeArea reads GraphicsDevice.Viewport, so this call needs a created
@@ -185,10 +185,9 @@ namespace Game_01
                         // All media assets have been loaded, so lets initialise the main gane logic
                         // and other ancillary components
                         iMGC.initialize(new MasterGameController.GameCompleteCallbackType(this.GameCompleteCallback));
-                        // The pixel shader minimum and the bloom component are set only here,
+                        // The bloom component is set only here,
                         // after loading ends and the controller is initialised, so bloom never
                         // draws during loading.
-                        Globals.CurrentGraphicsDeviceManager.MinimumPixelShaderProfile = ShaderProfile.PS_2_0;
                         Globals.BloomEffect = new TeltaNex.Core.SpecialEffects.BloomComponent(this);
                         this.Components.Add(Globals.BloomEffect);
                         // CurrentSettingsIndex is assigned after the component is created and
@@ -217,6 +216,10 @@ namespace Game_01
         {
             // beginRender and endRender wrap base.Draw, so every drawable component, bloom
             // included, draws between them.
+            if (Globals.BloomEffect != null)
+            {
+                Globals.BloomEffect.BeginDraw();
+            }
             CoreController.beginRender();
 
             base.Draw( gameTime );

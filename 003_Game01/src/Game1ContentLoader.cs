@@ -384,11 +384,11 @@ namespace Game_01
                         }
                         if (this.iWidescreen)
                         {
-                            Globals.CurrentViewportSettings.CurrentTelevisionType = ViewportSettings.TelevisionType.Widescreen;
+                            Globals.CurrentViewportSettings.CurrentTelevisionType = ViewportSettings.TelevisionType.TelevisionTypeWidescreen;
                         }
                         else
                         {
-                            Globals.CurrentViewportSettings.CurrentTelevisionType = ViewportSettings.TelevisionType.Standard;
+                            Globals.CurrentViewportSettings.CurrentTelevisionType = ViewportSettings.TelevisionType.TelevisionTypeStandard;
                         }
                         // The panel is flagged for deletion and iLoadComplete is set, so later
                         // calls return false at once. The break stops other pads from overwriting
@@ -438,7 +438,7 @@ namespace Game_01
                     this.iProgressBar2.Base_Data.Visible = true;
                     // 0x5dc is 1500. The callback builds the screen-size panel only when the
                     // fade-out has finished.
-                    CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenOut, 0x5dc, new CoreController.FadeCompleteCallbackType(this.fadeScreenOutComplete));
+                    CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenDirectionOut, 0x5dc, new CoreController.FadeCompleteCallbackType(this.fadeScreenOutComplete));
                     this.iFadingScreenOut = true;
                 }
                 // Returning here skips the width update below, which is already at its full value.
@@ -493,7 +493,7 @@ namespace Game_01
             this.iScreenTypeArrow.Data.ScreenQuad.Position.Y = 160f;
             this.iScreenTypeObjects.addChild(this.iScreenTypeArrow);
             Globals.CurrentSceneGraph.addChild(this.iScreenTypeObjects);
-            CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenIn, 500, null);
+            CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenDirectionIn, 500, null);
             this.iScreenTypeScreen = true;
         }
     }

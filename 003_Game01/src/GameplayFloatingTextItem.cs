@@ -37,7 +37,7 @@ namespace Game_01
             // The black copy is drawn one pixel left and down from the coloured one, giving a
             // drop-shadow effect.
             iText.Data.ScreenQuad.Position.fromViewportPosition(new Vector2(screenPos.X - 1, screenPos.Y + 1)); // offset by 1 for shadow
-            iText.Data.ScreenQuad.moveTo(iText.Data.ScreenQuad.Position.Position + targetDist, aLifeTime, ValueModifier.InterpolationStyleType.Interpolation_Linear, null);
+            iText.Data.ScreenQuad.moveTo(iText.Data.ScreenQuad.Position.Position + targetDist, aLifeTime, ValueModifier.InterpolationStyleType.Linear, null);
             iText.Data.Colour = Color.Black;
             iText.EventReportTarget = this;
             aParentEntity.addChild(iText);
@@ -46,7 +46,7 @@ namespace Game_01
             iTextShadow.Data.FontName = "Fonts/Candara";
             iTextShadow.Data.Text = aText;
             iTextShadow.Data.ScreenQuad.Position.fromViewportPosition(new Vector2(screenPos.X, screenPos.Y));
-            iTextShadow.Data.ScreenQuad.moveTo(iTextShadow.Data.ScreenQuad.Position.Position + targetDist, aLifeTime, ValueModifier.InterpolationStyleType.Interpolation_Linear, null);
+            iTextShadow.Data.ScreenQuad.moveTo(iTextShadow.Data.ScreenQuad.Position.Position + targetDist, aLifeTime, ValueModifier.InterpolationStyleType.Linear, null);
             iTextShadow.Data.Colour = aColour;
             iTextShadow.EventReportTarget = this;
             aParentEntity.addChild(iTextShadow);

@@ -51,7 +51,7 @@ namespace Game_01
             }
         }
 
-        public void addMessage(EntityScreenQuad aEntity, int aScrollInDuration, int aPresentationDuration, int aScrollOutDuration, bool aPlaySound)
+        public void addMessage(EntityScreenQuad aEntity, int aScrollInDuration, int aPresentationDuration, int aScrollOutDuration, bool aPlaySound = false)
         {
             GameplayMessageTickerItem item = new GameplayMessageTickerItem();
             item.Entity = aEntity;
@@ -90,7 +90,7 @@ namespace Game_01
             iTargetPos.Y = iPendingItems[0].Entity.Data.ScreenQuad.Position.Y;
             // Starts fully off-screen to the left so the move slides it in.
             iPendingItems[0].Entity.Data.ScreenQuad.Position.set(-iPendingItems[0].Entity.Data.ScreenQuad.Width, iPendingItems[0].Entity.Data.ScreenQuad.Position.Y);
-            iPendingItems[0].Entity.Data.ScreenQuad.moveTo(iTargetPos.Position, iPendingItems[0].ScrollInDuration, ValueModifier.InterpolationStyleType.Interpolation_Sin_Off, scrollInComplete);
+            iPendingItems[0].Entity.Data.ScreenQuad.moveTo(iTargetPos.Position, iPendingItems[0].ScrollInDuration, ValueModifier.InterpolationStyleType.Sinusoidal, scrollInComplete);
             iPendingItems[0].Entity.Base_Data.Visible = true;
             if (iPendingItems[0].PlaySound)
             {
@@ -123,7 +123,7 @@ namespace Game_01
             // Just past the right edge of the 800-pixel screen.
             iTargetPos.X = 801f;
             iTargetPos.Y = iPendingItems[0].Entity.Data.ScreenQuad.Position.Y;
-            iPendingItems[0].Entity.Data.ScreenQuad.moveTo(iTargetPos.Position, iPendingItems[0].ScrollOutDuration, ValueModifier.InterpolationStyleType.Interpolation_Sin_Off, scrollOutComplete);
+            iPendingItems[0].Entity.Data.ScreenQuad.moveTo(iTargetPos.Position, iPendingItems[0].ScrollOutDuration, ValueModifier.InterpolationStyleType.Sinusoidal, scrollOutComplete);
             iPendingItems[0].Entity.Base_Data.Visible = true;
         }
 

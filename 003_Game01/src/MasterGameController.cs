@@ -549,38 +549,38 @@ namespace Game_01
             {
                 if (Globals.CurrentMouseState.DPadDown == ButtonState.Pressed)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.Bottom, 1.0f);
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideBelow, 1.0f);
                 }
                 if (Globals.CurrentMouseState.DPadRight == ButtonState.Pressed)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.Right, 1.0f);
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideRight, 1.0f);
                 }
                 if (Globals.CurrentMouseState.DPadUp == ButtonState.Pressed)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.Top, 1.0f);
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideAbove, 1.0f);
                 }
                 if (Globals.CurrentMouseState.DPadLeft == ButtonState.Pressed)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.Left, 1.0f);
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideLeft, 1.0f);
                 }
 
                 // A stick tilt of 0.25 or less in either direction is a dead zone and causes no
                 // movement. The tilt size is passed on as the movement strength.
                 if (iGamePadState.ThumbSticks.Left.Y < -0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.Bottom, (float)Math.Abs(iGamePadState.ThumbSticks.Left.Y));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideBelow, (float)Math.Abs(iGamePadState.ThumbSticks.Left.Y));
                 }
                 else if (iGamePadState.ThumbSticks.Left.Y > 0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.Top, (float)Math.Abs(iGamePadState.ThumbSticks.Left.Y));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideAbove, (float)Math.Abs(iGamePadState.ThumbSticks.Left.Y));
                 }
                 if (iGamePadState.ThumbSticks.Left.X < -0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.Left, (float)Math.Abs(iGamePadState.ThumbSticks.Left.X));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideLeft, (float)Math.Abs(iGamePadState.ThumbSticks.Left.X));
                 }
                 else if (iGamePadState.ThumbSticks.Left.X > 0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.Right, (float)Math.Abs(iGamePadState.ThumbSticks.Left.X));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideRight, (float)Math.Abs(iGamePadState.ThumbSticks.Left.X));
                 }
 
                 // The cursor sits 5 pixels inside the top-left corner of the focused button's
@@ -652,7 +652,7 @@ namespace Game_01
             // The SnowRoid television type uses 800x600; all others use 1280x720. After the
             // resolution changes, the camera and the screen quads are rebuilt so they match the
             // new size.
-            if (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.SnowRoid)
+            if (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeStandard)
             {
                 Globals.CurrentGraphicsDeviceManager.PreferredBackBufferWidth = 800;
                 Globals.CurrentGraphicsDeviceManager.PreferredBackBufferHeight = 600;

@@ -25,7 +25,7 @@ namespace Game_01
             strPath += "Stage - Company Logos.xml";
             CoreController.loadHierarchyFromFile(Globals.CurrentSceneGraph, strPath, stageLoadCompleteCallback, null);
             MasterGameController.Audio.Music_Menus.play();
-            CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.In, FADE_IN_DURATION);
+            CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenDirectionIn, FADE_IN_DURATION);
 
         }
 
@@ -34,7 +34,7 @@ namespace Game_01
             iStageHierarchy = aFirstEntity;
             // Counted from load completion, not construction: 0 + 5000 = 5000 ms. The timer comes
             // back through reportEvent and starts the fade-out.
-            Globals.EventManager.scheduleEvent(new EventBase(EventBase.EventType.TimerExpiry, this),
+            Globals.EventManager.scheduleEvent(new EventBase(EventBase.EventType.TimerExpiryEvent, this),
                 FADE_IN_DURATION + PRESENTATION_DURATION, false);
         }
 
@@ -44,8 +44,8 @@ namespace Game_01
             switch (aEvent.Type)
             {
 
-                case EventBase.EventType.TimerExpiry:
-                    CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.Out, FADE_OUT_DURATION,
+                case EventBase.EventType.TimerExpiryEvent:
+                    CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenDirectionOut, FADE_OUT_DURATION,
                         fadeOutCompleteCallback);
                     break;
             }

@@ -287,7 +287,7 @@ namespace Game_01
                 // parked.
                 if (aTwoOnly == false || i != lSkipIdx)
                 {
-                    ((Entity3DTransform)(lBigBumpersFound[i].Parent.Parent)).iTransform.moveTo(new Vector3(((Entity3DTransform)(lBigBumpersFound[i].Parent.Parent)).iTransform.Position.X, -68.0f, ((Entity3DTransform)(lBigBumpersFound[i].Parent.Parent)).iTransform.Position.Z), 500, ValueModifier.InterpolationStyleType.TypeCubicInOut, null);
+                    ((Entity3DTransform)(lBigBumpersFound[i].Parent.Parent)).iTransform.moveTo(new Vector3(((Entity3DTransform)(lBigBumpersFound[i].Parent.Parent)).iTransform.Position.X, -68.0f, ((Entity3DTransform)(lBigBumpersFound[i].Parent.Parent)).iTransform.Position.Z), 500, ValueModifier.InterpolationStyleType.Sinusoidal, null);
                 }
             }
         }

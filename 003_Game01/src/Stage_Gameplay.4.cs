@@ -211,7 +211,7 @@ namespace Game_01
                 Entity3DTransform t = (Entity3DTransform)iPaddle.Parent.Parent;
                 Vector3 v = t.iTransform.Position;
                 v.Y = iPaddleStartY-10;
-                t.iTransform.moveTo(v, 1000f, ValueModifier.InterpolationStyleType.EaseIn, null);
+                t.iTransform.moveTo(v, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
                 iPaddleHidden = true;
             }
         }
@@ -242,7 +242,7 @@ namespace Game_01
                 Entity3DTransform t = (Entity3DTransform)iPaddle.Parent.Parent;
                 Vector3 v = t.iTransform.Position;
                 v.Y = iPaddleStartY;
-                t.iTransform.moveTo(v, 1000f, ValueModifier.InterpolationStyleType.EaseIn, null);
+                t.iTransform.moveTo(v, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
                 iPaddleHidden = false;           
             }
 
@@ -451,7 +451,7 @@ namespace Game_01
             model.setModel(iPegColourModels[(int)aColour]);
 
             // We are not using the neutral peg in this game. All others have glow features.
-            if ( aColour != UserData_Peg.PegColourEnum.PegColourNeutral && iPegColourGlowParticles[(int)aColour] != null)
+            if ( aColour != UserData_Peg.PegColourEnum.PegColourUnknown && iPegColourGlowParticles[(int)aColour] != null)
             {
                 EntityParticleEmitter emitter = new EntityParticleEmitter(iPegColourGlowParticles[(int)aColour]);
                 emitter.Base_Data.UserTag = USERTAG_PEG_POP_EMITTER;
@@ -483,7 +483,7 @@ namespace Game_01
         {
             // This check is not part of the else-if chain below, so a menu button can also fall
             // through to the later branches.
-            if (aEntity.Base_Data.UserTag == USERTAG_MENU_BUTTON && aEvent.Type == EventBase.EventType.LButtonPressed)
+            if (aEntity.Base_Data.UserTag == USERTAG_MENU_BUTTON && aEvent.Type == EventBase.EventType.LButtonPressedEvent)
             {
                 // I do this in here so as not to have to declare a new class of event just to dirty this one thing.
                 showPauseWindow(true);
@@ -578,7 +578,7 @@ namespace Game_01
         #region Handling events reported by entities under iGameplayRoot
         private void handleClickzoneEvent(EventBase aEvent)
         {                                  
-            if (aEvent.Type == EventBase.EventType.MouseMove)
+            if (aEvent.Type == EventBase.EventType.MouseMoveEvent)
             {
                 // Move the launcher.
                 EventMouseMove mm = (EventMouseMove)aEvent;
@@ -618,7 +618,7 @@ namespace Game_01
 
                 iLatestClickZoneIntersectionPosition = mm.Intersection;
             }
-            else if (aEvent.Type == EventBase.EventType.LButtonReleased )
+            else if (aEvent.Type == EventBase.EventType.LButtonReleasedEvent )
             {
                 // A release only launches once per show of the cannon, because hideCannon clears
                 // CannonReadyForLaunch.
@@ -629,7 +629,7 @@ namespace Game_01
                     hideCannon();                                        
                 }                
             }
-            else if (aEvent.Type == EventBase.EventType.MouseRightDragStart || aEvent.Type == EventBase.EventType.MouseLeftDragStart)
+            else if (aEvent.Type == EventBase.EventType.RButtonPressedEvent || aEvent.Type == EventBase.EventType.LButtonPressedEvent)
             {
                 // Any running ghost sequence is cleared and ended before a new one can start, so
                 // two sequences never overlap.
@@ -645,7 +645,7 @@ namespace Game_01
 
         private void handleDeadzoneEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision my_e = (EventGeometryCollision)aEvent;                
                 // Geometry without user data is ignored here, since the casts below would throw on
@@ -692,7 +692,7 @@ namespace Game_01
                 
         private void handleCannonballEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {                
                 // Cal it in.
                 EventGeometryCollision my_e = (EventGeometryCollision)aEvent;

@@ -17,7 +17,7 @@ namespace Game_01
     {
         private void handleGhostballEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
                 EntityFarseerBody aBody = (EntityFarseerBody)aCollision.EntityA.Parent;
@@ -28,7 +28,7 @@ namespace Game_01
 
         private void handleMagicLetterEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
 
@@ -59,7 +59,7 @@ namespace Game_01
                     // The target sits 10 units along Z from the camera so the letter flies toward
                     // the viewer without landing exactly on the camera position.
                     aFlyToTarget.Z += 10;
-                    aLetterPivot.iTransform.moveTo(aFlyToTarget, 1500f, InterpolationStyleType.ExponentialFadeIn, null);
+                    aLetterPivot.iTransform.moveTo(aFlyToTarget, 1500f, InterpolationStyleType.InverseSinusoidal, null);
                     // The lifetime is a little longer than the 1500 ms flight so the letter
                     // finishes its move before it is removed.
                     aLetterPivot.Base_Data.LifeTimeRemaining = 1600;
@@ -114,7 +114,7 @@ namespace Game_01
 
         private void handleMagicBumperEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
 
@@ -144,7 +144,7 @@ namespace Game_01
                         // The pivot drops to a fixed Y of -65 over one second, and its lifetime
                         // matches that one second so it is removed when the move ends.
                         aBubblePosition.Y = -65;
-                        a3DPivot.iTransform.moveTo(aBubblePosition, 1000, InterpolationStyleType.ExponentialFadeOut, null);
+                        a3DPivot.iTransform.moveTo(aBubblePosition, 1000, InterpolationStyleType.Sinusoidal, null);
                         a3DPivot.Base_Data.LifeTimeRemaining = 1000;
                     }
                 }
@@ -224,7 +224,7 @@ namespace Game_01
 
         private void handleGreenPegEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
 
@@ -276,7 +276,7 @@ namespace Game_01
 
         private void handleYellowPegEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
 
@@ -411,7 +411,7 @@ namespace Game_01
 
         private void handleBlackPegEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
 
@@ -482,7 +482,7 @@ namespace Game_01
 
         private void handleSmallBubbleEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
 
@@ -560,7 +560,7 @@ namespace Game_01
 
         private void handleStandardBubbleEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
 
@@ -613,7 +613,7 @@ namespace Game_01
         }
         private void handleGreenBlockEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 // Stop the current frame from processing this block more than once
                 if (Globals.CurrentFrameUID == iLastGreenBlockCollisionFrame)
@@ -638,7 +638,7 @@ namespace Game_01
 
         private void handleBumperEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.GeometryCollision)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
 

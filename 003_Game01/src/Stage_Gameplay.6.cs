@@ -21,9 +21,9 @@ namespace Game_01
             EntityFarseerBody lBody = (EntityFarseerBody)aEvent.EntityB.Parent;
             Entity3DTransform lBumperPivot = (Entity3DTransform)lBumper.Parent;
             Wave3 lBumperScaleWave = new Wave3();
-            lBumperScaleWave.X = new Wave(Wave.WaveformType.WaveTypeEase, 2.5, 0.075, 0.5, 1.0);
-            lBumperScaleWave.Y = new Wave(Wave.WaveformType.WaveTypeEase, 2.5, 0.075, 0.5, 1.0);
-            lBumperScaleWave.Z = new Wave(Wave.WaveformType.WaveTypeRect, 0.5, 0.0, 0.5, 1.0);
+            lBumperScaleWave.X = new Wave(Wave.WaveformType.SinWaveformType, 2.5, 0.075, 0.5, 1.0);
+            lBumperScaleWave.Y = new Wave(Wave.WaveformType.SinWaveformType, 2.5, 0.075, 0.5, 1.0);
+            lBumperScaleWave.Z = new Wave(Wave.WaveformType.SquareWaveformType, 0.5, 0.0, 0.5, 1.0);
             // The bumper pulse is triggered on its pivot so the bumper body's own transform is
             // left alone.
             lBumperPivot.triggerScaleModifier(lBumperScaleWave, MULTIBALL_INTERVAL);
@@ -71,7 +71,7 @@ namespace Game_01
         #region CustomsensorHandlers
         void handleFreeBallBucketEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.FarseerEventTypeCollide)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision lEvent = aEvent as EventGeometryCollision;
                 if(lEvent.EntityB.UserData == null)
@@ -116,7 +116,7 @@ namespace Game_01
 
         void handleSensorEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.FarseerEventTypeCollide)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision lEvent = aEvent as EventGeometryCollision;
                 if(lEvent.EntityB.UserData == null)
@@ -137,7 +137,7 @@ namespace Game_01
 
         void handlePaddleEvent(EventBase aEvent)
         {
-            if (aEvent.Type == EventBase.EventType.FarseerEventTypeCollide)
+            if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
                 EventGeometryCollision lEvent = aEvent as EventGeometryCollision;
                 if(lEvent.EntityB.UserData == null)
@@ -173,7 +173,7 @@ namespace Game_01
             // releases them.
             CommonObjectsPaused = true;
             Globals.PhysicsSimulatorPaused = true;
-            Globals.CurrentCameraRig.moveTo(ref Globals.CurrentSceneGraph.iDefaultCameraRig, 1299f, ValueModifier.InterpolationStyleType.InterpolationStyleQuinticInOut, endInitialCameraSequence);
+            Globals.CurrentCameraRig.moveTo(ref Globals.CurrentSceneGraph.iDefaultCameraRig, 1299f, ValueModifier.InterpolationStyleType.Sinusoidal, endInitialCameraSequence);
 
 			iLevelObjectsPivot.RotationAxis = new Vector3(0,0,1);
 			// This spins the level pivot 720 units over (MULTIBALL_INTERVAL + 1000) / 1000

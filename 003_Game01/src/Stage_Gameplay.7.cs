@@ -32,7 +32,7 @@ namespace Game_01
             MasterGameController.Audio.Sfx_ApproachFinalPeg.play();
             if (Globals.BloomEffect != null)
             {
-                Globals.BloomEffect.moveTo(7, 600, ValueModifier.InterpolationStyleType.Flat);
+                Globals.BloomEffect.moveTo(7, 600, ValueModifier.InterpolationStyleType.Linear);
             }
             GameplayFloatingTextItem.disposeAll();
         }
@@ -76,7 +76,7 @@ namespace Game_01
 
                 if (Globals.BloomEffect != null)
                 {
-                    Globals.BloomEffect.moveTo(6, 600, ValueModifier.InterpolationStyleType.Flat);
+                    Globals.BloomEffect.moveTo(6, 600, ValueModifier.InterpolationStyleType.Linear);
                 }
 
                 iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, 600, SlowMoValueUpdate);
@@ -124,7 +124,7 @@ namespace Game_01
             MasterGameController.Audio.Sfx_MagicSpell.play();
             if (Globals.BloomEffect != null)
             {
-                Globals.BloomEffect.moveTo(9, 1000, ValueModifier.InterpolationStyleType.Flat);
+                Globals.BloomEffect.moveTo(9, 1000, ValueModifier.InterpolationStyleType.Linear);
             }
             Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellIn), 1000, false);
         }
@@ -133,7 +133,7 @@ namespace Game_01
         {
             if (Globals.BloomEffect != null)
             {
-                Globals.BloomEffect.moveTo(6, 1000, ValueModifier.InterpolationStyleType.Flat);
+                Globals.BloomEffect.moveTo(6, 1000, ValueModifier.InterpolationStyleType.Linear);
             }
             Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellSequence), 1000, false);
         }
@@ -315,9 +315,9 @@ namespace Game_01
             iTeleportSwirl.RotationSpeed = -250.0f;
 
             Wave3 wave = new Wave3();
-            wave.X = new Wave(Wave.WaveformType.Sine, 0.5, 3.0, 0, 0);
-            wave.Y = new Wave(Wave.WaveformType.Sine, 0.5, 3.0, 0, 0);
-            wave.Z = new Wave(Wave.WaveformType.Triangle, 0.5, 2.0, 0, -1);
+            wave.X = new Wave(Wave.WaveformType.SinWaveformType, 0.5, 3.0, 0, 0);
+            wave.Y = new Wave(Wave.WaveformType.SinWaveformType, 0.5, 3.0, 0, 0);
+            wave.Z = new Wave(Wave.WaveformType.TriangleWaveformType, 0.5, 2.0, 0, -1);
             iTeleportSwirl.triggerScaleModifier(wave, 3000);
 
             EntityStaticModel model = new EntityStaticModel();

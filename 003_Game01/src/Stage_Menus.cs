@@ -206,7 +206,7 @@ public void commonObjectsLoadCompleteCB(ref EntityBase aFirstEntity, object aUse
     else
     {
         // Show the common objects and kick off the iris fade sequence
-        CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.In, ADVERT_MENU_SPIN_DURATION, new CoreController.FadeCompleteCallbackType(fadeInComplete));
+        CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenDirectionIn, ADVERT_MENU_SPIN_DURATION, new CoreController.FadeCompleteCallbackType(fadeInComplete));
 
 	    // Play the menu music
 	    MasterGameController.Audio.Music_Menus.play();
@@ -406,8 +406,8 @@ public void startTitlePresentSequence()
 public void endTitlePresentSequence(EntityBase aEntity, EventBase aEvent)
 {
 	// Make the title and sub title slide in
-    iTitle.Data.ScreenQuad.moveTo(new Vector2(iTitle.Data.ScreenQuad.Position.X, iTitle.Data.ScreenQuad.Position.Y - TITLE_OFFSET_Y), TITLE_SLIDE_DURATION, ValueModifier.InterpolationStyleType.ExponentialDecelerate);
-    iSubTitle.Data.ScreenQuad.moveTo(new Vector2(iSubTitle.Data.ScreenQuad.Position.X, iSubTitle.Data.ScreenQuad.Position.Y - TITLE_OFFSET_Y), TITLE_SLIDE_DURATION, ValueModifier.InterpolationStyleType.ExponentialDecelerate);
+    iTitle.Data.ScreenQuad.moveTo(new Vector2(iTitle.Data.ScreenQuad.Position.X, iTitle.Data.ScreenQuad.Position.Y - TITLE_OFFSET_Y), TITLE_SLIDE_DURATION, ValueModifier.InterpolationStyleType.Sinusoidal);
+    iSubTitle.Data.ScreenQuad.moveTo(new Vector2(iSubTitle.Data.ScreenQuad.Position.X, iSubTitle.Data.ScreenQuad.Position.Y - TITLE_OFFSET_Y), TITLE_SLIDE_DURATION, ValueModifier.InterpolationStyleType.Sinusoidal);
 
     // The buttons start sliding a quarter of the way into the title slide, which is 1000 / 4 = 250
     // ms.
@@ -429,7 +429,7 @@ public void startButtonSlideSequence(EntityBase aEntity, EventBase aEvent)
 
         lPos.X = iButtonTargetX;
         lPos.Y = lButton.Data.ScreenQuad.Position.Y;
-        lButton.Data.ScreenQuad.moveTo(lPos.Position, BUTTON_SLIDE_DURATION, ValueModifier.InterpolationStyleType.ExponentialDecelerate);
+        lButton.Data.ScreenQuad.moveTo(lPos.Position, BUTTON_SLIDE_DURATION, ValueModifier.InterpolationStyleType.Sinusoidal);
     } 
 
     for (int i = 0; i < noButtons; ++i)
@@ -440,7 +440,7 @@ public void startButtonSlideSequence(EntityBase aEntity, EventBase aEvent)
 
         lPos.X = iButtonOverlayTargetX;
         lPos.Y = lButton.Data.ScreenQuad.Position.Y;
-        lButton.Data.ScreenQuad.moveTo(lPos.Position, BUTTON_SLIDE_DURATION, ValueModifier.InterpolationStyleType.ExponentialDecelerate);
+        lButton.Data.ScreenQuad.moveTo(lPos.Position, BUTTON_SLIDE_DURATION, ValueModifier.InterpolationStyleType.Sinusoidal);
     }
 
     // This is timed to match the button slide duration, so the text overlays reappear and input is
@@ -1292,7 +1292,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 	//
 
 	// Adventure button
-	if(aEntity.Base_Data.UserTag == USERTAG_MAIN_MENU_ADVENTURE && aEvent.Type == EventBase.EventType.UserButtonPressed)
+	if(aEntity.Base_Data.UserTag == USERTAG_MAIN_MENU_ADVENTURE && aEvent.Type == EventBase.EventType.ClickEvent)
 	{
 		closeMainMenu();
 		doAdventureMenu();
@@ -1303,7 +1303,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 	}	
 
 	// Quick play button
-	if(aEntity.Base_Data.UserTag == USERTAG_MAIN_MENU_QUICK_PLAY && aEvent.Type == EventBase.EventType.UserButtonPressed)
+	if(aEntity.Base_Data.UserTag == USERTAG_MAIN_MENU_QUICK_PLAY && aEvent.Type == EventBase.EventType.ClickEvent)
 	{
 		closeMainMenu();
 		doRealmMenu();
@@ -1311,7 +1311,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 	}	
 
 	// Credits button
-	if(aEntity.Base_Data.UserTag == USERTAG_MAIN_MENU_CREDITS && aEvent.Type == EventBase.EventType.UserButtonPressed)
+	if(aEntity.Base_Data.UserTag == USERTAG_MAIN_MENU_CREDITS && aEvent.Type == EventBase.EventType.ClickEvent)
 	{
 		closeMainMenu();
 		doCreditsMenu();
@@ -1319,7 +1319,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 	}
 
     // Unlock full version button
-    if (aEntity.Base_Data.UserTag == USERTAG_UNLOCK_FULL_VERSION && aEvent.Type == EventBase.EventType.UserButtonPressed)
+    if (aEntity.Base_Data.UserTag == USERTAG_UNLOCK_FULL_VERSION && aEvent.Type == EventBase.EventType.ClickEvent)
     {
         closeMainMenu();
         doAdvertMenu();
@@ -1327,7 +1327,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
     }
 
 	// Quit button
-	if(aEntity.Base_Data.UserTag == USERTAG_MAIN_MENU_QUIT && aEvent.Type == EventBase.EventType.UserButtonPressed)
+	if(aEntity.Base_Data.UserTag == USERTAG_MAIN_MENU_QUIT && aEvent.Type == EventBase.EventType.ClickEvent)
 	{
 		closeMainMenu();
 		doQuitGame();
@@ -1342,11 +1342,11 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 	// Realm navigation
 	if(aEntity.Base_Data.UserTag >= USERTAG_REALMS_MENU_REALM_1 && aEntity.Base_Data.UserTag <= USERTAG_REALMS_MENU_REALM_4)
 	{
-        if (aEvent.Type == EventBase.EventType.UserButtonHover)
+        if (aEvent.Type == EventBase.EventType.MouseHoverBeginEvent)
 		{
 			selectRealm(aEntity.Base_Data.UserTag - USERTAG_REALMS_MENU_REALM_1);
 		}
-        else if (aEvent.Type == EventBase.EventType.UserButtonPressed)
+        else if (aEvent.Type == EventBase.EventType.ClickEvent)
 		{
             // The press acts on iSelectedRealmIdx, the realm last hovered, not on the button's own
             // tag. Presses on a locked realm are ignored.
@@ -1357,7 +1357,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 			    return; // LATER ON THE REPORT EVENT MIGHT BE CALLED BY THE CALLBACK INVOKED BY THE CODE ABOVE... WHICH WILL MEAN THIS STACK IS UNWOUND AND PAST THIS RETURN!
             }
 		}	
-		else if(aEvent.Type == EventBase.EventType.UserButtonRightTrigger)
+		else if(aEvent.Type == EventBase.EventType.RButtonReleasedEvent)
 		{
 			closeRealmMenu();
 			doMainMenu();
@@ -1374,12 +1374,12 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 	if(aEntity.Base_Data.UserTag >= USERTAG_LEVELS_BUTTON_BASE && aEntity.Base_Data.UserTag < (USERTAG_LEVELS_BUTTON_BASE + 10))
 	{
 		// Highlight the gameboard in the map if the cursor has moved over it
-        if (aEvent.Type == EventBase.EventType.UserButtonHover)
+        if (aEvent.Type == EventBase.EventType.MouseHoverBeginEvent)
 		{
 			selectLevel(aEntity.Base_Data.UserTag - USERTAG_LEVELS_BUTTON_BASE);
 		}
 		// Start gameplay if the gameboard has been clicked on
-        else if (aEvent.Type == EventBase.EventType.UserButtonPressed)
+        else if (aEvent.Type == EventBase.EventType.ClickEvent)
 		{
 			if(iSelectedLevelIdx < MasterGameController.CurrentGamerData.RealmLevelsUnlocked[iSelectedRealmIdx])
 			{
@@ -1391,7 +1391,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 				return; // LATER ON THE REPORT EVENT MIGHT BE CALLED BY THE CALLBACK INVOKED BY THE CODE ABOVE... WHICH WILL MEAN THIS STACK IS UNWOUND AND PAST THIS RETURN!
 			}
 		}
-		else if(aEvent.Type == EventBase.EventType.UserButtonRightTrigger)
+		else if(aEvent.Type == EventBase.EventType.RButtonReleasedEvent)
 		{
 			closeLevelMenu();
 			doRealmMenu();
@@ -1407,12 +1407,12 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 	// Input, go back buttons
 	if(aEntity.Base_Data.UserTag == USERTAG_ADVENTURE_INPUT_BUTTON)
 	{
-		if(aEvent.Type == EventBase.EventType.UserButtonPressed)
+		if(aEvent.Type == EventBase.EventType.ClickEvent)
 		{
 			closeAdventureMenu();
 			startNextAdventureLevel();
 		}
-		else if(aEvent.Type == EventBase.EventType.UserButtonRightTrigger)
+		else if(aEvent.Type == EventBase.EventType.RButtonReleasedEvent)
 		{
 			closeAdventureMenu();
 			doMainMenu();
@@ -1422,7 +1422,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 	// Input, go back buttons
 	if(aEntity.Base_Data.UserTag == USERTAG_ADVERT_MENU_INPUT_BUTTON)
 	{
-		if(aEvent.Type == EventBase.EventType.UserButtonPressed)
+		if(aEvent.Type == EventBase.EventType.ClickEvent)
 		{
             try
             {
@@ -1435,7 +1435,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
                 Guide.ShowSignIn(1, true);
             }
 		}
-		else if(aEvent.Type == EventBase.EventType.UserButtonRightTrigger)
+		else if(aEvent.Type == EventBase.EventType.RButtonReleasedEvent)
 		{
             // The advert's queued timer events are cleared here before closing, so a pending spin
             // or stop event cannot fire against deleted entities.
@@ -1446,7 +1446,7 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 
 
     // Credits menu
-    if (aEntity.Base_Data.UserTag == USERTAG_CREDITS_MENU_INPUT_BUTTON && aEvent.Type == EventBase.EventType.UserButtonRightTrigger)
+    if (aEntity.Base_Data.UserTag == USERTAG_CREDITS_MENU_INPUT_BUTTON && aEvent.Type == EventBase.EventType.RButtonReleasedEvent)
     {
         closeCreditsMenu();
         doMainMenu();

@@ -207,11 +207,11 @@ namespace Game_01
             if (aEntity.Base_Data.UserTag >= USERTAG_BUTTON_CHAR_BASE &&
                 aEntity.Base_Data.UserTag < USERTAG_BUTTON_CHAR_BASE + CHAR_COUNT)
             {
-                if (aEvent.Type == EventBase.EventType.LButtonDown)
+                if (aEvent.Type == EventBase.EventType.LButtonPressedEvent)
                 {
                     doSelectCharacter(aEntity.Base_Data.UserTag - USERTAG_BUTTON_CHAR_BASE);
                 }
-                else if (aEvent.Type == EventBase.EventType.KeyDown)
+                else if (aEvent.Type == EventBase.EventType.ClickEvent)
                 {
                     // With no gamer data, the character counts as unlocked and can be accepted.
                     int lLvlsToUnlockChar = 0;
@@ -224,7 +224,7 @@ namespace Game_01
                         doAccept();
                     }
                 }
-                else if (aEvent.Type == EventBase.EventType.KeyEscape)
+                else if (aEvent.Type == EventBase.EventType.RButtonReleasedEvent)
                 {
                     doBack();
                 }

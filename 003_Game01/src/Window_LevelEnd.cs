@@ -315,7 +315,7 @@ namespace Game_01
         {
             if (aEntity == iInputButton)
             {
-                if (aEvent.Type == EventBase.EventType.EVENT_BUTTON_ACTIVATE)
+                if (aEvent.Type == EventBase.EventType.ClickEvent)
                 {
                     bool lDisplayNextLevel = true;
 
@@ -351,11 +351,11 @@ namespace Game_01
                         }
                     }
                 }
-                else if (aEvent.Type == EventBase.EventType.EVENT_ENTITY_REMOVE)
+                else if (aEvent.Type == EventBase.EventType.RButtonReleasedEvent)
                 {
                     doRetry();
                 }
-                else if (aEvent.Type == EventBase.EventType.EVENT_ENTITY_REMOVED)
+                else if (aEvent.Type == EventBase.EventType.MButtonReleasedEvent)
                 {
                     doMainMenu();
                 }

@@ -105,11 +105,11 @@ namespace Game_01
             // the base class below.
             if (aEntity == iInputButton)
             {
-                if (aEvent.Type == EventBase.EventType.ActionGreen)
+                if (aEvent.Type == EventBase.EventType.ClickEvent)
                 {
                     doBack(Window_Response_Enum.Window_Response_OK);
                 }
-                else if (aEvent.Type == EventBase.EventType.ActionRed)
+                else if (aEvent.Type == EventBase.EventType.RButtonReleasedEvent)
                 {
                     // When restart is not allowed the red action does nothing and the window stays
                     // open.
@@ -118,7 +118,7 @@ namespace Game_01
                         doBack(Window_Response_Enum.Window_Response_Retry);
                     }
                 }
-                else if (aEvent.Type == EventBase.EventType.ActionBlue)
+                else if (aEvent.Type == EventBase.EventType.MButtonReleasedEvent)
                 {
                     doBack(Window_Response_Enum.Window_Response_MainMenu);
                 }

@@ -107,11 +107,11 @@ namespace Game_01
         {
             if (aEntity == iInputButton)
             {
-                if (aEvent.Type == EventBase.EventType.EventType_UserInput_Confirm)
+                if (aEvent.Type == EventBase.EventType.ClickEvent)
                 {
                     doStart();
                 }
-                else if (aEvent.Type == EventBase.EventType.EventType_UserInput_Cancel)
+                else if (aEvent.Type == EventBase.EventType.RButtonReleasedEvent)
                 {
                     doBack();
                 }

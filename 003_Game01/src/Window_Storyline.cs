@@ -140,7 +140,7 @@ namespace Game_01
         {
             if (aEntity == iInputButton)
             {
-                if (aEvent.Type == EventBase.EventType.EventType_UserInput_Confirm)
+                if (aEvent.Type == EventBase.EventType.ClickEvent)
                 {
                     doContinue();
                 }

@@ -57,22 +57,18 @@ namespace TeltaNex.Core
                 if (iVertexDeclaration == null)
                 {
                     // Created once on first render and reused.
-                    iVertexDeclaration = new VertexDeclaration(Globals.CurrentRenderOptions.iDevice, VertexPositionColorTexture.VertexElements);
+                    iVertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
                 }
 
-                Globals.CurrentRenderOptions.iDevice.VertexDeclaration = iVertexDeclaration;
 
-                Shaders.BasicEffect.Begin();
 
                 for (int pass = 0; pass < Shaders.BasicEffect.CurrentTechnique.Passes.Count; pass++)
                 {
-                    Shaders.BasicEffect.CurrentTechnique.Passes[pass].Begin();
+                    Shaders.BasicEffect.CurrentTechnique.Passes[pass].Apply();
 
                     Globals.CurrentRenderOptions.iDevice.DrawUserPrimitives(Microsoft.Xna.Framework.Graphics.PrimitiveType.TriangleStrip, iVerts, 0, 2);
 
-                    Shaders.BasicEffect.CurrentTechnique.Passes[pass].End();
                 }
-                Shaders.BasicEffect.End();
             }
             catch( Exception e)
             {

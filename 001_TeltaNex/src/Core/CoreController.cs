@@ -132,7 +132,7 @@ namespace TeltaNex.Core
                     // render before the blocking load.
                     if (sLoadJobQueue[0].CreationFrameUID != Globals.CurrentFrameUID)
                     {
-                        if (sLoadJobQueue[0].Status == LoadJob.LoadJobStatus.LoadJobStatusPending)
+                        if (sLoadJobQueue[0].Status == LoadJob.LoadJobStatus.LoadJobStatusWaiting)
                         {
                             sLoadJobQueue[0].execute();
                         }
@@ -199,18 +199,18 @@ namespace TeltaNex.Core
             Globals.CurrentRenderOptions.iViewMatrix = Globals.CurrentCameraRig.Camera.ViewMatrix;
             Globals.CurrentRenderOptions.iProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(Globals.CurrentCameraRig.Camera.FieldOfView, aspectRatio, Globals.CurrentCameraRig.Camera.NearClip, Globals.CurrentCameraRig.Camera.FarClip);
 
-            for (int i = 0; i < (int)EntityBase.EntityTypeEnum.NumEntityTypeValues; i++)
+            for (int i = 0; i < (int)EntityBase.EntityTypeEnum.EntityTypeCount; i++)
             {
                 Globals.CurrentRenderOptions.iRenderEntityType[i] = true;
             }
-            Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.Particle] = false;
+            Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.ParticleEmitter] = false;
             Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.Ribbon] = false;
-            Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.Text] = false;
+            Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.TextItem] = false;
             Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.ScreenQuad] = false;
             Matrix lWorldMatrix = Matrix.Identity;
             Globals.CurrentSceneGraph.render(ref lWorldMatrix);
 
-            for (int i = 0; i < (int)EntityBase.EntityTypeEnum.NumEntityTypeValues; i++)
+            for (int i = 0; i < (int)EntityBase.EntityTypeEnum.EntityTypeCount; i++)
             {
                 Globals.CurrentRenderOptions.iRenderEntityType[i] = false;
             }
@@ -232,9 +232,9 @@ namespace TeltaNex.Core
             {
                 return;
             }
-            sFadeSpriteBatch.Begin(SpriteBlendMode.AlphaBlend);
+            sFadeSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // Fade value maps to alpha, so 0.5 gives 127 of 255.
-            sFadeSpriteBatch.Draw(aTexture, new Rectangle(0, 0, Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width, Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height), new Color(255, 255, 255, (byte)((float)255 * aFadeValue)));
+            sFadeSpriteBatch.Draw(aTexture, new Rectangle(0, 0, Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width, Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height), new Color((byte)255, (byte)255, (byte)255, (byte)((float)255 * aFadeValue)));
             sFadeSpriteBatch.End();
         }
         /// <summary>
@@ -243,25 +243,21 @@ namespace TeltaNex.Core
         /// </summary>
         static public void endRender()
         {
-            Globals.CurrentRenderOptions.iDevice.RenderState.AlphaBlendEnable = true;
-            Globals.CurrentRenderOptions.iDevice.RenderState.DepthBufferEnable = false;
-            Globals.CurrentRenderOptions.iDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            Globals.CurrentRenderOptions.iDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-            for (int i = 0; i < (int)EntityBase.EntityTypeEnum.NumEntityTypeValues; i++)
+            Globals.CurrentRenderOptions.iDevice.BlendState = BlendState.NonPremultiplied;
+            Globals.CurrentRenderOptions.iDevice.DepthStencilState = DepthStencilState.None;
+            for (int i = 0; i < (int)EntityBase.EntityTypeEnum.EntityTypeCount; i++)
             {
                 Globals.CurrentRenderOptions.iRenderEntityType[i] = false;
             }
-            Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.Particle] = true;
+            Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.ParticleEmitter] = true;
             Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.Ribbon] = true;
-            Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.Text] = true;
+            Globals.CurrentRenderOptions.iRenderEntityType[(int)EntityBase.EntityTypeEnum.TextItem] = true;
             Matrix lWorldMatrix = Matrix.Identity;
             Globals.CurrentSceneGraph.render(ref lWorldMatrix);
             
 
-            Globals.CurrentRenderOptions.iDevice.RenderState.AlphaBlendEnable = false;
-            Globals.CurrentRenderOptions.iDevice.RenderState.DepthBufferEnable = true;
-            Globals.CurrentRenderOptions.iDevice.RenderState.SourceBlend = Blend.One;
-            Globals.CurrentRenderOptions.iDevice.RenderState.DestinationBlend = Blend.Zero;
+            Globals.CurrentRenderOptions.iDevice.BlendState = BlendState.Opaque;
+            Globals.CurrentRenderOptions.iDevice.DepthStencilState = DepthStencilState.Default;
 
             Globals.MouseInputHandler.renderCursor();
 
@@ -300,7 +296,7 @@ namespace TeltaNex.Core
         /// <summary>
         /// A second request while fading is dropped without calling its callback.
         /// </summary>
-        static public void startFadeScreenSequence(FadeScreenDirection aDirection, int aDurationMS, FadeCompleteCallbackType aCallback)
+        static public void startFadeScreenSequence(FadeScreenDirection aDirection, int aDurationMS, FadeCompleteCallbackType aCallback = null)
         {
             if (sFadingScreen)
             {

@@ -98,7 +98,7 @@ namespace TeltaNex.Core
         public void toViewportPosition(ref Vector2 aOut)
         {
             if (
-                (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TELEVISION_TYPE_WIDE_SCREEN)
+                (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeWidescreen)
                )
             {
                 aOut.X = (((float)iPos.X - 400.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + 400.0f;
@@ -128,7 +128,7 @@ namespace TeltaNex.Core
         public void fromViewportPosition(Vector2 aVPPos)
         {
             if (
-                (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TELEVISION_TYPE_WIDE_SCREEN)
+                (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeWidescreen)
                )
             {
                 iPos.X = (((float)aVPPos.X - 400.0f) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 400.0f;

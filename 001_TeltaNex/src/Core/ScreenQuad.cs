@@ -193,7 +193,7 @@ namespace TeltaNex.Core
         /// Starts a tween from the current Position to aTargetPos; the ValueModifier drives
         /// MoveToCallback with values 0 to 1 over aTransitionTime.
         /// </summary>
-        public void moveTo(Vector2 aTargetPos, float aTransitionTime, ValueModifier.InterpolationStyleType aInterpolationType, MoveToCompleteCallbackType aCallback)
+        public void moveTo(Vector2 aTargetPos, float aTransitionTime, ValueModifier.InterpolationStyleType aInterpolationType, MoveToCompleteCallbackType aCallback = null)
         {           
             iMoveToPos.set(aTargetPos);
             iMoveToCompleteCB = aCallback;

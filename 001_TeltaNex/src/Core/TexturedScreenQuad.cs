@@ -94,18 +94,14 @@ namespace TeltaNex.Core
             // Set the vertex declaration to the one we created
             if (sVertexDeclaration == null)
             {
-                sVertexDeclaration = new VertexDeclaration(Globals.CurrentGraphicsDeviceManager.GraphicsDevice, VertexPositionColorTexture.VertexElements);
+                sVertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
             }
-            Globals.CurrentGraphicsDeviceManager.GraphicsDevice.VertexDeclaration = sVertexDeclaration;
 
-            sEffect.Begin();
             for (int i = 0; i < sEffect.CurrentTechnique.Passes.Count; i++)
             {
-                sEffect.CurrentTechnique.Passes[i].Begin();
+                sEffect.CurrentTechnique.Passes[i].Apply();
                 Globals.CurrentGraphicsDeviceManager.GraphicsDevice.DrawUserPrimitives(PrimitiveType.TriangleStrip, iTriVerts, 0, 2);
-                sEffect.CurrentTechnique.Passes[i].End();
             }
-            sEffect.End();
         }
 
         public void setTexture(String aTextureName, bool aAutoSize)

@@ -108,7 +108,7 @@ namespace TeltaNex.Core
         /// </summary>
         public static double angleBetween(Vector2 aV1, Vector2 aV2)
         {
-            return Math.Atan2(aV1.Y, aV1.X) - Math.Atan2(aV2.Y, aV2.X);
+            return System.Math.Atan2(aV1.Y, aV1.X) - System.Math.Atan2(aV2.Y, aV2.X);
         }
 
         public static void writeTextOnScreen(string aText, Vector2 aPos, Color aColour, bool aDropShadow)
@@ -144,19 +144,19 @@ namespace TeltaNex.Core
             // frame is not counted.
             if (iLatestFPSRecalcTime == 0) // start and draw nothing
             {
-                iLatestFPSRecalcTime = Globals.LatestGateTime.TotalRealTime.TotalMilliseconds;
+                iLatestFPSRecalcTime = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds;
                 iLatestFPS = 0;
             }
             else
             {
                 iFramesSinceRecalc++;
-                double diffms = Globals.LatestGateTime.TotalRealTime.TotalMilliseconds - iLatestFPSRecalcTime;
+                double diffms = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds - iLatestFPSRecalcTime;
                 if (diffms >= 1000) // 1 second passed
                 {
                     iLatestFPS = (iFramesSinceRecalc / diffms) * 1000;
 
                     // reset for next time slice
-                    iLatestFPSRecalcTime = Globals.LatestGateTime.TotalRealTime.TotalMilliseconds;
+                    iLatestFPSRecalcTime = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds;
                     iFramesSinceRecalc = 0;
                 }
             }
@@ -353,8 +353,8 @@ namespace TeltaNex.Core
         /// </summary>
         public static void rotateVector2(Vector2 vector, double angle, ref Vector2 aOut)
         {
-            double sin = Math.Sin(angle);
-            double cos = Math.Cos(angle);
+            double sin = System.Math.Sin(angle);
+            double cos = System.Math.Cos(angle);
             aOut.X = (float)(vector.X * cos - vector.Y * sin);
             aOut.Y = (float)(vector.Y * cos + vector.X * sin);
         }

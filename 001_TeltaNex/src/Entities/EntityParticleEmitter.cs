@@ -153,14 +153,12 @@ namespace TeltaNex.Entities
             {
                 // Depth testing is turned on for the particle draw; the lines after it leave
                 // blending off with standard alpha factors for later draws.
-                Globals.CurrentRenderOptions.iDevice.RenderState.DepthBufferEnable = true;
+                Globals.CurrentRenderOptions.iDevice.DepthStencilState = DepthStencilState.Default;
                 
                 iParticleSystem.render();              
                
-                Globals.CurrentRenderOptions.iDevice.RenderState.AlphaBlendEnable = false;
-                Globals.CurrentRenderOptions.iDevice.RenderState.DepthBufferEnable = true;
-                Globals.CurrentRenderOptions.iDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                Globals.CurrentRenderOptions.iDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+                Globals.CurrentRenderOptions.iDevice.BlendState = BlendState.Opaque;
+                Globals.CurrentRenderOptions.iDevice.DepthStencilState = DepthStencilState.Default;
             }
             base.render(ref aWorldMatrix);
         }

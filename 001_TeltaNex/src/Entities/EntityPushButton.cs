@@ -2,6 +2,7 @@ using System;
 using TeltaNex.Core;
 using Microsoft.Xna.Framework;
 using TeltaNex.Entities;
+using TeltaNex.Events;
 
 namespace TeltaNex.Entities
 {
@@ -34,7 +35,7 @@ namespace TeltaNex.Entities
         {
             iEntityData = new EntityPushButton_Data();
             // Mouse events from the quad are routed to this button's reportEvent.
-            Data.ScreenQuad.MouseActivityTarget = (IEntityEventReportTarget)this;
+            Data.ScreenQuad.MouseActivityTarget = this;
             Data.ScreenQuad.Position.@set(50, 50);
             Data.DisabledTexture = "Textures/btnDisabled";
             Data.NormalTexture = "Textures/btnNormal";

@@ -126,12 +126,9 @@ namespace TeltaNex.Entities
             if (RenderInstances)
             {
                 // Blending and depth state are set even when this model is hidden.
-                Globals.CurrentRenderOptions.iDevice.RenderState.AlphaBlendEnable = true;
-                Globals.CurrentRenderOptions.iDevice.RenderState.DepthBufferEnable = Data.RenderToDepthBuffer;
-                Globals.CurrentRenderOptions.iDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                Globals.CurrentRenderOptions.iDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-                Globals.CurrentGraphicsDeviceManager.GraphicsDevice.SamplerStates[0].AddressU = TextureAddressMode.Wrap;
-                Globals.CurrentGraphicsDeviceManager.GraphicsDevice.SamplerStates[0].AddressV = TextureAddressMode.Wrap;
+                Globals.CurrentRenderOptions.iDevice.BlendState = BlendState.NonPremultiplied;
+                Globals.CurrentRenderOptions.iDevice.DepthStencilState = Data.RenderToDepthBuffer ? DepthStencilState.Default : DepthStencilState.None;
+                Globals.CurrentGraphicsDeviceManager.GraphicsDevice.SamplerStates[0] = SamplerState.LinearWrap;
 
                 if ((Globals.CurrentRenderOptions.iRenderEntityType[(int)Base_Data.Type]) && (Base_Data.Visible))
                 {
@@ -140,7 +137,7 @@ namespace TeltaNex.Entities
 
                 // Depth writes are restored after drawing so later entities are not affected by
                 // RenderToDepthBuffer.
-                Globals.CurrentRenderOptions.iDevice.RenderState.DepthBufferEnable = true;
+                Globals.CurrentRenderOptions.iDevice.DepthStencilState = DepthStencilState.Default;
             }
             base.render(ref aWorldMatrix);
         }

@@ -43,7 +43,7 @@ namespace TeltaNex.Events
         /// <summary>
         /// A delay of zero or less fires the event immediately and never queues it.
         /// </summary>
-        public void scheduleEvent(EventBase aEvent, float aDelay, bool aIgnoreGlobalSpeedMultiplier)
+        public void scheduleEvent(EventBase aEvent, float aDelay, bool aIgnoreGlobalSpeedMultiplier = false)
         {
             if (aDelay <= 0.0)
             {

@@ -94,7 +94,7 @@ namespace TeltaNex.Core.SpecialEffects
         private int iInitialPresetIdx = -1;       // initial preset for bloom settings at start of move
         private ValueModifier iMoveValueModifier;
         // method to move from one bloom settings preset to another
-        public void moveTo(int aTargetPresetIdx, float aTransitionTime, ValueModifier.InterpolationStyleType aInterpolationType, MoveToCompleteCallbackType aCallback)
+        public void moveTo(int aTargetPresetIdx, float aTransitionTime, ValueModifier.InterpolationStyleType aInterpolationType, MoveToCompleteCallbackType aCallback = null)
         {
             // While a move is running, new requests are dropped rather than queued. Call
             // cancelMove first to redirect the blend.
@@ -190,7 +190,7 @@ namespace TeltaNex.Core.SpecialEffects
             Microsoft.Xna.Framework.Graphics.SurfaceFormat format = pp.BackBufferFormat;
 
             // Create a texture for reading back the backbuffer contents.
-            resolveTarget = new Microsoft.Xna.Framework.Graphics.ResolveTexture2D(GraphicsDevice, width, height, 1, format);
+            resolveTarget = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(GraphicsDevice, width, height, false, format, pp.DepthStencilFormat);
 
             // Create two rendertargets for the bloom processing. These are half the
             // size of the backbuffer, in order to minimize fillrate costs. Reducing
@@ -200,8 +200,8 @@ namespace TeltaNex.Core.SpecialEffects
             // Integer division truncates: 1280x720 gives 640x360, and an odd 1281 gives 640.
             height /= 2;
 
-            renderTarget1 = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(GraphicsDevice, width, height, 1, format);
-            renderTarget2 = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(GraphicsDevice, width, height, 1, format);
+            renderTarget1 = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(GraphicsDevice, width, height, false, format, Microsoft.Xna.Framework.Graphics.DepthFormat.None);
+            renderTarget2 = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(GraphicsDevice, width, height, false, format, Microsoft.Xna.Framework.Graphics.DepthFormat.None);
         }
 
 
@@ -223,6 +223,18 @@ namespace TeltaNex.Core.SpecialEffects
         /// overwritten before each draw, so 100x100 is never drawn.
         /// </summary>
         Microsoft.Xna.Framework.Rectangle iDestRect = new Microsoft.Xna.Framework.Rectangle(0, 0, 100, 100);
+
+        /// <summary>
+        /// Redirects the scene that is drawn next into the render target that Draw reads.
+        /// </summary>
+        public void BeginDraw()
+        {
+            if (Enabled && Visible)
+            {
+                GraphicsDevice.SetRenderTarget(resolveTarget);
+            }
+        }
+
         public override void Draw(Microsoft.Xna.Framework.GameTime gameTime)
         {
             // When disabled, the backbuffer is left exactly as the scene drew it.
@@ -230,8 +242,6 @@ namespace TeltaNex.Core.SpecialEffects
             {
                 // Pass 1: draw the scene into rendertarget 1, using a
                 // shader that extracts only the brightest parts of the image.
-                GraphicsDevice.ResolveBackBuffer(resolveTarget);
-
                 bloomExtractEffect.Parameters["BloomThreshold"].SetValue(Settings.BloomThreshold);
 
                 DrawFullscreenQuad(resolveTarget, renderTarget1, bloomExtractEffect, IntermediateBuffer.PreBloom);
@@ -240,7 +250,7 @@ namespace TeltaNex.Core.SpecialEffects
                 // using a shader to apply a horizontal gaussian blur filter.
                 SetBlurEffectParameters(1.0f / renderTarget1.Width, 0);
 
-                DrawFullscreenQuad(renderTarget1.GetTexture(), renderTarget2, gaussianBlurEffect, IntermediateBuffer.BlurredHorizontally);
+                DrawFullscreenQuad(renderTarget1, renderTarget2, gaussianBlurEffect, IntermediateBuffer.BlurredHorizontally);
 
                 // Pass 3: draw from rendertarget 2 back into rendertarget 1,
                 // using a shader to apply a vertical gaussian blur filter.
@@ -248,12 +258,12 @@ namespace TeltaNex.Core.SpecialEffects
 
                 // This pass overwrites the bright-extract result in renderTarget1. Pass 4 reads
                 // the fully blurred image from there.
-                DrawFullscreenQuad(renderTarget2.GetTexture(), renderTarget1, gaussianBlurEffect, IntermediateBuffer.BlurredBothWays);
+                DrawFullscreenQuad(renderTarget2, renderTarget1, gaussianBlurEffect, IntermediateBuffer.BlurredBothWays);
 
                 // Pass 4: draw both rendertarget 1 and the original scene
                 // image back into the main backbuffer, using a shader that
                 // combines them to produce the final bloomed result.
-                GraphicsDevice.SetRenderTarget(0, null);
+                GraphicsDevice.SetRenderTarget(null);
 
                 Microsoft.Xna.Framework.Graphics.EffectParameterCollection parameters = bloomCombineEffect.Parameters;
 
@@ -269,7 +279,7 @@ namespace TeltaNex.Core.SpecialEffects
                 // The final quad is sized to the viewport, not to the backbuffer.
                 Microsoft.Xna.Framework.Graphics.Viewport viewport = GraphicsDevice.Viewport;
 
-                DrawFullscreenQuad(renderTarget1.GetTexture(),
+                DrawFullscreenQuad(renderTarget1,
                                    viewport.Width, viewport.Height,
                                    bloomCombineEffect,
                                    IntermediateBuffer.FinalResult);
@@ -285,44 +295,33 @@ namespace TeltaNex.Core.SpecialEffects
         {
             // The target is reset to null after drawing, because GetTexture on the next pass needs
             // it unbound.
-            GraphicsDevice.SetRenderTarget(0, renderTarget);
+            GraphicsDevice.SetRenderTarget(renderTarget);
 
             DrawFullscreenQuad(texture, renderTarget.Width, renderTarget.Height, effect, currentBuffer);
 
-            GraphicsDevice.SetRenderTarget(0, null);
+            GraphicsDevice.SetRenderTarget(null);
         }
 
         void DrawFullscreenQuad(Microsoft.Xna.Framework.Graphics.Texture2D texture, int width, int height, Microsoft.Xna.Framework.Graphics.Effect effect,
             IntermediateBuffer currentBuffer)
         {
             // Begin effect if it is to be used
-            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteBlendMode.None, Microsoft.Xna.Framework.Graphics.SpriteSortMode.Deferred,
-                Microsoft.Xna.Framework.Graphics.SaveStateMode.None);
+            spriteBatch.Begin(Microsoft.Xna.Framework.Graphics.SpriteSortMode.Deferred, Microsoft.Xna.Framework.Graphics.BlendState.Opaque, null, null, null, showBuffer >= currentBuffer ? effect : null);
 
             // This relies on IntermediateBuffer order matching the pass order. Passes after
             // ShowBuffer draw without their shader and just copy. For example, PreBloom shows the
             // raw bright-extract on screen.
-            if (showBuffer >= currentBuffer)
-            {
-                effect.Begin();
-                effect.CurrentTechnique.Passes[0].Begin();
-            }
 
             // Draw the quad.
             iDestRect.Width = width;
             iDestRect.Height = height;
             // White tint leaves the texels unchanged.
-            spriteBatch.Draw(texture, iDestRect, Microsoft.Xna.Framework.Graphics.Color.White);
+            spriteBatch.Draw(texture, iDestRect, Microsoft.Xna.Framework.Color.White);
             
             // End the custom effect.
             spriteBatch.End();
             // In Deferred mode the quad is only submitted at spriteBatch.End, so the effect must
             // stay active until after End.
-            if (showBuffer >= currentBuffer)
-            {
-                effect.CurrentTechnique.Passes[0].End();
-                effect.End();
-            }
         }
 
         /// <summary>
@@ -423,7 +422,7 @@ namespace TeltaNex.Core.SpecialEffects
         Microsoft.Xna.Framework.Graphics.Effect bloomCombineEffect;
         Microsoft.Xna.Framework.Graphics.Effect gaussianBlurEffect;
 
-        Microsoft.Xna.Framework.Graphics.ResolveTexture2D resolveTarget;
+        Microsoft.Xna.Framework.Graphics.RenderTarget2D resolveTarget;
         Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget1;
         Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget2;
         

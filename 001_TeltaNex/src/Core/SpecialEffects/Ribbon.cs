@@ -276,26 +276,22 @@ namespace TeltaNex.Core.SpecialEffects
 		    Shaders.BasicEffect.Parameters["xWorld"].SetValue(Matrix.Identity);
             Shaders.BasicEffect.Parameters["xTexture"].SetValue(iTexture);
 
-            Shaders.BasicEffect.Begin();
   
             // Created lazily because the device is only needed at draw time.
             if (iVertexDeclaration == null)
             {
-                iVertexDeclaration = new VertexDeclaration(Globals.CurrentRenderOptions.iDevice, VertexPositionColorTexture.VertexElements);
+                iVertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
         	}
 
-            Globals.CurrentRenderOptions.iDevice.VertexDeclaration = iVertexDeclaration;
-            Globals.CurrentRenderOptions.iDevice.RenderState.AlphaBlendEnable = true;
+            Globals.CurrentRenderOptions.iDevice.BlendState = BlendState.NonPremultiplied;
             // Depth testing is turned off for the trail, so it draws over the scene. Both states
             // are restored after the passes.
-            Globals.CurrentRenderOptions.iDevice.RenderState.DepthBufferEnable = false;
+            Globals.CurrentRenderOptions.iDevice.DepthStencilState = DepthStencilState.None;
 
-            Globals.CurrentRenderOptions.iDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            Globals.CurrentRenderOptions.iDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
 
             for (int i = 0; i < Shaders.BasicEffect.CurrentTechnique.Passes.Count; ++i)
             {
-                Shaders.BasicEffect.CurrentTechnique.Passes[i].Begin();
+                Shaders.BasicEffect.CurrentTechnique.Passes[i].Apply();
 
                 try
                 {
@@ -308,13 +304,11 @@ namespace TeltaNex.Core.SpecialEffects
                     string dummy = e.Message;
                 }
  
-                Shaders.BasicEffect.CurrentTechnique.Passes[i].End();
             }
 
 
-            Globals.CurrentRenderOptions.iDevice.RenderState.AlphaBlendEnable = false;
-            Globals.CurrentRenderOptions.iDevice.RenderState.DepthBufferEnable = true;
-            Shaders.BasicEffect.End();
+            Globals.CurrentRenderOptions.iDevice.BlendState = BlendState.Opaque;
+            Globals.CurrentRenderOptions.iDevice.DepthStencilState = DepthStencilState.Default;
         }
 
         #endregion
