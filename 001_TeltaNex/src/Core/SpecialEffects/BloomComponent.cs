@@ -272,9 +272,9 @@ namespace TeltaNex.Core.SpecialEffects
                 parameters["BloomSaturation"].SetValue(Settings.BloomSaturation);
                 parameters["BaseSaturation"].SetValue(Settings.BaseSaturation);
 
-                // SpriteBatch binds the blurred image to texture slot 0; the original scene goes
-                // in slot 1 for the combine shader.
-                GraphicsDevice.Textures[1] = resolveTarget;
+                // SpriteBatch binds the blurred image to texture slot 0; the original scene is the
+                // BaseTexture for the combine shader.
+                parameters["BaseTexture"].SetValue(resolveTarget);
 
                 // The final quad is sized to the viewport, not to the backbuffer.
                 Microsoft.Xna.Framework.Graphics.Viewport viewport = GraphicsDevice.Viewport;
