@@ -193,7 +193,7 @@ namespace ContentBuilder
                     return lColours[i];
                 }
             }
-            return new float[] { 0.75f, 0.75f, 0.75f };
+            return new float[] { 0.35f, 0.35f, 0.35f };
         }
     }
 }

@@ -47,7 +47,7 @@ namespace ContentBuilder
                     {
                         case "texture":
                             TextureWriter.write(outPath(lOutputDir, lFields[0]), number(lFields, 1, 64), number(lFields, 2, 64),
-                                                lFields.Length > 3 ? lFields[3] : "C0C0C0");
+                                                lFields.Length > 3 ? lFields[3] : "707070");
                             break;
                         case "model":
                             ModelWriter.write(outPath(lOutputDir, lFields[0]), lFields[0],

@@ -92,8 +92,9 @@ namespace TeltaNex.Core
         }
 
         /// <summary>
-        /// Widescreen scales about the layout centre (400,300); otherwise it scales about the
-        /// viewport centre. Example: 1280x720, design (500,300) maps to 640 + 100*1.2 = 760.
+        /// Both modes put the layout centre (400,300) at the viewport centre; widescreen scales by
+        /// GameWindowScaleFactor, otherwise by sScaleFactor. Example: 1280x720 standard, design
+        /// (500,300) maps to 640 + 100*1.2 = 760.
         /// </summary>
         public void toViewportPosition(ref Vector2 aOut)
         {
@@ -101,8 +102,8 @@ namespace TeltaNex.Core
                 (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeWidescreen)
                )
             {
-                aOut.X = (((float)iPos.X - 400.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + 400.0f;
-                aOut.Y = (((float)iPos.Y - 300.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + 300.0f;
+                aOut.X = (((float)iPos.X - 400.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + sHalfWidth;
+                aOut.Y = (((float)iPos.Y - 300.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + sHalfHeight;
             }
             else
             {
@@ -131,8 +132,8 @@ namespace TeltaNex.Core
                 (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeWidescreen)
                )
             {
-                iPos.X = (((float)aVPPos.X - 400.0f) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 400.0f;
-                iPos.Y = (((float)aVPPos.Y - 300.0f) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 300.0f;
+                iPos.X = (((float)aVPPos.X - sHalfWidth) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 400.0f;
+                iPos.Y = (((float)aVPPos.Y - sHalfHeight) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 300.0f;
             }
             else
             {
