@@ -167,7 +167,8 @@ namespace FarseerGames.FarseerPhysics
             if (aA.Body == aB.Body) return false;
             if (aA.Body.IsStatic && aB.Body.IsStatic) return false;
             if (aA.CollisionGroup != 0 && aA.CollisionGroup == aB.CollisionGroup) return false;
-            return (aA.CollisionCategories & aB.CollidesWith) != 0 && (aB.CollisionCategories & aA.CollidesWith) != 0;
+            // A pair is tested when either geom accepts the other's category.
+            return (aA.CollisionCategories & aB.CollidesWith) != 0 || (aB.CollisionCategories & aA.CollidesWith) != 0;
         }
 
         /// <summary>Calls both handlers, each with the normal pointing away from its own geom.</summary>
