@@ -59,6 +59,7 @@ namespace Game_01
             int realm = ((iLevelNumber - 1) / 8) + 1;
             int level = ((iLevelNumber - 1) % 8) + 1;
             iLevelName.Data.Text = "Level " + realm + "-" + level + " - " + MasterGameController.LevelNames[iLevelNumber - 1];
+            iLevelNameShadow.Data.Text = iLevelName.Data.Text;
             // One banner per realm, so only level numbers 1 to 32 have a texture here.
             string[] realmNames = { "Textures/levelname_01_medium", "Textures/levelname_03_medium", "Textures/levelname_04_medium", "Textures/levelname_05_medium" };
             iRealmName.Data.ScreenQuad.setTexture(realmNames[realm - 1], true);

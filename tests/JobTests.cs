@@ -1,0 +1,367 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using TeltaNex;
+using TeltaNex.Core;
+using TeltaNex.Entities;
+using Xunit;
+using static Game_01.Tests.GameHarness;
+
+namespace Game_01.Tests
+{
+    /// <summary>
+    /// The jobs of JOBS.md through the running program, one test per job, in the game's own flow
+    /// (the tests run in name order on one shared Game1).
+    /// </summary>
+    [Collection("Game")]
+    [TestCaseOrderer("Game_01.Tests.ByNameOrderer", "Tests")]
+    public class JobTests
+    {
+        const int YELLOW_PEG = 1002;
+        GameHarness H;
+
+        public JobTests(GameHarness aHarness)
+        {
+            H = aHarness;
+        }
+
+        object loader()
+        {
+            return field(H.iGame, "iContentLoader");
+        }
+
+        object stage()
+        {
+            return field(field(H.iGame, "iMGC"), "iStageGameplay");
+        }
+
+        T stageField<T>(string aName)
+        {
+            return (T)field(stage(), aName);
+        }
+
+        /// <summary>Pushes the D-pad down until the button tagged aTag has the focus, then presses A.</summary>
+        void choose(int aTag)
+        {
+            H.until(() => focused() != 0, 300, "a focus ring");
+            for (int i = 0; i < 8 && focused() != aTag; i++)
+            {
+                H.press(DOWN);
+            }
+            Assert.Equal(aTag, focused());
+            H.press(A);
+        }
+
+        List<EntityBase> livePegs(int aTag)
+        {
+            List<EntityBase> lPegs = new List<EntityBase>();
+            Globals.CurrentSceneGraph.findDescendantsByUserTag(aTag, ref lPegs);
+            return lPegs.Where(p => !((UserData_Peg)p.UserData).IsDead).ToList();
+        }
+
+        static float stickFor(float aError)
+        {
+            // Cursor speed is 10 px per update at full tilt (about 1.5 world units); MonoGame
+            // rescales the stick past its 0.24 dead zone, so the wanted output is mapped back.
+            float lOut = Math.Clamp(aError * 0.07f, -1f, 1f);
+            return lOut == 0 ? 0 : Math.Sign(lOut) * (0.24f + Math.Abs(lOut) * 0.76f);
+        }
+
+        /// <summary>Steers the cursor with the stick until the click-zone point is on aTarget, then fires with A.</summary>
+        void shootAt(Vector3 aTarget)
+        {
+            H.iQuiet = true;
+            H.until(() =>
+            {
+                Vector3 lAt = stageField<Vector3>("iLatestClickZoneIntersectionPosition");
+                Vector2 lError = new Vector2(aTarget.X - lAt.X, aTarget.Y - lAt.Y);
+                bool lOnTarget = lError.Length() < 0.3f;
+                H.stick(lOnTarget ? 0 : stickFor(lError.X), lOnTarget ? 0 : stickFor(lError.Y));
+                return lOnTarget;
+            }, 400, "the cursor on " + aTarget);
+            H.iQuiet = false;
+            H.press(A);
+        }
+
+        static Vector3 position(EntityBase aPeg)
+        {
+            return ((Entity3DTransform)aPeg.Children[0]).WorldPosition;
+        }
+
+        [Fact]
+        public void S01_J01_StartUpOpensA1280x720WindowWithPhysicsAndSceneGraph()
+        {
+            H.frames(1);
+            Assert.Equal(1280, H.iGame.GraphicsDevice.PresentationParameters.BackBufferWidth);
+            Assert.Equal(720, H.iGame.GraphicsDevice.PresentationParameters.BackBufferHeight);
+            Assert.Equal(Color.Black, Globals.CurrentViewportSettings.BackColour);
+            Assert.Equal(new Vector2(0, -110), Globals.PhysicsSimulator.Gravity);
+            Assert.NotNull(Globals.SoundBank);
+            Assert.True(H.iGame.IsActive);
+        }
+
+        [Fact]
+        public void S02_J02_LoadingBarFillsThenFadesOut()
+        {
+            H.frames(60);
+            int lTotal = (int)field(loader(), "iTotalItemCount");
+            int lLoaded = (int)field(loader(), "iLoadedItemCount");
+            EntityScreenQuad lBar = (EntityScreenQuad)field(loader(), "iProgressBar");
+            Assert.Equal(277, lTotal);
+            Assert.InRange(lLoaded, 1, lTotal - 1);
+            Assert.Equal((int)(250f * lLoaded / lTotal), (int)lBar.Data.ScreenQuad.Width);
+            H.until(() => (bool)field(loader(), "iFadingScreenOut"), 900, "all items loaded");
+            Assert.Equal(lTotal, (int)field(loader(), "iLoadedItemCount"));
+            Assert.True(((EntityScreenQuad)field(loader(), "iProgressBar2")).Base_Data.Visible);
+            H.until(() => textItem(t => t == "SELECT SCREEN SIZE") != null, 300, "the screen-size panel after the fade");
+            Assert.DoesNotContain(lBar.Parent, Globals.CurrentSceneGraph.Children);
+        }
+
+        [Fact]
+        public void S03_J03_ScreenSizeArrowMovesAndStartConfirms()
+        {
+            EntityScreenQuad lArrow = (EntityScreenQuad)field(loader(), "iScreenTypeArrow");
+            Assert.NotNull(textItem(t => t == "Press START to continue..."));
+            H.press(RIGHT);
+            Assert.Equal(510f, lArrow.Data.ScreenQuad.Position.X);
+            H.press(LEFT);
+            Assert.Equal(260f, lArrow.Data.ScreenQuad.Position.X);
+            H.press(START);
+            Assert.True((bool)field(loader(), "iLoadComplete"));
+            Assert.Equal(PlayerIndex.One, CoreController.CurrentPlayerIndex);
+            Assert.Equal(ViewportSettings.TelevisionType.TelevisionTypeWidescreen, Globals.CurrentViewportSettings.CurrentTelevisionType);
+            Assert.Null(textItem(t => t == "SELECT SCREEN SIZE"));
+        }
+
+        [Fact]
+        public void S04_J04_CompanyLogosThenMainMenu()
+        {
+            H.until(() => label("Company Logos") != null, 120, "the company logos");
+            H.frames(60);
+            Assert.Null(label("Main Menu Objects"));
+            H.until(() => label("Main Menu Objects") != null, 600, "the main menu after about 5 s");
+            Assert.Null(label("Company Logos"));
+        }
+
+        [Fact]
+        public void S05_J05_MainMenuGreetsAndRingsFocusOverFiveTrialButtons()
+        {
+            H.until(() => !string.IsNullOrEmpty(text(460)), 300, "the greeting");
+            Assert.Equal("Loaded profile: Unknown Player", text(460));
+            Assert.True(Guide.IsTrialMode);
+            Assert.NotNull(tag(405));
+            Assert.Equal(401, focused());
+            H.press(DOWN);
+            Assert.Equal(402, focused());
+            H.press(UP);
+            H.press(UP);
+            Assert.Equal(405, focused());
+            H.press(DOWN);
+            Assert.Equal(401, focused());
+        }
+
+        [Fact]
+        public void S06_J10_CreditsOpenAndBButtonGoesBack()
+        {
+            choose(403);
+            H.until(() => label("Credits Menu Objects") != null, 300, "the credits");
+            Assert.NotNull(textItem(t => t == "Thanks for playing"));
+            Assert.Null(label("Main Menu Objects"));
+            H.press(B);
+            H.until(() => label("Main Menu Objects") != null, 300, "the main menu again");
+            Assert.Null(label("Credits Menu Objects"));
+        }
+
+        [Fact]
+        public void S07_J07_QuickPlayShowsRealmsWithLocks()
+        {
+            choose(402);
+            H.until(() => label("Realms Menu Objects") != null, 300, "the realms menu");
+            H.frames(10);
+            Assert.Equal("Realm levels unlocked : 1 of 8", text(561));
+            Assert.Equal("AMBERWOOD FOREST IS A MAGICAL YET HAZARDOUS DOMAIN.", text(563));
+            Assert.True(tag(33437).Base_Data.Visible && tag(33438).Base_Data.Visible && tag(33439).Base_Data.Visible);
+            H.press(RIGHT);
+            Assert.Equal(502, focused());
+            Assert.StartsWith("LOCKED : You must complete", text(561));
+            H.press(LEFT);
+            Assert.Equal(501, focused());
+            H.press(A);
+            H.until(() => label("Levels Menu Objects") != null, 300, "the levels menu");
+        }
+
+        [Fact]
+        public void S08_J08_LevelsMenuNamesLevelsAndStartsLevelOne()
+        {
+            H.frames(10);
+            Assert.Equal("Level 1-1 - Basic Training", text(2790));
+            Assert.False(tag(2792).Base_Data.Visible);
+            H.press(RIGHT);
+            Assert.StartsWith("Level 1-2 - ", text(2790));
+            Assert.True(tag(2792).Base_Data.Visible);
+            H.press(LEFT);
+            H.press(A);
+            H.until(() => label("Window - Character Select") != null, 600, "character select");
+            Assert.True(MasterGameController.QuickPlayMode);
+            Assert.NotNull(label("Level 008"));
+        }
+
+        [Fact]
+        public void S09_J11_CharacterSelectShowsSpellsAndRefusesLockedOnes()
+        {
+            Assert.Equal("Emerald", text(7401));
+            Assert.Equal("MULTI-BALL", text(7403));
+            H.press(RIGHT);
+            H.press(A);
+            Assert.Equal("Ruby", text(7401));
+            Assert.Equal("?", text(7403));
+            Assert.True(tag(7480).Base_Data.Visible);
+            Assert.NotNull(label("Window - Character Select"));
+            H.press(LEFT);
+            H.press(A);
+            H.until(() => label("Window - Level Start") != null, 300, "the level start window");
+            Assert.Null(label("Window - Character Select"));
+        }
+
+        [Fact]
+        public void S10_J12_LevelStartShowsTitleAndDefaultTopFive()
+        {
+            H.until(() => text(96551) == "The Apprentice", 120, "the score table");
+            Assert.Equal("Level 1-1 - Basic Training", text(96400));
+            Assert.Equal(new[] { "The Sorceror", "The Conjurer", "The Warlock", "The Mage", "The Apprentice" }, new[] { 96511, 96521, 96531, 96541, 96551 }.Select(text));
+            Assert.Equal("1,000,000", text(96512));
+            Assert.Equal("1 March 2009", text(96513));
+            H.press(A);
+            Assert.Null(label("Window - Level Start"));
+        }
+
+        [Fact]
+        public void S11_J13_IntroEndsWithCannonReadyAndFirstPlayCard()
+        {
+            Assert.Equal("10", text(4011));
+            Assert.Equal(3, livePegs(YELLOW_PEG).Count);
+            H.until(() => label("Window - Level Paused") != null, 600, "the first-play pause card after the intro");
+            Assert.True(stageField<bool>("CannonReadyForLaunch"));
+            Assert.False(tag(77778).Base_Data.Visible);
+            H.press(A);
+            Assert.Null(label("Window - Level Paused"));
+            Assert.False(stageField<bool>("iGameplayPaused"));
+        }
+
+        [Fact]
+        public void S12_J27_StartPausesWithRestartAndAResumes()
+        {
+            H.press(START);
+            Assert.NotNull(label("Window - Level Paused"));
+            Assert.True(stageField<bool>("iGameplayPaused"));
+            Assert.True(tag(77778).Base_Data.Visible);
+            H.press(A);
+            Assert.Null(label("Window - Level Paused"));
+            Assert.False(stageField<bool>("iGameplayPaused"));
+        }
+
+        [Fact]
+        public void S13_J14_AimAndLaunchUsesABall()
+        {
+            // The orb under the cannon, a little off centre so the ball glances off instead of
+            // coming to rest on top of it.
+            EntityBase lPeg = livePegs(YELLOW_PEG).OrderBy(p => Math.Abs(position(p).X)).First();
+            shootAt(position(lPeg) + new Vector3(0.5f, 0, 0));
+            Assert.Equal("9", text(4011));
+            Assert.False(stageField<bool>("CannonReadyForLaunch"));
+            Assert.True(stageField<bool>("iCannonballIsAlive"));
+        }
+
+        [Fact]
+        public void S14_J17_HittingAYellowOrbScoresPendingPoints()
+        {
+            H.until(() => livePegs(YELLOW_PEG).Count < 3, 300, "a yellow orb hit");
+            Assert.Equal(livePegs(YELLOW_PEG).Count, stageField<int>("iYellowPegsRemaining"));
+            Assert.True(int.Parse(text(4014), System.Globalization.NumberStyles.AllowThousands) >= 1000);
+            Assert.Equal("0", text(4013));
+        }
+
+        [Fact]
+        public void S15_J25_ShotTallyBanksPointsAndClearsHitPegs()
+        {
+            H.until(() => stageField<bool>("CannonReadyForLaunch"), 900, "the cannon re-armed after the tally");
+            Assert.Equal("0", text(4014));
+            Assert.True(int.Parse(text(4013), System.Globalization.NumberStyles.AllowThousands) >= 1000);
+            List<EntityBase> lPegs = new List<EntityBase>();
+            foreach (int lTag in new[] { 1001, YELLOW_PEG, 1004 })
+            {
+                Globals.CurrentSceneGraph.findDescendantsByUserTag(lTag, ref lPegs);
+            }
+            Assert.DoesNotContain(lPegs, p => ((UserData_Peg)p.UserData).IsDead);
+            Assert.InRange(stageField<int>("iYellowPegsRemaining"), 1, 2);
+        }
+
+        [Fact]
+        public void S16_J26_ClearingEveryYellowOrbEndsTheLevel()
+        {
+            // A low table for level 1, so this run's score ranks and J30 sees the file rewritten.
+            string lFolder = Path.Combine(H.iSaveRoot, "Orbyx_ MOOC");
+            Directory.CreateDirectory(lFolder);
+            File.WriteAllText(Path.Combine(lFolder, "ScoreTable_001.dat"), string.Concat(Enumerable.Repeat("Nobody\n1\n0\n1\n3\n2009\n", 5)));
+            for (int i = 0; i < 9 && livePegs(YELLOW_PEG).Count > 0; i++)
+            {
+                H.until(() => stageField<bool>("CannonReadyForLaunch") || livePegs(YELLOW_PEG).Count == 0, 900, "the cannon");
+                if (livePegs(YELLOW_PEG).Count > 0)
+                {
+                    shootAt(position(livePegs(YELLOW_PEG)[0]) + new Vector3(0.5f, 0, 0));
+                }
+            }
+            Assert.Equal(0, stageField<int>("iYellowPegsRemaining"));
+            Assert.True(tag(1007).Base_Data.Visible);
+            H.until(() => label("Window - Level End") != null, 1800, "the level end window");
+            Assert.NotEqual("0", text(4011));
+        }
+
+        [Fact]
+        public void S17_J29_LevelEndWindowReportsTheScore()
+        {
+            H.frames(10);
+            Assert.Equal("Level 1-1 - Basic Training", text(2128));
+            Assert.Equal("You Scored", text(2125));
+            Assert.Equal(text(4013), text(2110));
+            Assert.Equal("Congratulations, you made it onto the high score table!", text(2120));
+            Assert.False(tag(2104).Base_Data.Visible);
+        }
+
+        [Fact]
+        public void S18_J30_NewHighScoreIsSavedToTheScoreTable()
+        {
+            string[] lLines = File.ReadAllLines(Path.Combine(H.iSaveRoot, "Orbyx_ MOOC", "ScoreTable_001.dat"));
+            Assert.Equal(30, lLines.Length);
+            Assert.Equal("Unknown Player", lLines[0]);
+            Assert.Equal(text(2110).Replace(",", ""), lLines[1]);
+            Assert.Equal("Nobody", lLines[6]);
+        }
+
+        [Fact]
+        public void S19_J09_TrialQuickPlayMainMenuOpensTheAdvert()
+        {
+            H.press(Y);
+            H.until(() => label("Advert Menu Objects") != null, 600, "the advert");
+            H.frames(5);
+            Assert.Equal("UNLOCKING THE FULL GAME WILL REMOVE ALL DEMO RESTRICTIONS", text(63971));
+            Assert.True(Guide.IsTrialMode);
+            Assert.Null(label("Main Menu Objects"));
+            H.press(B);
+            H.until(() => label("Main Menu Objects") != null, 600, "the main menu after the advert");
+        }
+
+        [Fact]
+        public void S20_J33_QuitShowsTheAdvertThenExits()
+        {
+            choose(404);
+            H.until(() => label("Advert Menu Objects") != null, 300, "the advert before quitting");
+            Assert.False(H.iExiting);
+            H.press(B);
+            H.until(() => H.iExiting, 300, "Game.Exit");
+        }
+    }
+}
