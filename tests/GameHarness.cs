@@ -229,7 +229,13 @@ namespace Game_01.Tests
 
         public void Dispose()
         {
-            onGame(() => iGame.Dispose());
+            onGame(() =>
+            {
+                // The game's screen quads stay registered with ScreenQuadManager until their entities go.
+                Globals.CurrentSceneGraph.flagForDelete();
+                Globals.CurrentSceneGraph.deleteFlaggedChildren();
+                iGame.Dispose();
+            });
             iWork.CompleteAdding();
             iThread.Join();
             if (Directory.Exists(iSaveRoot))

@@ -121,6 +121,34 @@ namespace Game_01.Tests
         }
 
         [Fact]
+        public void S02b_EveryShippedSceneFileLoadsThroughTheEngine()
+        {
+            string[] lFiles = Directory.GetFiles(Globals.SceneGraphPath, "*.xml");
+            Assert.Equal(32, lFiles.Length);
+            H.onGame(() =>
+            {
+                foreach (string lFile in lFiles)
+                {
+                    EntityGroup lRoot = new EntityGroup();
+                    EntityBase lFirst = EntityBase.loadHierarchyFromFile(lRoot, lFile);
+                    Assert.True(lFirst != null, lFile);
+                    List<EntityBase> lFound = new List<EntityBase>();
+                    lRoot.findDescendantsByType(EntityBase.EntityTypeEnum.FarseerGeometry, ref lFound);
+                    Assert.All(lFound, g => Assert.NotNull(((EntityFarseerGeometry)g).Geometry));
+                    if (Path.GetFileName(lFile).StartsWith("Level - "))
+                    {
+                        Assert.NotNull(lRoot.findDescendant("Deadzone Geom"));
+                        lFound.Clear();
+                        lRoot.findDescendantsByUserTag(YELLOW_PEG, ref lFound);
+                        Assert.NotEmpty(lFound);
+                    }
+                    lRoot.flagForDelete();
+                    lRoot.deleteFlaggedChildren();
+                }
+            });
+        }
+
+        [Fact]
         public void S03_J03_ScreenSizeArrowMovesAndStartConfirms()
         {
             EntityScreenQuad lArrow = (EntityScreenQuad)field(loader(), "iScreenTypeArrow");
