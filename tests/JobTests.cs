@@ -91,6 +91,106 @@ namespace Game_01.Tests
             return ((Entity3DTransform)aPeg.Children[0]).WorldPosition;
         }
 
+        static Vector2 at(EntityBase aGeom)
+        {
+            return ((EntityFarseerBody)aGeom.Parent).Data.Body.Position;
+        }
+
+        static List<EntityFarseerBody> balls(UserDataBase.UserDataType aType)
+        {
+            List<EntityBase> lGeoms = new List<EntityBase>();
+            Globals.CurrentSceneGraph.findDescendantsByType(EntityBase.EntityTypeEnum.FarseerGeometry, ref lGeoms);
+            return lGeoms.Where(g => g.UserData is UserDataBase u && u.Type == aType && !g.Parent.FlaggedForDelete).Select(g => (EntityFarseerBody)g.Parent).ToList();
+        }
+
+        static EntityFarseerBody ball()
+        {
+            return balls(UserDataBase.UserDataType.CannonballUserDataType).FirstOrDefault();
+        }
+
+        static List<EntityBase> tagged(int aTag)
+        {
+            List<EntityBase> lFound = new List<EntityBase>();
+            Globals.CurrentSceneGraph.findDescendantsByUserTag(aTag, ref lFound);
+            return lFound;
+        }
+
+        /// <summary>Fires at wherever the cursor is, as soon as the cannon is ready.</summary>
+        void launch()
+        {
+            H.until(() => stageField<bool>("CannonReadyForLaunch"), 900, "the cannon");
+            H.iQuiet = true;
+            H.frames(1);
+            H.button(A, true);
+            H.frames(1);
+            H.button(A, false);
+            H.until(() => ball() != null, 5, "a cannonball");
+            H.iQuiet = false;
+        }
+
+        /// <summary>
+        /// Moves the live cannonball to rest at aOffset from the piece aPiece and lets it fall, as
+        /// the game's own bounce and teleport code moves bodies; physics and handlers do the rest.
+        /// </summary>
+        void dropBall(EntityBase aPiece, float aDx, float aDy)
+        {
+            H.onGame(() =>
+            {
+                EntityFarseerBody lBall = ball();
+                lBall.Data.Body.ResetDynamics();
+                lBall.Data.Body.Position = at(aPiece) + new Vector2(aDx, aDy);
+                lBall.Data.Body.IgnoreGravity = false;
+            });
+        }
+
+        void drain()
+        {
+            dropBall(label("Deadzone Geom"), 0, 4);
+        }
+
+        /// <summary>Hits every golden orb with one ball, drains it, and waits for the level end window.</summary>
+        void clearLevel()
+        {
+            launch();
+            foreach (EntityBase lOrb in livePegs(YELLOW_PEG))
+            {
+                dropBall(lOrb, 0.5f, 3.5f);
+                H.until(() => ((UserData_Peg)lOrb.UserData).IsDead, 600, "the orb hit");
+            }
+            drain();
+            H.until(() => label("Window - Level End") != null, 1800, "the level end window");
+            H.frames(10);
+        }
+
+        /// <summary>Adventure: clears the level, takes Next Level and the trial advert, and starts the next level.</summary>
+        void clearAndPlayNext()
+        {
+            clearLevel();
+            H.press(A);
+            H.until(() => label("Advert Menu Objects") != null, 600, "the trial advert");
+            H.frames(5);
+            H.press(B);
+            startLevel(false);
+        }
+
+        /// <summary>Character select (Emerald), the level start window, then the intro up to the cannon.</summary>
+        string startLevel(bool aFirstPlayCard)
+        {
+            H.until(() => label("Window - Character Select") != null, 600, "character select");
+            Assert.Equal("Emerald", text(7401));
+            H.press(A);
+            H.until(() => label("Window - Level Start") != null, 300, "the level start window");
+            string lTitle = text(96400);
+            H.press(A);
+            if (aFirstPlayCard)
+            {
+                H.until(() => label("Window - Level Paused") != null, 600, "the first-play card");
+                H.press(A);
+            }
+            H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the cannon after the intro");
+            return lTitle;
+        }
+
         [Fact]
         public void S01_J01_StartUpOpensA1280x720WindowWithPhysicsAndSceneGraph()
         {
@@ -328,6 +428,69 @@ namespace Game_01.Tests
         }
 
         [Fact]
+        public void S15a_J15_HoldingAStartsTheGhostBallBeforeTheReleaseLaunches()
+        {
+            H.until(() => stageField<bool>("CannonReadyForLaunch"), 900, "the cannon");
+            EntityFarseerBody lGhost = stageField<EntityFarseerBody>("iGhostBall");
+            H.iQuiet = true;
+            H.frames(1);
+            H.button(A, true);
+            H.frames(3);
+            Assert.True(lGhost.Base_Data.Enabled);
+            Assert.True(lGhost.Data.Body.LinearVelocity.Length() > 10);
+            Assert.True(lGhost.Data.Body.Position.Y < 100);
+            Assert.True(stageField<bool>("CannonReadyForLaunch"));
+            Assert.Null(ball());
+            H.button(A, false);
+            H.until(() => ball() != null, 5, "the launch on release");
+            H.iQuiet = false;
+            Assert.Equal("8", text(4011));
+            Assert.False(lGhost.Base_Data.Enabled);
+        }
+
+        [Fact]
+        public void S15b_J18_BlackOrbRevivesTheShotsHitPegs()
+        {
+            EntityBase lPeg = livePegs(1001).First();
+            dropBall(lPeg, 0.5f, 3.5f);
+            H.until(() => ((UserData_Peg)lPeg.UserData).IsDead, 120, "a green peg hit");
+            Assert.Equal("100", text(4014));
+            EntityBase lBlack = tag(1004);
+            dropBall(lBlack, 0.5f, 3.5f);
+            H.until(() => tag(1004) == null, 120, "the black orb deleted");
+            Assert.NotNull(textItem(t => t == "100 Points Lost"));
+            Assert.NotNull(textItem(t => t == "Hitting a black orb reverts all red orbs to their original color!"));
+            Assert.True(((UserData_Peg)lPeg.UserData).IsDead);
+            H.until(() => !((UserData_Peg)lPeg.UserData).IsDead, 300, "the peg revived");
+            Assert.Equal("0", text(4014));
+            H.until(() => !Globals.PhysicsSimulatorPaused, 120, "motion resumed");
+            drain();
+        }
+
+        [Fact]
+        public void S15c_J21_MagicLettersLightTheHudAndCastMultiBall()
+        {
+            launch();
+            // Earlier shots may have taken a letter or two on their way down.
+            int[] lLeft = Enumerable.Range(8890, 5).Where(t => tag(t) != null).ToArray();
+            Assert.NotEmpty(lLeft);
+            Assert.Equal(5 - lLeft.Length, stageField<int>("iMagicLetterHitCount"));
+            foreach (int lTag in lLeft)
+            {
+                EntityBase lLetter = tag(lTag);
+                Assert.False(tag(lTag - 10).Base_Data.Visible);
+                dropBall(lLetter, 0, 0);
+                H.until(() => tag(lTag) == null, 60, "letter " + lTag);
+                Assert.True(tag(lTag - 10).Base_Data.Visible);
+            }
+            Assert.True(Globals.PhysicsSimulatorPaused);
+            H.until(() => balls(UserDataBase.UserDataType.MultiballUserDataType).Count > 0, 600, "an extra ball");
+            H.until(() => stageField<int>("iMultiballsLaunched") == 5, 120, "five extra balls");
+            Assert.False(tag(8880).Base_Data.Visible);
+            Assert.Equal("7", text(4011));
+        }
+
+        [Fact]
         public void S16_J26_ClearingEveryYellowOrbEndsTheLevel()
         {
             // A low table for level 1, so this run's score ranks and J30 sees the file rewritten.
@@ -383,7 +546,185 @@ namespace Game_01.Tests
         }
 
         [Fact]
-        public void S20_J33_QuitShowsTheAdvertThenExits()
+        public void S21_J06_AdventureGreetsThenStartsLevelOneInAdventureMode()
+        {
+            choose(401);
+            H.until(() => label("Adventure Menu Objects") != null, 300, "the adventure menu");
+            Assert.Equal("Greetings Unknown Player.", text(22260));
+            H.press(A);
+            H.until(() => label("Window - Character Select") != null, 600, "character select");
+            Assert.False(MasterGameController.QuickPlayMode);
+            Assert.NotNull(label("Level 008"));
+            startLevel(true);
+            Assert.Equal("10", text(4011));
+        }
+
+        [Fact]
+        public void S22_J23_TheFinalOrbsSensorZoomsInSlowMotion()
+        {
+            launch();
+            List<EntityBase> lOrbs = livePegs(YELLOW_PEG);
+            for (int i = 0; i < 2; i++)
+            {
+                Assert.Null(stageField<EntityFarseerGeometry>("iFinalYellowPegSensor"));
+                dropBall(lOrbs[i], 0.5f, 3.5f);
+                H.until(() => ((UserData_Peg)lOrbs[i].UserData).IsDead, 120, "orb " + i);
+            }
+            EntityFarseerGeometry lSensor = stageField<EntityFarseerGeometry>("iFinalYellowPegSensor");
+            Assert.Equal(at(lOrbs[2]), at(lSensor));
+            Assert.Equal(1f, Globals.iGameSpeedFactor);
+            dropBall(lOrbs[2], 0.5f, 7.5f);
+            H.until(() => stageField<bool>("iCannonballZoomInProgress"), 30, "the zoom");
+            Assert.Equal(0.065f, Globals.iGameSpeedFactor);
+        }
+
+        [Fact]
+        public void S23_J24_ClearingTheLastOrbStartsCosmicTranceBubbles()
+        {
+            EntityBase lOrb = livePegs(YELLOW_PEG).Single();
+            H.until(() => ((UserData_Peg)lOrb.UserData).IsDead, 600, "the last orb hit");
+            Assert.Equal(0, stageField<int>("iYellowPegsRemaining"));
+            H.frames(2);
+            Assert.Null(tag(1004));
+            Assert.True(tag(1007).Base_Data.Visible);
+            H.until(() => tagged(1008).Count >= 3, 300, "bonus bubbles dropping");
+            Assert.Contains(tagged(1008), b => at(b).Y > 40);
+            drain();
+        }
+
+        [Fact]
+        public void S24_J31_ClearingAdventureLevelOneUnlocksLevelTwo()
+        {
+            H.until(() => label("Window - Level End") != null, 1800, "the level end window");
+            H.frames(10);
+            Assert.Equal("Congratulations, you have unlocked the next level!", text(2120));
+            Assert.True(tag(2104).Base_Data.Visible);
+            Assert.Equal(new[] { "2", "0", "0", "0" }, File.ReadAllLines(Path.Combine(H.iSaveRoot, "Orbyx_ MOOC", "Unknown Player.dat")));
+            Assert.Equal(2, MasterGameController.CurrentGamerData.TotalLevelsUnlocked);
+        }
+
+        [Fact]
+        public void S25_T7_NextLevelInTrialShowsTheAdvertThenLevel1_2()
+        {
+            H.press(A);
+            H.until(() => label("Advert Menu Objects") != null, 600, "the trial advert");
+            H.frames(5);
+            H.press(B);
+            H.until(() => label("Window - Character Select") != null, 600, "character select for level 2");
+            Assert.NotNull(label("Level 024"));
+            Assert.False(MasterGameController.QuickPlayMode);
+            Assert.StartsWith("Level 1-2 - ", startLevel(false));
+        }
+
+        [Fact]
+        public void S26_J19_BumperPushesTheBallAwayAndScores()
+        {
+            launch();
+            dropBall(tag(1003), 0.3f, 4.5f);
+            H.until(() => text(4014) != "0", 60, "the bumper hit");
+            Assert.Equal("10", text(4014));
+            Assert.True(ball().Data.Body.LinearVelocity.Y > 100);
+            Assert.NotNull(textItem(t => t == "10 x 1"));
+        }
+
+        [Fact]
+        public void S27_J20_BucketCatchesTheBallForAFreeBall()
+        {
+            Assert.Equal("9", text(4011));
+            dropBall(tag(1020), 0, 2.6f);
+            H.until(() => ball() == null, 60, "the bucket catch");
+            Assert.False(stageField<bool>("iCannonballIsAlive"));
+            Assert.Equal("10", text(4011));
+            H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the tally after the free ball");
+            Assert.Equal("10", text(4013));
+        }
+
+        [Fact]
+        public void S28_J27_PauseBRestartsTheLevelFromCharacterSelect()
+        {
+            launch();
+            H.press(START);
+            Assert.True(tag(77778).Base_Data.Visible);
+            H.press(B);
+            H.until(() => label("Window - Character Select") != null, 600, "character select again");
+            Assert.NotNull(label("Level 024"));
+            H.press(A);
+            H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the cannon after the intro");
+            Assert.Null(label("Window - Level Start"));
+            Assert.Equal("10", text(4011));
+            Assert.Equal("0", text(4013));
+        }
+
+        [Fact]
+        public void S29_J17_GreenBlocksBounceWithoutScoring()
+        {
+            clearAndPlayNext();
+            Assert.NotNull(label("Level 018"));
+            launch();
+            EntityBase lBlock = tag(1701);
+            dropBall(lBlock, 0.3f, 2.3f);
+            H.until(() => ball().Data.Body.LinearVelocity.Y > 100, 60, "the block bounce");
+            Assert.Equal("0", text(4014));
+            Assert.False(((UserData_Peg)lBlock.UserData).IsDead);
+            Assert.NotNull(tag(1701));
+        }
+
+        [Fact]
+        public void S30_J16_PaddleFollowsTheStickAndBouncesTheBall()
+        {
+            drain();
+            clearAndPlayNext();
+            Assert.NotNull(label("Level 001"));
+            EntityBase lPaddle = tag(22940);
+            Entity3DTransform lPivot = (Entity3DTransform)lPaddle.Parent.Parent;
+            launch();
+            Assert.NotNull(textItem(t => t == "Use the left thumb-stick to move the blue paddle."));
+            H.until(() => Math.Abs(lPivot.iTransform.Position.Y - stageField<float>("iPaddleStartY")) < 0.01f, 120, "the paddle up");
+            float lX = lPivot.iTransform.Position.X;
+            float lWay = lX > 0 ? -1 : 1;
+            H.stick(lWay, 0);
+            H.frames(10);
+            H.stick(0, 0);
+            Assert.True((lPivot.iTransform.Position.X - lX) * lWay > 5, "the paddle follows the stick from " + lX);
+            dropBall(lPaddle, 0.3f, 2.3f);
+            H.until(() => ball().Data.Body.LinearVelocity.Y > 100, 60, "the paddle bounce");
+        }
+
+        [Fact]
+        public void S31_J27_PauseYLeavesForTheMainMenu()
+        {
+            H.press(START);
+            Assert.NotNull(label("Window - Level Paused"));
+            H.press(Y);
+            H.until(() => label("Main Menu Objects") != null, 600, "the main menu");
+            Assert.Null(label("Advert Menu Objects"));
+            Assert.Null(label("Level 001"));
+        }
+
+        [Fact]
+        public void S32_J06_AdventureNowJumpsStraightToTheHighestUnlockedLevel()
+        {
+            choose(401);
+            H.until(() => label("Window - Character Select") != null, 600, "character select");
+            Assert.Null(label("Adventure Menu Objects"));
+            Assert.NotNull(label("Level 001"));
+            Assert.StartsWith("Level 1-4 - ", startLevel(false));
+        }
+
+        [Fact]
+        public void S33_T8_TrialHidesNextLevelFromLevelFourOn()
+        {
+            clearLevel();
+            Assert.Equal("You Scored", text(2125));
+            Assert.False(tag(2104).Base_Data.Visible);
+            H.press(A);
+            Assert.NotNull(label("Window - Level End"));
+            H.press(Y);
+            H.until(() => label("Main Menu Objects") != null, 600, "the main menu");
+        }
+
+        [Fact]
+        public void S40_J33_QuitShowsTheAdvertThenExits()
         {
             choose(404);
             H.until(() => label("Advert Menu Objects") != null, 300, "the advert before quitting");
