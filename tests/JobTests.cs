@@ -392,13 +392,35 @@ namespace Game_01.Tests
         }
 
         [Fact]
+        public void S12b_J18_BlackOrbRevivesTheShotsHitPegs()
+        {
+            // The level's first shot, so no earlier bounce has taken the black orb.
+            launch();
+            EntityBase lPeg = livePegs(1001).First();
+            dropBall(lPeg, 0.5f, 3.5f);
+            H.until(() => ((UserData_Peg)lPeg.UserData).IsDead, 120, "a green peg hit");
+            Assert.Equal("100", text(4014));
+            EntityBase lBlack = tag(1004);
+            dropBall(lBlack, 0.5f, 3.5f);
+            H.until(() => tag(1004) == null, 120, "the black orb deleted");
+            Assert.NotNull(textItem(t => t == "100 Points Lost"));
+            Assert.NotNull(textItem(t => t == "Hitting a black orb reverts all red orbs to their original color!"));
+            Assert.True(((UserData_Peg)lPeg.UserData).IsDead);
+            H.until(() => !((UserData_Peg)lPeg.UserData).IsDead, 300, "the peg revived");
+            Assert.Equal("0", text(4014));
+            H.until(() => !Globals.PhysicsSimulatorPaused, 120, "motion resumed");
+            drain();
+            H.until(() => stageField<bool>("CannonReadyForLaunch"), 900, "the cannon re-armed");
+        }
+
+        [Fact]
         public void S13_J14_AimAndLaunchUsesABall()
         {
             // The orb under the cannon, a little off centre so the ball glances off instead of
             // coming to rest on top of it.
             EntityBase lPeg = livePegs(YELLOW_PEG).OrderBy(p => Math.Abs(position(p).X)).First();
             shootAt(position(lPeg) + new Vector3(0.5f, 0, 0));
-            Assert.Equal("9", text(4011));
+            Assert.Equal("8", text(4011));
             Assert.False(stageField<bool>("CannonReadyForLaunch"));
             Assert.True(stageField<bool>("iCannonballIsAlive"));
         }
@@ -444,27 +466,8 @@ namespace Game_01.Tests
             H.button(A, false);
             H.until(() => ball() != null, 5, "the launch on release");
             H.iQuiet = false;
-            Assert.Equal("8", text(4011));
+            Assert.Equal("7", text(4011));
             Assert.False(lGhost.Base_Data.Enabled);
-        }
-
-        [Fact]
-        public void S15b_J18_BlackOrbRevivesTheShotsHitPegs()
-        {
-            EntityBase lPeg = livePegs(1001).First();
-            dropBall(lPeg, 0.5f, 3.5f);
-            H.until(() => ((UserData_Peg)lPeg.UserData).IsDead, 120, "a green peg hit");
-            Assert.Equal("100", text(4014));
-            EntityBase lBlack = tag(1004);
-            dropBall(lBlack, 0.5f, 3.5f);
-            H.until(() => tag(1004) == null, 120, "the black orb deleted");
-            Assert.NotNull(textItem(t => t == "100 Points Lost"));
-            Assert.NotNull(textItem(t => t == "Hitting a black orb reverts all red orbs to their original color!"));
-            Assert.True(((UserData_Peg)lPeg.UserData).IsDead);
-            H.until(() => !((UserData_Peg)lPeg.UserData).IsDead, 300, "the peg revived");
-            Assert.Equal("0", text(4014));
-            H.until(() => !Globals.PhysicsSimulatorPaused, 120, "motion resumed");
-            drain();
         }
 
         [Fact]
@@ -487,7 +490,7 @@ namespace Game_01.Tests
             H.until(() => balls(UserDataBase.UserDataType.MultiballUserDataType).Count > 0, 600, "an extra ball");
             H.until(() => stageField<int>("iMultiballsLaunched") == 5, 120, "five extra balls");
             Assert.False(tag(8880).Base_Data.Visible);
-            Assert.Equal("7", text(4011));
+            Assert.Equal("6", text(4011));
         }
 
         [Fact]
