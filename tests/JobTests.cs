@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using TeltaNex;
 using TeltaNex.Core;
+using TeltaNex.Core.SpecialEffects;
 using TeltaNex.Entities;
 using Xunit;
 using static Game_01.Tests.GameHarness;
@@ -245,6 +246,33 @@ namespace Game_01.Tests
                     lRoot.flagForDelete();
                     lRoot.deleteFlaggedChildren();
                 }
+            });
+        }
+
+        [Fact]
+        public void S02c_ParticlesLiveForTheirDurationThenGo()
+        {
+            H.onGame(() =>
+            {
+                // One second, no randomness, room for two.
+                EntityParticleEmitter_Data lSettings = new EntityParticleEmitter_Data();
+                lSettings.MaxParticles = 2;
+                ParticleSystem lSystem = new ParticleSystem();
+                lSystem.Initialize(lSettings);
+                float lElapsed = Globals.ModifiedElapsedGameTimeMS;
+                Globals.ModifiedElapsedGameTimeMS = 600;
+                for (int i = 0; i < 3; i++)
+                {
+                    lSystem.AddParticle(Vector3.Zero, Vector3.Zero);
+                }
+                lSystem.Update();
+                Assert.Equal(2, (int)field(lSystem, "iParticleCount"));
+                lSystem.Update();
+                Assert.Equal(0, (int)field(lSystem, "iParticleCount"));
+                lSystem.AddParticle(Vector3.Zero, Vector3.Zero);
+                lSystem.Initialize(lSettings);
+                Assert.Equal(0, (int)field(lSystem, "iParticleCount"));
+                Globals.ModifiedElapsedGameTimeMS = lElapsed;
             });
         }
 
