@@ -126,6 +126,7 @@ namespace Game_01.Tests
         static EventBase.EventType[] mouse(EventLog aLog, float aX, float aY, bool aLeft, bool aRight = false)
         {
             aLog.takeTypes();
+            Globals.PreviousMouseState.copy(Globals.CurrentMouseState);
             Globals.CurrentMouseState = new SimpleMouseState();
             Globals.CurrentMouseState.X = aX;
             Globals.CurrentMouseState.Y = aY;

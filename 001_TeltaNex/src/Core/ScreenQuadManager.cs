@@ -14,8 +14,6 @@ namespace TeltaNex.Core
         static List<ScreenQuad> sQuads = new List<ScreenQuad>();
         /// <summary>Quads the cursor was over at the last update.</summary>
         static HashSet<ScreenQuad> sHoveredQuads = new HashSet<ScreenQuad>();
-        /// <summary>Buttons as seen at the last update, for press and release edges.</summary>
-        static SimpleMouseState sPreviousMouseState = new SimpleMouseState();
         /// <summary>Copy of the quad list taken each update, so handlers may add or remove quads.</summary>
         static List<ScreenQuad> sUpdateList = new List<ScreenQuad>();
         #endregion
@@ -43,19 +41,21 @@ namespace TeltaNex.Core
         }
 
         /// <summary>
-        /// Hit-tests the cursor against each enabled quad with a target and reports, on changes
-        /// since the last update: hover begin/end, and left, right and middle button pressed and
-        /// released while over the quad (as EntityStaticModel.update does for models).
+        /// Hit-tests the cursor against each enabled quad with a target and reports hover begin/end
+        /// since the last update, and left, right and middle button pressed and released between
+        /// Globals.PreviousMouseState and CurrentMouseState while over the quad (as
+        /// EntityStaticModel.update does for models).
         /// </summary>
         public static void update()
         {
             SimpleMouseState lMouse = Globals.CurrentMouseState;
+            SimpleMouseState lPrevious = Globals.PreviousMouseState;
 
-            bool lPrevLeft = sPreviousMouseState.LeftButton == ButtonState.Pressed;
+            bool lPrevLeft = lPrevious.LeftButton == ButtonState.Pressed;
             bool lCurLeft = lMouse.LeftButton == ButtonState.Pressed;
-            bool lPrevRight = sPreviousMouseState.RightButton == ButtonState.Pressed;
+            bool lPrevRight = lPrevious.RightButton == ButtonState.Pressed;
             bool lCurRight = lMouse.RightButton == ButtonState.Pressed;
-            bool lPrevMiddle = sPreviousMouseState.MiddleButton == ButtonState.Pressed;
+            bool lPrevMiddle = lPrevious.MiddleButton == ButtonState.Pressed;
             bool lCurMiddle = lMouse.MiddleButton == ButtonState.Pressed;
 
             sUpdateList.Clear();
@@ -110,8 +110,6 @@ namespace TeltaNex.Core
                 else if (!lCurMiddle && lPrevMiddle)
                     new EventMButtonReleased(lTarget).trigger();
             }
-
-            sPreviousMouseState.copy(lMouse);
         }
         #endregion
     }
