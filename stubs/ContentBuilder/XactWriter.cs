@@ -19,19 +19,25 @@ namespace ContentBuilder
             XnbWriter.writeIfChanged(aWaveBankPath, waveBank());
         }
 
+        /// <summary>The start both the engine and the sound bank file share.</summary>
+        private static void writeHeader(BinaryWriter aW, string aMagic, ushort aFormatVersion)
+        {
+            aW.Write(Encoding.ASCII.GetBytes(aMagic));
+            aW.Write((ushort)0);         // tool version
+            aW.Write(aFormatVersion);
+            aW.Write((ushort)0);         // crc (unchecked)
+            aW.Write(0u);
+            aW.Write(0u);
+            aW.Write((byte)1);           // platform
+        }
+
         private static byte[] engine()
         {
             MemoryStream lStream = new MemoryStream();
             BinaryWriter lW = new BinaryWriter(lStream);
             const int cCategories = 77;
             const int cNames = cCategories + 10;
-            lW.Write(Encoding.ASCII.GetBytes("XGSF"));
-            lW.Write((ushort)0);         // tool version
-            lW.Write((ushort)42);        // format version
-            lW.Write((ushort)0);         // crc (unchecked)
-            lW.Write(0u);
-            lW.Write(0u);
-            lW.Write((byte)1);           // platform
+            writeHeader(lW, "XGSF", 42);
             lW.Write((ushort)1);         // categories
             lW.Write((ushort)0);         // variables
             lW.Write((ushort)0);
@@ -66,13 +72,7 @@ namespace ContentBuilder
 
             MemoryStream lStream = new MemoryStream();
             BinaryWriter lW = new BinaryWriter(lStream);
-            lW.Write(Encoding.ASCII.GetBytes("SDBK"));
-            lW.Write((ushort)0);         // tool version
-            lW.Write((ushort)43);        // format version
-            lW.Write((ushort)0);         // crc (unchecked)
-            lW.Write(0u);
-            lW.Write(0u);
-            lW.Write((byte)1);           // platform
+            writeHeader(lW, "SDBK", 43);
             lW.Write((ushort)aCues.Count); // simple cues
             lW.Write((ushort)0);         // complex cues
             lW.Write((ushort)0);
