@@ -664,6 +664,7 @@ namespace Game_01
             }
 
             Globals.CurrentGraphicsDeviceManager.ApplyChanges();
+            GameWindowPosition.notifyScreenResize();
             Globals.CurrentCameraRig.Camera.reset();
             ScreenQuadManager.rebuildAll();
         }
