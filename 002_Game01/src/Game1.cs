@@ -48,8 +48,8 @@ namespace Game_01
             Globals.CurrentViewportSettings.CurrentTelevisionType = ViewportSettings.TelevisionType.TelevisionTypeWidescreen;
 
 
-            // The television type is set to Hidef16_9 just above, so with this code the 1280x720
-            // branch is the one that runs.
+            // The television type is set to TelevisionTypeWidescreen just above, so with this code
+            // the 1280x720 branch is the one that runs.
             if (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeStandard)
             {
                 Globals.CurrentGraphicsDeviceManager.PreferredBackBufferWidth = 800;

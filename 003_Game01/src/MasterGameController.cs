@@ -649,9 +649,9 @@ namespace Game_01
         // Logic
         private void applyTelevisionType()
         {
-            // The SnowRoid television type uses 800x600; all others use 1280x720. After the
-            // resolution changes, the camera and the screen quads are rebuilt so they match the
-            // new size.
+            // The standard television type uses 800x600; all others use 1280x720. After the
+            // resolution changes, the 2-D layout, the camera and the screen quads are rebuilt so
+            // they match the new size.
             if (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeStandard)
             {
                 Globals.CurrentGraphicsDeviceManager.PreferredBackBufferWidth = 800;

@@ -1,6 +1,6 @@
 // Part of ContentBuilder, the stand-in for XNA's effect compiler (see Program.cs). Packs the
 // project's GLSL shaders (002_Game01/Content/Shaders/*.vert, *.frag) into MonoGame's MGFX v10
-// OpenGL effect format (FORMATS.md section 2). This file describes each effect's parameters,
+// OpenGL effect format. This file describes each effect's parameters,
 // constant-buffer layout, samplers and techniques; the shader text itself is read from the
 // source Content folder.
 //

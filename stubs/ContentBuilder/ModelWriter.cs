@@ -2,7 +2,7 @@
 // TrianglePickingProcessor (see Program.cs). Writes a placeholder box model: one bone, one mesh
 // part drawn with a BasicEffect, and Model.Tag = Dictionary<string, object> holding
 // "BoundingSphere" (BoundingSphere) and "Vertices" (Vector3[], three per triangle), which is
-// what Utils.RayIntersectsModel reads. Layout: FORMATS.md section 3.
+// what Utils.RayIntersectsModel reads.
 namespace ContentBuilder
 {
     using System;

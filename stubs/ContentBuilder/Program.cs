@@ -1,11 +1,10 @@
-// ContentBuilder: the stand-in for XNA's effect compiler, XACT tool and model importer, which
-// cannot run on this machine. It reads the game's placeholder list
-// (002_Game01/Content/placeholders.txt) and writes MonoGame 3.8.3 DesktopGL content into an
-// output Content folder: blank textures, placeholder models (with the picking Tag that
-// Utils.RayIntersectsModel reads), silent sound effects, the XACT .xgs/.xsb/.xwb holding every
-// cue (each a short silent sound), and the four effects packed from the GLSL in Content/Shaders.
+// ContentBuilder: the stand-in for XNA's effect compiler, XACT tool and model importer. It
+// reads the game's placeholder list (002_Game01/Content/placeholders.txt) and writes MonoGame
+// 3.8.3 DesktopGL content into an output Content folder: blank textures, placeholder models
+// (with the picking Tag that Utils.RayIntersectsModel reads), silent sound effects, the XACT
+// .xgs/.xsb/.xwb holding every cue (each a short silent sound), and the four effects packed
+// from the GLSL in Content/Shaders.
 // Fonts are not written here: Content.mgcb builds them with MonoGame's own content builder.
-// Byte layouts: shared/docs/FORMATS.md.
 //
 // Usage: ContentBuilder <placeholders.txt> <source Content folder> <output Content folder>
 namespace ContentBuilder

@@ -1,5 +1,5 @@
 // Part of ContentBuilder, the stand-in for XNA's content pipeline (see Program.cs).
-// Writes a silent SoundEffect: 0.1 s of 16-bit mono PCM zeros at 22050 Hz (FORMATS.md section 5).
+// Writes a silent SoundEffect: 0.1 s of 16-bit mono PCM zeros at 22050 Hz.
 namespace ContentBuilder
 {
     public static class SoundWriter

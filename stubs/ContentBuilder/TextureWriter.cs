@@ -1,5 +1,5 @@
 // Part of ContentBuilder, the stand-in for XNA's content pipeline (see Program.cs).
-// Writes a blank, opaque Texture2D (SurfaceFormat.Color, one level; FORMATS.md section 4).
+// Writes a blank, opaque Texture2D (SurfaceFormat.Color, one level).
 namespace ContentBuilder
 {
     using System.Globalization;

@@ -1,5 +1,5 @@
 // Part of ContentBuilder, the stand-in for the XACT tool (see Program.cs). Writes an XACT
-// project as MonoGame 3.8.3 reads it (FORMATS.md section 6): an engine file with one category
+// project as MonoGame 3.8.3 reads it: an engine file with one category
 // "Default", a sound bank holding every cue name as a simple cue, and an in-memory wave bank with
 // one short silent 16-bit PCM wave that every cue's sound plays.
 namespace ContentBuilder

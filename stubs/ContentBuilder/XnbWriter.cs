@@ -1,5 +1,5 @@
 // Part of ContentBuilder, the stand-in for XNA's content pipeline (see Program.cs).
-// Writes the uncompressed XNB container MonoGame 3.8.3 reads (FORMATS.md section 1).
+// Writes the uncompressed XNB container MonoGame 3.8.3 reads.
 namespace ContentBuilder
 {
     using System.Collections.Generic;

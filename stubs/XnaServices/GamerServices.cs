@@ -27,7 +27,7 @@ namespace Microsoft.Xna.Framework.GamerServices
     {
         public string Gamertag { get; protected set; }
 
-        // No profile is ever signed in on this machine, so every slot answers null.
+        // No profile is ever signed in, so every slot answers null.
         public static SignedInGamerCollection SignedInGamers { get; } = new SignedInGamerCollection();
     }
 

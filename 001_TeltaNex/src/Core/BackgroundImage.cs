@@ -56,7 +56,7 @@ namespace TeltaNex.Core
 
                 if (iVertexDeclaration == null)
                 {
-                    // Created once on first render and reused.
+                    // Taken from the vertex type on first render and reused.
                     iVertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
                 }
 

@@ -91,7 +91,7 @@ namespace TeltaNex.Core
                 iFlagForRebuild = false;
             }
             
-            // Set the vertex declaration to the one we created
+            // Keep the vertex type's own declaration
             if (sVertexDeclaration == null)
             {
                 sVertexDeclaration = VertexPositionColorTexture.VertexDeclaration;

@@ -152,7 +152,7 @@ namespace TeltaNex.Entities
             if (Globals.CurrentRenderOptions.iRenderEntityType[(int)Base_Data.Type] && Base_Data.Visible)
             {
                 // Depth testing is turned on for the particle draw; the lines after it leave
-                // blending off with standard alpha factors for later draws.
+                // blending off and depth testing on for later draws.
                 Globals.CurrentRenderOptions.iDevice.DepthStencilState = DepthStencilState.Default;
                 
                 iParticleSystem.render();              

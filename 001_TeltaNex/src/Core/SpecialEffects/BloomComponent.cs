@@ -182,14 +182,14 @@ namespace TeltaNex.Core.SpecialEffects
             // Look up the resolution and format of our main backbuffer.
             Microsoft.Xna.Framework.Graphics.PresentationParameters pp = GraphicsDevice.PresentationParameters;
 
-            // The resolve texture matches the backbuffer size and format so ResolveBackBuffer can
-            // copy the whole frame.
+            // The scene target matches the backbuffer size and format, so BeginDraw can draw the
+            // whole frame into it.
             int width = pp.BackBufferWidth;
             int height = pp.BackBufferHeight;
 
             Microsoft.Xna.Framework.Graphics.SurfaceFormat format = pp.BackBufferFormat;
 
-            // Create a texture for reading back the backbuffer contents.
+            // Create the render target that the scene is drawn into.
             resolveTarget = new Microsoft.Xna.Framework.Graphics.RenderTarget2D(GraphicsDevice, width, height, false, format, pp.DepthStencilFormat);
 
             // Create two rendertargets for the bloom processing. These are half the
@@ -293,8 +293,8 @@ namespace TeltaNex.Core.SpecialEffects
         void DrawFullscreenQuad(Microsoft.Xna.Framework.Graphics.Texture2D texture, Microsoft.Xna.Framework.Graphics.RenderTarget2D renderTarget,
                                 Microsoft.Xna.Framework.Graphics.Effect effect, IntermediateBuffer currentBuffer)
         {
-            // The target is reset to null after drawing, because GetTexture on the next pass needs
-            // it unbound.
+            // The target is reset to null after drawing, so the next pass can read it as a
+            // texture.
             GraphicsDevice.SetRenderTarget(renderTarget);
 
             DrawFullscreenQuad(texture, renderTarget.Width, renderTarget.Height, effect, currentBuffer);
@@ -318,10 +318,9 @@ namespace TeltaNex.Core.SpecialEffects
             // White tint leaves the texels unchanged.
             spriteBatch.Draw(texture, iDestRect, Microsoft.Xna.Framework.Color.White);
             
-            // End the custom effect.
+            // In Deferred mode the quad is only submitted, with the effect given to Begin, at
+            // spriteBatch.End.
             spriteBatch.End();
-            // In Deferred mode the quad is only submitted at spriteBatch.End, so the effect must
-            // stay active until after End.
         }
 
         /// <summary>

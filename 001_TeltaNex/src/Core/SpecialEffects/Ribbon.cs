@@ -277,7 +277,7 @@ namespace TeltaNex.Core.SpecialEffects
             Shaders.BasicEffect.Parameters["xTexture"].SetValue(iTexture);
 
   
-            // Created lazily because the device is only needed at draw time.
+            // Taken from the vertex type on the first draw.
             if (iVertexDeclaration == null)
             {
                 iVertexDeclaration = VertexPositionColorTexture.VertexDeclaration;
@@ -299,8 +299,8 @@ namespace TeltaNex.Core.SpecialEffects
                 }
                 catch (Exception e)
                 {
-                    // Draw errors are swallowed, so the passes still end and the render states are
-                    // restored.
+                    // Draw errors are swallowed, so the remaining passes still run and the render
+                    // states are restored.
                     string dummy = e.Message;
                 }
  
