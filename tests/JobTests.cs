@@ -14,7 +14,7 @@ using static Game_01.Tests.GameHarness;
 namespace Game_01.Tests
 {
     /// <summary>
-    /// The jobs of JOBS.md through the running program, one test per job, in the game's own flow
+    /// The program's jobs through the running program, one test per job, in the game's own flow
     /// (the tests run in name order on one shared Game1).
     /// </summary>
     [Collection("Game")]
@@ -317,6 +317,26 @@ namespace Game_01.Tests
             Assert.Equal(405, focused());
             H.press(DOWN);
             Assert.Equal(401, focused());
+        }
+
+        [Fact]
+        public void S05b_J03_StandardSizeKeepsTheMainMenuInsideItsWindow()
+        {
+            object lMGC = field(H.iGame, "iMGC");
+            Vector3[] lCorners = new Vector3[4];
+            void apply(ViewportSettings.TelevisionType aType)
+            {
+                Globals.CurrentViewportSettings.CurrentTelevisionType = aType;
+                lMGC.GetType().GetMethod("applyTelevisionType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lMGC, null);
+            }
+            H.onGame(() =>
+            {
+                apply(ViewportSettings.TelevisionType.TelevisionTypeStandard);
+                Assert.Equal(800, H.iGame.GraphicsDevice.Viewport.Width);
+                ((EntityPushButton)tag(405)).Data.ScreenQuad.getVertices(ref lCorners);
+                apply(ViewportSettings.TelevisionType.TelevisionTypeWidescreen);
+            });
+            Assert.All(lCorners, c => Assert.True(c.X >= 0 && c.X <= 800 && c.Y >= 0 && c.Y <= 600, c.ToString()));
         }
 
         [Fact]
@@ -698,6 +718,37 @@ namespace Game_01.Tests
             Assert.Equal("0", text(4014));
             Assert.False(((UserData_Peg)lBlock.UserData).IsDead);
             Assert.NotNull(tag(1701));
+        }
+
+        [Fact]
+        public void S29b_J17_SmallBubbleTurnsIntoAGreenPegAndTheLevelStays()
+        {
+            EntityBase lBubble = tag(4570);
+            Assert.NotNull(lBubble);
+            List<EntityBase> lGreen = tagged(1001);
+            int lOrbs = tagged(YELLOW_PEG).Count;
+            if (ball() == null)
+            {
+                launch();
+            }
+            dropBall(lBubble, 0, 8);
+            Vector2 lLast = at(lBubble);
+            H.until(() =>
+            {
+                if (tag(4570) == null)
+                {
+                    return true;
+                }
+                lLast = at(lBubble);
+                return false;
+            }, 60, "the bubble hit");
+            H.frames(2);
+            EntityBase lNewPeg = tagged(1001).Except(lGreen).Single();
+            Assert.InRange(Vector2.Distance(lLast, at(lNewPeg)), 0, 1f);
+            Assert.Equal(lOrbs, tagged(YELLOW_PEG).Count);
+            Assert.Equal(3, tagged(1701).Count);
+            Assert.NotNull(label("Deadzone Geom"));
+            Assert.NotNull(ball());
         }
 
         [Fact]
