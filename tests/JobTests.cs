@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using TeltaNex;
@@ -190,6 +191,67 @@ namespace Game_01.Tests
             }
             H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the cannon after the intro");
             return lTitle;
+        }
+
+        /// <summary>
+        /// Writes the progress file: the count of unlocked levels in each of the four realms. The
+        /// game reads it once per run and keeps it (MasterGameController.getGamerData), so the
+        /// kept copy is dropped too and the next menu reads the file, as a new run would.
+        /// </summary>
+        void writeProgress(params int[] aRealmLevels)
+        {
+            string lFolder = Path.Combine(H.iSaveRoot, "Orbyx_ MOOC");
+            Directory.CreateDirectory(lFolder);
+            File.WriteAllLines(Path.Combine(lFolder, "Unknown Player.dat"), aRealmLevels.Select(n => n.ToString()));
+            H.onGame(() => typeof(MasterGameController).GetField("sCurrentGamerData", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null));
+        }
+
+        /// <summary>
+        /// From the main menu: Quick Play (which reads aUnlocked levels from the progress file), level
+        /// 1-1 with the character that the pad moves aMoves reach on character select, through the
+        /// level start window up to the cannon.
+        /// </summary>
+        void playLevelOneAs(int aUnlocked, int aCharIdx, params int[] aMoves)
+        {
+            choose(402);
+            H.until(() => label("Realms Menu Objects") != null, 300, "the realms menu");
+            H.frames(10);
+            Assert.Equal(aUnlocked, MasterGameController.CurrentGamerData.TotalLevelsUnlocked);
+            H.press(A);
+            H.until(() => label("Levels Menu Objects") != null, 300, "the levels menu");
+            H.frames(10);
+            H.press(A);
+            H.until(() => label("Window - Character Select") != null, 600, "character select");
+            foreach (int lMove in aMoves)
+            {
+                H.press(lMove);
+            }
+            Assert.Equal(7340 + aCharIdx, focused());
+            H.press(A);
+            H.until(() => label("Window - Level Start") != null, 300, "the level start window");
+            H.press(A);
+            H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the cannon after the intro");
+            Assert.NotNull(label("Level 008"));
+            Assert.True(tag(45600 + aCharIdx).Base_Data.Visible);
+        }
+
+        /// <summary>Drops the live ball onto the five letters in turn; the fifth starts the spell.</summary>
+        void collectLetters()
+        {
+            for (int lTag = 8890; lTag < 8895; lTag++)
+            {
+                dropBall(tag(lTag), 0, 4);
+                H.until(() => tag(lTag) == null, 60, "letter " + lTag);
+            }
+            Assert.True(Globals.PhysicsSimulatorPaused);
+        }
+
+        void leaveForTheMainMenu()
+        {
+            H.press(START);
+            Assert.NotNull(label("Window - Level Paused"));
+            H.press(Y);
+            H.until(() => label("Main Menu Objects") != null, 600, "the main menu");
         }
 
         [Fact]
@@ -752,6 +814,96 @@ namespace Game_01.Tests
             Assert.NotNull(label("Window - Level End"));
             H.press(Y);
             H.until(() => label("Main Menu Objects") != null, 600, "the main menu");
+        }
+
+        [Fact]
+        public void S35_J21_RubysExplosionCountsTheGreenPegsNearTheBallAsHit()
+        {
+            writeProgress(2, 0, 0, 0);
+            playLevelOneAs(2, 1, RIGHT);
+            launch();
+            collectLetters();
+            Vector3 lSpellAt = stageField<Vector3>("iMagicSpellStartCannonballPos");
+            Vector2 lAt = new Vector2(lSpellAt.X, lSpellAt.Y);
+            Assert.True((ball().Data.Body.Position - lAt).Length() < 1);
+            List<EntityBase> lNear = livePegs(1001).Where(p => (at(p) - lAt).Length() < 40).ToList();
+            Assert.NotEmpty(lNear);
+            Assert.Contains(livePegs(1001), p => (at(p) - lAt).Length() >= 40);
+            int lHits = int.Parse(text(4010));
+            H.until(() => stageField<bool>("iExplosionInProgress"), 300, "the explosion");
+            Entity3DTransform lExplosion = (Entity3DTransform)stageField<Entity3DTransform>("iMagicExplosionParticles").Parent;
+            Assert.Equal(lAt, new Vector2(lExplosion.iTransform.Position.X, lExplosion.iTransform.Position.Y));
+            H.until(() => !stageField<bool>("iExplosionInProgress"), 300, "the explosion's end");
+            Assert.All(lNear, p => Assert.True(((UserData_Peg)p.UserData).IsDead));
+            Assert.All(lNear, p => Assert.Equal("Models/Peg_Red", ((EntityStaticModel)p.findDescendant("PegModel")).Data.ModelName));
+            Assert.Equal(lHits + lNear.Count, int.Parse(text(4010)));
+            Assert.Equal(lHits + lNear.Count, stageField<GameplayConsecHitBar>("iConsecHitBar").Value);
+            Assert.False(Globals.PhysicsSimulatorPaused);
+            leaveForTheMainMenu();
+        }
+
+        [Fact]
+        public void S36_J21_SapphiresTeleportSendsTheBallBackToTheTopOnce()
+        {
+            writeProgress(8, 1, 0, 0);
+            playLevelOneAs(9, 2, DOWN);
+            launch();
+            collectLetters();
+            H.until(() => !Globals.PhysicsSimulatorPaused, 300, "the spell's end");
+            Assert.True(stageField<bool>("iTeleportMode"));
+            EntityFarseerBody lBall = ball();
+            drain();
+            H.until(() => stageField<bool>("iTeleporting"), 60, "the teleport");
+            Assert.Same(lBall, ball());
+            Assert.Equal(new Vector2(-13, 44), lBall.Data.Body.Position);
+            Assert.True(Globals.PhysicsSimulatorPaused);
+            Assert.NotNull(stageField<Entity3DTransform>("iTeleportSwirl"));
+            Assert.True(stageField<EntityScreenQuad>("iMessage_TeleportSpell").Base_Data.Visible);
+            // Frozen there until the sequence ends, 2.9 s later.
+            H.until(() =>
+            {
+                bool lTeleporting = stageField<bool>("iTeleporting");
+                Assert.True(!lTeleporting || lBall.Data.Body.Position == new Vector2(-13, 44));
+                return !lTeleporting;
+            }, 300, "the teleport's end");
+            Assert.Null(stageField<Entity3DTransform>("iTeleportSwirl"));
+            Assert.False(Globals.PhysicsSimulatorPaused);
+            H.until(() => lBall.Data.Body.Position.Y < 40, 60, "the ball falling again");
+            drain();
+            H.until(() => ball() == null, 60, "the ball gone on its second fall");
+            Assert.False(stageField<bool>("iTeleporting"));
+            // The next cannonball is sent back once too.
+            launch();
+            drain();
+            H.until(() => stageField<bool>("iTeleporting"), 60, "the next ball's teleport");
+            Assert.Equal(new Vector2(-13, 44), ball().Data.Body.Position);
+            H.until(() => !stageField<bool>("iTeleporting"), 300, "the teleport's end");
+            leaveForTheMainMenu();
+        }
+
+        [Fact]
+        public void S37_J21_AmbersMagicBumpersRiseBounceTheBallOnceAndSink()
+        {
+            writeProgress(8, 8, 1, 0);
+            playLevelOneAs(17, 3, RIGHT, DOWN);
+            launch();
+            collectLetters();
+            H.until(() => balls(UserDataBase.UserDataType.MagicBumperUserDataType).Count == 13, 300, "13 magic bumpers");
+            List<EntityFarseerBody> lBumpers = balls(UserDataBase.UserDataType.MagicBumperUserDataType);
+            Assert.Equal(Enumerable.Range(0, 13).Select(i => -60f + i * 10), lBumpers.Select(b => b.Data.Body.Position.X).OrderBy(x => x));
+            H.until(() => !Globals.PhysicsSimulatorPaused, 300, "the spell's end");
+            H.until(() => lBumpers.All(b => Math.Abs(b.Data.Body.Position.Y + 53) < 0.01f), 300, "the bumpers risen");
+            EntityFarseerBody lBumper = lBumpers[6];
+            Entity3DTransform lPivot = (Entity3DTransform)lBumper.Parent;
+            Assert.Equal("0", text(4014));
+            dropBall(lBumper.Children[0], 0, 7);
+            H.until(() => text(4014) != "0", 60, "the bumper hit");
+            Assert.Equal("10", text(4014));
+            Assert.True(ball().Data.Body.LinearVelocity.Y > 100);
+            Assert.Equal(12, balls(UserDataBase.UserDataType.MagicBumperUserDataType).Count);
+            H.until(() => lPivot.FlaggedForDelete, 300, "the bumper sunk");
+            Assert.Equal(-65f, lPivot.iTransform.Position.Y, 0.01f);
+            leaveForTheMainMenu();
         }
 
         [Fact]
