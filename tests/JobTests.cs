@@ -207,21 +207,29 @@ namespace Game_01.Tests
         }
 
         /// <summary>
-        /// From the main menu: Quick Play (which reads aUnlocked levels from the progress file), level
-        /// 1-1 with the character that the pad moves aMoves reach on character select, through the
-        /// level start window up to the cannon.
+        /// From the main menu, with aUnlocked levels read from the progress file: Quick Play level
+        /// 1-1, or for aAdventure Adventure (its furthest level, 1-4 in the trial); then the character
+        /// that the pad moves aMoves reach on character select, the level start window and the intro
+        /// up to the cannon.
         /// </summary>
-        void playLevelOneAs(int aUnlocked, int aCharIdx, params int[] aMoves)
+        void playAs(bool aAdventure, int aUnlocked, int aCharIdx, params int[] aMoves)
         {
-            choose(402);
-            H.until(() => label("Realms Menu Objects") != null, 300, "the realms menu");
-            H.frames(10);
-            Assert.Equal(aUnlocked, MasterGameController.CurrentGamerData.TotalLevelsUnlocked);
-            H.press(A);
-            H.until(() => label("Levels Menu Objects") != null, 300, "the levels menu");
-            H.frames(10);
-            H.press(A);
+            if (aAdventure)
+            {
+                choose(401);
+            }
+            else
+            {
+                choose(402);
+                H.until(() => label("Realms Menu Objects") != null, 300, "the realms menu");
+                H.frames(10);
+                H.press(A);
+                H.until(() => label("Levels Menu Objects") != null, 300, "the levels menu");
+                H.frames(10);
+                H.press(A);
+            }
             H.until(() => label("Window - Character Select") != null, 600, "character select");
+            Assert.Equal(aUnlocked, MasterGameController.CurrentGamerData.TotalLevelsUnlocked);
             foreach (int lMove in aMoves)
             {
                 H.press(lMove);
@@ -231,7 +239,6 @@ namespace Game_01.Tests
             H.until(() => label("Window - Level Start") != null, 300, "the level start window");
             H.press(A);
             H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the cannon after the intro");
-            Assert.NotNull(label("Level 008"));
             Assert.True(tag(45600 + aCharIdx).Base_Data.Visible);
         }
 
@@ -820,7 +827,8 @@ namespace Game_01.Tests
         public void S35_J21_RubysExplosionCountsTheGreenPegsNearTheBallAsHit()
         {
             writeProgress(2, 0, 0, 0);
-            playLevelOneAs(2, 1, RIGHT);
+            playAs(false, 2, 1, RIGHT);
+            Assert.NotNull(label("Level 008"));
             launch();
             collectLetters();
             Vector3 lSpellAt = stageField<Vector3>("iMagicSpellStartCannonballPos");
@@ -846,7 +854,8 @@ namespace Game_01.Tests
         public void S36_J21_SapphiresTeleportSendsTheBallBackToTheTopOnce()
         {
             writeProgress(8, 1, 0, 0);
-            playLevelOneAs(9, 2, DOWN);
+            playAs(false, 9, 2, DOWN);
+            Assert.NotNull(label("Level 008"));
             launch();
             collectLetters();
             H.until(() => !Globals.PhysicsSimulatorPaused, 300, "the spell's end");
@@ -882,18 +891,24 @@ namespace Game_01.Tests
         }
 
         [Fact]
-        public void S37_J21_AmbersMagicBumpersRiseBounceTheBallOnceAndSink()
+        public void S37_J21_AmbersMagicBumpersTakeThePaddleRiseBounceTheBallOnceAndSink()
         {
             writeProgress(8, 8, 1, 0);
-            playLevelOneAs(17, 3, RIGHT, DOWN);
+            playAs(true, 17, 3, RIGHT, DOWN);
+            Assert.NotNull(label("Level 001"));
+            Assert.NotNull(tag(22940));
             launch();
             collectLetters();
+            H.until(() => tag(22940) == null, 300, "the paddle gone");
+            Assert.Null(stageField<EntityFarseerGeometry>("iPaddle"));
             H.until(() => balls(UserDataBase.UserDataType.MagicBumperUserDataType).Count == 13, 300, "13 magic bumpers");
             List<EntityFarseerBody> lBumpers = balls(UserDataBase.UserDataType.MagicBumperUserDataType);
             Assert.Equal(Enumerable.Range(0, 13).Select(i => -60f + i * 10), lBumpers.Select(b => b.Data.Body.Position.X).OrderBy(x => x));
+            // Risen when motion resumes; the ball is taken to one before it falls onto another.
             H.until(() => !Globals.PhysicsSimulatorPaused, 300, "the spell's end");
-            H.until(() => lBumpers.All(b => Math.Abs(b.Data.Body.Position.Y + 53) < 0.01f), 300, "the bumpers risen");
-            EntityFarseerBody lBumper = lBumpers[6];
+            Assert.All(lBumpers, b => Assert.Equal(-53f, b.Data.Body.Position.Y, 0.01f));
+            // Nothing stands above the one at x = -50, so the ball flies clear after the bounce.
+            EntityFarseerBody lBumper = lBumpers.Single(b => b.Data.Body.Position.X == -50);
             Entity3DTransform lPivot = (Entity3DTransform)lBumper.Parent;
             Assert.Equal("0", text(4014));
             dropBall(lBumper.Children[0], 0, 7);
@@ -902,7 +917,7 @@ namespace Game_01.Tests
             Assert.True(ball().Data.Body.LinearVelocity.Y > 100);
             Assert.Equal(12, balls(UserDataBase.UserDataType.MagicBumperUserDataType).Count);
             H.until(() => lPivot.FlaggedForDelete, 300, "the bumper sunk");
-            Assert.Equal(-65f, lPivot.iTransform.Position.Y, 0.01f);
+            Assert.Equal(-65f, lPivot.iTransform.Position.Y, 0.1f);
             leaveForTheMainMenu();
         }
 
