@@ -396,7 +396,7 @@ namespace Game_01.Tests
             void apply(ViewportSettings.TelevisionType aType)
             {
                 Globals.CurrentViewportSettings.CurrentTelevisionType = aType;
-                lMGC.GetType().GetMethod("applyTelevisionType", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(lMGC, null);
+                lMGC.GetType().GetMethod("applyTelevisionType", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lMGC, null);
             }
             H.onGame(() =>
             {
@@ -844,10 +844,7 @@ namespace Game_01.Tests
         [Fact]
         public void S31_J27_PauseYLeavesForTheMainMenu()
         {
-            H.press(START);
-            Assert.NotNull(label("Window - Level Paused"));
-            H.press(Y);
-            H.until(() => label("Main Menu Objects") != null, 600, "the main menu");
+            leaveForTheMainMenu();
             Assert.Null(label("Advert Menu Objects"));
             Assert.Null(label("Level 001"));
         }
