@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Xml;
 using FarseerGames.FarseerPhysics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
+using TeltaNex;
 using TeltaNex.Core;
 using TeltaNex.Core.SpecialEffects;
 using TeltaNex.Entities;
@@ -67,8 +70,11 @@ namespace Game_01.Tests
         [Fact]
         public void NestedSceneLoadsWithBuiltPhysicsAndSiblingRoots()
         {
+            // Names match whatever the culture's casing rules: Turkish upper-cases i to a dotted İ.
+            CultureInfo lCulture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("tr-TR");
             writeScene(string.Format(GROUP, "First") + @"<Children>
-                <EntityBaseData TypeName='Transform3D' /><Settings><Transform3DData>
+                <EntityBaseData TypeName='Transform3D' Visible='false' /><Settings><Transform3DData>
                     <Position X='10' Y='5' Z='0' /><Rotation X='0' Y='0' Z='0' W='1' /><Scale X='1' Y='1' Z='1' />
                 </Transform3DData></Settings><Children>
                     <EntityBaseData TypeName='FarseerBody' Label='Peg' /><Settings>
@@ -92,6 +98,7 @@ namespace Game_01.Tests
             EntityFarseerBody lPeg = (EntityFarseerBody)lRoot.findDescendant("Peg");
             EntityFarseerGeometry lGeom = (EntityFarseerGeometry)lRoot.findDescendant("PegGeom");
             Assert.Same(lFirst, lPeg.Parent.Parent);
+            Assert.False(lPeg.Parent.Base_Data.Visible);
             Assert.Same(lPeg, lGeom.Parent);
             Assert.True(lPeg.Data.Body.IsStatic);
             Assert.True(lPeg.Data.Body.IgnoreGravity);
@@ -103,6 +110,7 @@ namespace Game_01.Tests
             Matrix lIdentity = Matrix.Identity;
             lRoot.update(ref lIdentity);
             Assert.Equal(new Vector2(10, 5), lPeg.Data.Body.Position);
+            CultureInfo.CurrentCulture = lCulture;
         }
 
         [Fact]
@@ -113,6 +121,8 @@ namespace Game_01.Tests
                 + "<Children>" + string.Format(GROUP, "Orphan") + "</Children>" + string.Format(GROUP, "Kept"));
             EntityGroup lRoot = new EntityGroup();
             EntityBase lFirst = EntityBase.loadHierarchyFromFile(lRoot, iPath);
+            // The file is closed once read.
+            File.Open(iPath, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
 
             Assert.Single(lRoot.Children);
             Assert.Equal("Kept", lFirst.Base_Data.Label);
@@ -188,6 +198,78 @@ namespace Game_01.Tests
             mouse(lLog, 10, 10, false);
             Assert.Empty(lOtherLog.takeTypes());
             lQuad.dispose();
+        }
+
+        [Fact]
+        public void TransformsAndCamerasGlideTurnAndWalkWhereTheyAreSent()
+        {
+            Globals.LatestGateTime = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100));
+            Globals.CurrentViewportSettings ??= new ViewportSettings();
+            void tick(int aCount)
+            {
+                for (int i = 0; i < aCount; i++)
+                {
+                    Globals.ValueModifierManager.update();
+                }
+            }
+            ValueModifier.InterpolationStyleType LINEAR = ValueModifier.InterpolationStyleType.Linear;
+
+            // A camera glide redirected to a point runs its own length and then a rig glide starts anew.
+            EntityCameraRig lRig = new EntityCameraRig();
+            EntityCameraRig lTarget = new EntityCameraRig();
+            lTarget.Camera.WorldTransform.Position = new Vector3(8, 0, 0);
+            bool lDone = false;
+            lRig.moveTo(ref lTarget, 1000, LINEAR, null);
+            tick(2);
+            lRig.moveTo(new Vector3(0, 4, 0), 2000, LINEAR, () => lDone = true);
+            tick(10);
+            Assert.False(lDone);
+            tick(10);
+            Assert.True(lDone);
+            Assert.Equal(new Vector3(0, 4, 0), lRig.Camera.WorldTransform.Position);
+            lRig.moveTo(ref lTarget, 100, LINEAR, null);
+            tick(2);
+            Assert.Equal(new Vector3(8, 0, 0), lRig.Camera.WorldTransform.Position);
+
+            // A glide that its completion callback starts runs to its own end.
+            lDone = false;
+            lRig.moveTo(new Vector3(1, 0, 0), 300, LINEAR, () => lRig.moveTo(new Vector3(0, 0, 6), 300, LINEAR, () => lDone = true));
+            tick(7);
+            Assert.True(lDone);
+            Assert.Equal(new Vector3(0, 0, 6), lRig.Camera.WorldTransform.Position);
+
+            // A second moveTo replaces the first rather than being cut short by it.
+            Transform3D lTransform = new Transform3D();
+            lDone = false;
+            lTransform.moveTo(new Vector3(10, 0, 0), 300, LINEAR);
+            tick(1);
+            lTransform.moveTo(new Vector3(0, 20, 0), 1000, LINEAR, () => lDone = true);
+            tick(4);
+            Assert.False(lDone);
+            tick(7);
+            Assert.True(lDone);
+            Assert.Equal(new Vector3(0, 20, 0), lTransform.Position);
+
+            // A saved zero rotation loaded over a turned transform draws unturned, as a new one does.
+            lTransform.setRotation(Vector3.Up, 1.0f);
+            XmlTextReader lReader = new XmlTextReader(new StringReader("<Transform3DData><Position X='0' Y='0' Z='0' />"
+                + "<Rotation X='0' Y='0' Z='0' W='0' /><Scale X='1' Y='1' Z='1' /></Transform3DData>"));
+            lReader.MoveToContent();
+            lTransform.readSettings(lReader);
+            Assert.Equal(Matrix.Identity, lTransform.RotationMatrix);
+
+            // Turning a direction onto itself, or onto its opposite.
+            Matrix lTurn = new Matrix();
+            TeltaNex.Util.Math.createVectorToVectorMatrix(Vector3.Forward, Vector3.Forward, ref lTurn);
+            Assert.Equal(Matrix.Identity, lTurn);
+            TeltaNex.Util.Math.createVectorToVectorMatrix(Vector3.Right, Vector3.Left, ref lTurn);
+            Assert.Equal(Vector3.Left, Vector3.Transform(Vector3.Right, lTurn));
+
+            // A spline walker under another kind of parent stays where it is.
+            EntityGroup lGroup = new EntityGroup();
+            lGroup.addChild(new EntitySplineWalker());
+            Matrix lIdentity = Matrix.Identity;
+            lGroup.update(ref lIdentity);
         }
 
         [Fact]

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using TeltaNex;
 using TeltaNex.Core;
 using TeltaNex.Core.SpecialEffects;
@@ -393,6 +394,7 @@ namespace Game_01.Tests
         {
             object lMGC = field(H.iGame, "iMGC");
             Vector3[] lCorners = new Vector3[4];
+            Vector2 lRightEdge = new Vector2();
             void apply(ViewportSettings.TelevisionType aType)
             {
                 Globals.CurrentViewportSettings.CurrentTelevisionType = aType;
@@ -403,9 +405,15 @@ namespace Game_01.Tests
                 apply(ViewportSettings.TelevisionType.TelevisionTypeStandard);
                 Assert.Equal(800, H.iGame.GraphicsDevice.Viewport.Width);
                 ((EntityPushButton)tag(405)).Data.ScreenQuad.getVertices(ref lCorners);
+                // A 5:4 viewport is narrower than the 4:3 layout, so its width sets the scale.
+                H.iGame.GraphicsDevice.Viewport = new Viewport(0, 0, 750, 600);
+                GameWindowPosition.notifyScreenResize();
+                new GameWindowPosition(800, 300).toViewportPosition(ref lRightEdge);
                 apply(ViewportSettings.TelevisionType.TelevisionTypeWidescreen);
+                Assert.Equal(1280, H.iGame.GraphicsDevice.Viewport.Width);
             });
             Assert.All(lCorners, c => Assert.True(c.X >= 0 && c.X <= 800 && c.Y >= 0 && c.Y <= 600, c.ToString()));
+            Assert.Equal(750, lRightEdge.X);
         }
 
         [Fact]
@@ -540,6 +548,21 @@ namespace Game_01.Tests
             Assert.Equal("8", text(4011));
             Assert.False(stageField<bool>("CannonReadyForLaunch"));
             Assert.True(stageField<bool>("iCannonballIsAlive"));
+
+            // A ball that stands still for an update adds a trail segment with no width, not NaN.
+            VertexPositionColorTexture[] lVerts = null;
+            H.onGame(() =>
+            {
+                Ribbon lTrail = new Ribbon(1.7f, 25, 1, "Textures/ribbon_01");
+                foreach (float y in new[] { 0f, 5f, 5f })
+                {
+                    lTrail.update(new Vector2(0, y));
+                }
+                typeof(Ribbon).GetMethod("rebuild", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lTrail, null);
+                lVerts = (VertexPositionColorTexture[])field(lTrail, "iVerts");
+            });
+            Assert.Equal(6, lVerts.Length);
+            Assert.All(lVerts, v => Assert.False(float.IsNaN(v.Position.X), v.Position.ToString()));
         }
 
         [Fact]

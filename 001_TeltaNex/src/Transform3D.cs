@@ -46,6 +46,11 @@ public class Transform3D
 	//===========================================================
 	Vector3 iInitialTransitionPos = new Vector3();
 
+	//===========================================================
+	// <T>The running move, cancelled when a new move starts.</T>
+	//===========================================================
+	ValueModifier iMoveModifier;
+
 
 	//===========================================================
 	// <T>Represents a quaternion for rotation.</T>
@@ -155,20 +160,24 @@ public class Transform3D
 						ValueModifier.InterpolationStyleType aInterpolationType, 
 						MoveToCompleteCallbackType aCallback = null)
 	{
+		if (iMoveModifier != null)
+		{
+			iMoveModifier.cancel();
+		}
 		iMoveToPos = aTargetPos;
 		iMoveToCompleteCB = aCallback;
 		// The start point is captured now. The modifier's 0 to 1 value interpolates from here to
 		// the target, and later Position changes do not move the start.
 		iInitialTransitionPos = Position;
 
-		// The modifier is not stored here. The move continues only if ValueModifier keeps itself
-		// alive and calls back on its own.
-		ValueModifier moveModifier = new ValueModifier(0.0f, 
+		// The modifier is kept so that a later moveTo cancels it; only the newest move drives
+		// the position.
+		iMoveModifier = new ValueModifier(0.0f, 
 														1.0f, 
 														aTransitionTime, 
 														MoveToCallback);
 
-		moveModifier.InterpolationStyle = aInterpolationType;
+		iMoveModifier.InterpolationStyle = aInterpolationType;
 	}
 
 	//===========================================================
@@ -215,8 +224,8 @@ public class Transform3D
 				{ return; }
 
 				iRotationQuat = value; 
-				// A NaN X is replaced before and after Normalize, since normalizing a zero-length
-				// quaternion can give NaN. Only X is checked.
+				// A NaN X is replaced before Normalize. Normalizing a zero-length quaternion gives
+				// NaN, so it becomes the identity, the rotation a zero quaternion draws with.
 				if (float.IsNaN(iRotationQuat.X))
 				{
 					iRotationQuat.X = 0.0f;
@@ -225,7 +234,7 @@ public class Transform3D
 				iRotationQuat.Normalize();
 				if (float.IsNaN(iRotationQuat.X))
 				{
-					iRotationQuat.X = 0.0f;
+					iRotationQuat = Quaternion.Identity;
 				}
 
 				iRotationRefresh = true;
@@ -469,7 +478,7 @@ public class Transform3D
 	//===========================================================
 	public void readSettings(XmlTextReader aReader)
 	{
-		if (aReader.Name.ToUpper() != "TRANSFORM3DDATA")
+		if (aReader.Name.ToUpperInvariant() != "TRANSFORM3DDATA")
 			{ throw new Exception("Read error");}
 
 		aReader.Read();
@@ -479,7 +488,7 @@ public class Transform3D
 		// skipped but still counts toward the three.
 		for (int i = 0; i < 3; i++)
 		{
-			string curName = aReader.Name.ToUpper();
+			string curName = aReader.Name.ToUpperInvariant();
 			if (curName == "POSITION")
 			{
 				Vector3 pos = new Vector3(); Utils.read(aReader, ref pos);

@@ -76,9 +76,9 @@ namespace TeltaNex.Core
 
             v_width_to_height_ratio =  (float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width / (float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height;
 
-            // The shorter side sets the scale: a 1280x720 viewport gives 720/600 = 1.2, so the
-            // layout fits without clipping.
-            if (v_width_to_height_ratio > 1.0f)
+            // The side that is short for the 4:3 layout sets the scale: a 1280x720 viewport gives
+            // 720/600 = 1.2 and a 750x600 one 750/800, so the layout fits without clipping.
+            if (v_width_to_height_ratio > (800.0f / 600.0f))
             {
                 sScaleFactor = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height / (float)600);
             }
@@ -107,12 +107,11 @@ namespace TeltaNex.Core
             }
             else
             {
-                // A scale of exactly 1 skips the centre offset, so the position is passed through
-                // unchanged.
+                // A scale of exactly 1 needs no multiply; only the centre offset is applied.
                 if (sScaleFactor == 1.0f)
                 {
-                    aOut.X = iPos.X;
-                    aOut.Y = iPos.Y;
+                    aOut.X = sHalfWidth + (iPos.X - 400.0f);
+                    aOut.Y = sHalfHeight + (iPos.Y - 300.0f);
                 }
                 else
                 {
@@ -139,8 +138,8 @@ namespace TeltaNex.Core
             {
                 if (sScaleFactor == 1.0f)
                 {
-                    X = aVPPos.X;
-                    Y = aVPPos.Y;
+                    X = (aVPPos.X - sHalfWidth) + 400.0f;
+                    Y = (aVPPos.Y - sHalfHeight) + 300.0f;
                 }
                 else
                 {

@@ -87,7 +87,8 @@ namespace TeltaNex.Core
             //read the document
 
             //create a reader
-
+            try
+            {
                 iReader = new XmlTextReader(iFilePath);
 
                 iReader.Read();
@@ -119,6 +120,16 @@ namespace TeltaNex.Core
                 iReader.Close();
                 iReader = null;
                 Status = LoadJobStatus.LoadJobStatusLoaded;
+            }
+            finally
+            {
+                // A read error leaves the reader open; it is closed here so the file is not held.
+                if (iReader != null)
+                {
+                    iReader.Close();
+                    iReader = null;
+                }
+            }
         }
 
         /// <summary>

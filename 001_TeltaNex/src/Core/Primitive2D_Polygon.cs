@@ -52,6 +52,7 @@ namespace TeltaNex.Core
             }
             // One primitive per vertex: twice the point count.
             PrimitiveCount = aNumOfPoints * 2;
+            flagForRebuild();
         }
         #endregion
 
@@ -70,6 +71,7 @@ namespace TeltaNex.Core
                 lAngle += lAngleInc;
             }
             PrimitiveCount = aNumOfPoints;
+            flagForRebuild();
         }
         #endregion
 
@@ -101,7 +103,7 @@ namespace TeltaNex.Core
             aReader.MoveToContent();
             // The existing vertices are already cleared before this check, so a failed read leaves
             // the polygon empty.
-            if (aReader.Name.ToUpper() != "PRIMITIVE2D_POLYGONDATA") { throw new Exception("Read error"); }
+            if (aReader.Name.ToUpperInvariant() != "PRIMITIVE2D_POLYGONDATA") { throw new Exception("Read error"); }
 
             int x = 0;
             while (true)
@@ -114,14 +116,14 @@ namespace TeltaNex.Core
                 aReader.MoveToContent();
                 // Stops at the closing element with the same name; element names are not checked
                 // for the vertices.
-                if (aReader.Name.ToUpper() == "PRIMITIVE2D_POLYGONDATA") { break; }
+                if (aReader.Name.ToUpperInvariant() == "PRIMITIVE2D_POLYGONDATA") { break; }
 
                 Vector2 lP = new Vector2();
                 Utils.read(aReader, ref lP);
                 PolyVerts.Add(lP);
 
             }
-            // PrimitiveCount is not updated from the number of vertices read.
+            PrimitiveCount = PolyVerts.Count;
             flagForRebuild();
         }
         #endregion

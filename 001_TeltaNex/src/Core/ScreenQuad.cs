@@ -158,7 +158,7 @@ namespace TeltaNex.Core
         /// </summary>
         public void read(System.Xml.XmlTextReader aReader)
         {
-            if (aReader.Name.ToUpper() != "SCREENQUADDATA")
+            if (aReader.Name.ToUpperInvariant() != "SCREENQUADDATA")
             {
                 throw new Exception("Read error");
             }

@@ -159,7 +159,7 @@ namespace TeltaNex.Core
 
         public void read(System.Xml.XmlTextReader aReader)
         {
-            if (aReader.Name.ToUpper() != "TEXTUREDSCREENQUADDATA")
+            if (aReader.Name.ToUpperInvariant() != "TEXTUREDSCREENQUADDATA")
             {
                 throw new Exception("Read error");
             }

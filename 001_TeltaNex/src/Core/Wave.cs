@@ -137,10 +137,8 @@ public class Wave
 		{
 			double waveform = aProgress * Frequency;
 			waveform += Phase;
-			// Casting to int truncates toward zero, so a negative cycle count leaves a negative
-			// fraction. That lands in the first half of square and triangle, and shifts ramp and
-			// saw below their range.
-			int highestMultiple = (int)waveform;
+			// Flooring keeps the fraction within 0 to 1, also for a negative cycle count.
+			int highestMultiple = (int)Math.Floor(waveform);
 			waveform -= highestMultiple;
 
 			// The first half of each cycle gives Offset + Amplitude, and the second half gives
@@ -161,7 +159,7 @@ public class Wave
 			// example, progress 0 gives fraction 0.75, then (0.25 - 0.25) * 4 = 0. Progress 0.25
 			// gives 1.
 			waveform += Phase + 0.75;
-			int highestMultiple = (int)waveform;
+			int highestMultiple = (int)Math.Floor(waveform);
 			waveform -= highestMultiple;
 
 			double val;
@@ -182,7 +180,7 @@ public class Wave
 		{
 			double waveform = aProgress * Frequency;
 			waveform += Phase;
-			int highestMultiple = (int)waveform;
+			int highestMultiple = (int)Math.Floor(waveform);
 			waveform -= highestMultiple;
 
 			// Rises from -Amplitude to +Amplitude over a cycle. For example, fraction 0.5 gives
@@ -193,7 +191,7 @@ public class Wave
 		{
 			double waveform = aProgress * Frequency;
 			waveform += Phase;
-			int highestMultiple = (int)waveform;
+			int highestMultiple = (int)Math.Floor(waveform);
 			waveform -= highestMultiple;
 
 			// Mirror of the ramp: falls from +Amplitude toward -Amplitude.

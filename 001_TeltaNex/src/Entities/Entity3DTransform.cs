@@ -121,12 +121,12 @@ namespace TeltaNex.Entities
         public override void readSettings(XmlTextReader aReader)
         {
             //Settings tag            
-            if (aReader.Name.ToUpper() != "SETTINGS") { throw new Exception("Read error"); }
+            if (aReader.Name.ToUpperInvariant() != "SETTINGS") { throw new Exception("Read error"); }
 
             //Data tag
             aReader.Read();
             aReader.MoveToContent();
-            if (aReader.Name.ToUpper() == "ENTITY3DTRANSFORMDATA")
+            if (aReader.Name.ToUpperInvariant() == "ENTITY3DTRANSFORMDATA")
             {
                 // Attributes are read by position, not by name, so reordering them in
                 // writeSettings silently swaps values.

@@ -142,7 +142,7 @@ namespace TeltaNex.Entities
             // Case-insensitive match; a name not in the table yields Unknown rather than throwing.
             for (int i=0; i<(int)EntityBase.EntityTypeEnum.EntityTypeCount; i++)
             {
-                if (aTypeName.ToUpper() == EntityBase.iTypeNameStrings[i].ToUpper())
+                if (aTypeName.ToUpperInvariant() == EntityBase.iTypeNameStrings[i].ToUpperInvariant())
                     return (EntityBase.EntityTypeEnum)i;
             }
             return EntityTypeEnum.Unknown;
@@ -486,7 +486,7 @@ namespace TeltaNex.Entities
         }
         public virtual void readSettings(XmlTextReader aReader)
         {
-            if (aReader.Name.ToUpper() != "SETTINGS")
+            if (aReader.Name.ToUpperInvariant() != "SETTINGS")
                 throw (new Exception("Read error"));
             // Reader must sit on the Settings element on entry; it is left on the element
             // following the closing tag.
@@ -517,6 +517,7 @@ namespace TeltaNex.Entities
         {
             StreamReader sr = new StreamReader(aFilePath);
             string content = sr.ReadToEnd();
+            sr.Close();
 
             System.Text.UnicodeEncoding encoding = new System.Text.UnicodeEncoding();
             // The byte array carries no byte order mark, so the XML reader must detect UTF-16 from

@@ -102,7 +102,7 @@ namespace TeltaNex.Entities
                 aReader.MoveToAttribute(j);
 
                 // Names are matched without regard to case.
-                string v_name = aReader.Name.ToUpper();
+                string v_name = aReader.Name.ToUpperInvariant();
 
                 if (v_name == "TYPENAME")
                 {

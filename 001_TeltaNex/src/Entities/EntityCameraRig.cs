@@ -18,6 +18,7 @@ namespace TeltaNex.Entities
         private Vector3 iMoveToPosition = Vector3.Zero;
         public delegate void MoveToCompleteCallbackType();
         private MoveToCompleteCallbackType iMoveToCompleteCB;
+        private ValueModifier iMoveModifier;
 
         public EntityCameraRig() : 
          base(EntityBase.EntityTypeEnum.CameraRig) 
@@ -54,14 +55,18 @@ namespace TeltaNex.Entities
             if(ReferenceEquals(iMoveToRig, aTargetRig))
                 return; //Already working on this move
 
+            if (iMoveModifier != null)
+            {
+                iMoveModifier.cancel();
+            }
             iMoveToRig = aTargetRig;
             iMoveToCompleteCB = aCallback;
             iMoveToTransitionalPos = iInitialTransitionPos = new Vector3(this.Camera.WorldTransform.Position.X, this.Camera.WorldTransform.Position.Y, this.Camera.WorldTransform.Position.Z); 
 
-            // The modifier is not stored here; progress arrives only through the callback from 0
-            // to 1.
-            ValueModifier vm = new ValueModifier(0.0f, 1.0f, aTransitionTime, new ValueModifier.ValueModifierCallbackType(MoveToRigCallback));
-            vm.InterpolationStyle = aInterpolationType;
+            // The modifier is kept so that a later move can cancel it; progress arrives only
+            // through the callback from 0 to 1.
+            iMoveModifier = new ValueModifier(0.0f, 1.0f, aTransitionTime, new ValueModifier.ValueModifierCallbackType(MoveToRigCallback));
+            iMoveModifier.InterpolationStyle = aInterpolationType;
             bMoving = true;
         }
         private void MoveToRigCallback(float aValue)
@@ -79,29 +84,35 @@ namespace TeltaNex.Entities
             {
                 Vector3 endValue = new Vector3(iMoveToRig.Camera.WorldTransform.Position.X, iMoveToRig.Camera.WorldTransform.Position.Y, iMoveToRig.Camera.WorldTransform.Position.Z);
 
-                // The callback runs while bMoving is still true, so it sees the glide as
-                // unfinished.
-                if (iMoveToCompleteCB != null)
-                    iMoveToCompleteCB();
-
+                // The glide is cleared before the callback runs, so a move the callback starts
+                // keeps its own target and callback.
+                MoveToCompleteCallbackType lCallback = iMoveToCompleteCB;
                 iMoveToRig = null;
                 iMoveToCompleteCB = null;
                 bMoving = false;
                 this.Camera.WorldTransform.Position = endValue;
+
+                if (lCallback != null)
+                    lCallback();
             }
         }
 
         /// <summary>
-        /// Does not clear iMoveToRig, so a later rig move to the same rig may be ignored.
+        /// Replaces any running glide, so a later rig move to the same rig starts again.
         /// </summary>
         public void moveTo(Vector3 aTargetPos, float aTransitionTime, ValueModifier.InterpolationStyleType aInterpolationType, MoveToCompleteCallbackType aCallback)
         {
+            if (iMoveModifier != null)
+            {
+                iMoveModifier.cancel();
+            }
+            iMoveToRig = null;
             iMoveToCompleteCB = aCallback;
             iMoveToPosition = aTargetPos;
             iMoveToTransitionalPos = iInitialTransitionPos = new Vector3(this.Camera.WorldTransform.Position.X, this.Camera.WorldTransform.Position.Y, this.Camera.WorldTransform.Position.Z);
 
-            ValueModifier vm = new ValueModifier(0.0f, 1.0f, aTransitionTime, new ValueModifier.ValueModifierCallbackType(MoveToPositionCallback));
-            vm.InterpolationStyle = aInterpolationType;
+            iMoveModifier = new ValueModifier(0.0f, 1.0f, aTransitionTime, new ValueModifier.ValueModifierCallbackType(MoveToPositionCallback));
+            iMoveModifier.InterpolationStyle = aInterpolationType;
             bMoving = true;
         }
         private void MoveToPositionCallback(float aValue)
@@ -116,12 +127,13 @@ namespace TeltaNex.Entities
             {
                 Vector3 endValue = new Vector3(iMoveToPosition.X, iMoveToPosition.Y, iMoveToPosition.Z);
 
-                if (iMoveToCompleteCB != null)
-                    iMoveToCompleteCB();
-
+                MoveToCompleteCallbackType lCallback = iMoveToCompleteCB;
                 iMoveToCompleteCB = null;
                 bMoving = false;
                 this.Camera.WorldTransform.Position = endValue;
+
+                if (lCallback != null)
+                    lCallback();
             }
         }
     }

@@ -68,7 +68,7 @@ namespace TeltaNex.Entities
         public static EntityBase create(XmlTextReader aReader)
         {
             aReader.MoveToContent();
-            if (aReader.Name.ToUpper() != "ENTITYBASEDATA")
+            if (aReader.Name.ToUpperInvariant() != "ENTITYBASEDATA")
             {
                 // Not an entity record: step over the whole element so the caller's loop moves on.
                 aReader.Skip();
@@ -84,7 +84,7 @@ namespace TeltaNex.Entities
                 lEntity.Base_Data.set(lBaseData);
 
             // Settings
-            if (aReader.NodeType == XmlNodeType.Element && aReader.Name.ToUpper() == "SETTINGS")
+            if (aReader.NodeType == XmlNodeType.Element && aReader.Name.ToUpperInvariant() == "SETTINGS")
             {
                 if (lEntity != null)
                     lEntity.readSettings(aReader);
@@ -93,7 +93,7 @@ namespace TeltaNex.Entities
             }
 
             // Children
-            if (aReader.NodeType == XmlNodeType.Element && aReader.Name.ToUpper() == "CHILDREN")
+            if (aReader.NodeType == XmlNodeType.Element && aReader.Name.ToUpperInvariant() == "CHILDREN")
             {
                 if (lEntity == null || aReader.IsEmptyElement)
                 {

@@ -81,7 +81,7 @@ namespace TeltaNex.Entities
 
 		public override void read(XmlTextReader aReader)
 		{
-			if (aReader.Name.ToUpper() != "FARSEERBODYDATA")
+			if (aReader.Name.ToUpperInvariant() != "FARSEERBODYDATA")
 			{ throw new Exception("Read error");}
 
 			// Attributes are read by position in the order write uses. Their names are not

@@ -98,7 +98,7 @@ namespace TeltaNex.Entities
 
         public override void read(XmlTextReader aReader)
         {
-            if(aReader.Name.ToUpper() != "FARSEERGEOMETRYDATA")
+            if(aReader.Name.ToUpperInvariant() != "FARSEERGEOMETRYDATA")
             {
                 throw new Exception("Read error");
             }

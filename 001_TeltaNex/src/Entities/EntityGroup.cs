@@ -22,7 +22,7 @@ namespace TeltaNex.Entities
         /// </summary>
         public override void readSettings(XmlTextReader aReader)
         {
-            if (aReader.Name.ToUpper() != "SETTINGS")
+            if (aReader.Name.ToUpperInvariant() != "SETTINGS")
             {
                 throw ( new Exception("Read error"));
             }

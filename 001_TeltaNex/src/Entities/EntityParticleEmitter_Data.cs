@@ -147,7 +147,7 @@ namespace TeltaNex.Entities
 		{
 			// The reader must already sit on this element. Any other element throws before
 			// anything is assigned.
-			if (aReader.Name.ToUpper() != "PARTICLEEMITTERDATA")
+			if (aReader.Name.ToUpperInvariant() != "PARTICLEEMITTERDATA")
 			{ throw new Exception("Read error");}
 
 			Color color = new Color();

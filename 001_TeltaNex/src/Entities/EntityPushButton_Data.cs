@@ -155,7 +155,7 @@ namespace TeltaNex.Entities
         /// </summary>
         public override void read(XmlTextReader aReader)
         {
-            if (aReader.Name.ToUpper() != "PUSHBUTTONDATA")
+            if (aReader.Name.ToUpperInvariant() != "PUSHBUTTONDATA")
             {
                 throw (new Exception("Read error"));
             }

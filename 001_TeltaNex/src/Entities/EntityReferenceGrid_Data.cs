@@ -45,7 +45,7 @@ namespace TeltaNex.Entities
         public override void read(XmlTextReader aReader)
         {
             // The element name is compared case-insensitively; any other element throws.
-            if (aReader.Name.ToUpper() != "REFERENCEGRIDDATA") { throw new System.Exception("Read error"); }
+            if (aReader.Name.ToUpperInvariant() != "REFERENCEGRIDDATA") { throw new System.Exception("Read error"); }
 
             // Reads RowCountX, RowCountZ, WidthX, WidthZ and ShowAxisLines in that order;
             // Int32.Parse and Boolean.Parse throw on malformed text.

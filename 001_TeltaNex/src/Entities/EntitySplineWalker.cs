@@ -87,8 +87,8 @@ namespace TeltaNex.Entities
             {
                 if (!Globals.GamePaused && !iAllPaused)
                 {
-                    // Progress only advances under a spline parent, but the cast below runs
-                    // whenever the entity is enabled, so any other parent type throws there.
+                    // Progress only advances under a spline parent, and only a spline parent is
+                    // sampled below.
                     if (Parent.Base_Data.Type == EntityTypeEnum.Spline)
                     {
                         // Step per update is WalkSpeed scaled by the game speed factor, not by
@@ -135,10 +135,13 @@ namespace TeltaNex.Entities
 
                 // Position is sampled even while paused, so a paused walker still follows a moving
                 // or edited spline.
-                EntitySpline lSpline = (EntitySpline)Parent;
-                Transform3D lPoint = lSpline.getTransform(Data.Progress);
+                if (Parent.Base_Data.Type == EntityTypeEnum.Spline)
+                {
+                    EntitySpline lSpline = (EntitySpline)Parent;
+                    Transform3D lPoint = lSpline.getTransform(Data.Progress);
 
-                iTransform.Position = lPoint.Position;        
+                    iTransform.Position = lPoint.Position;        
+                }
             }
 
             // Children are updated with this walker's transform on top of the incoming matrix even

@@ -45,7 +45,7 @@ namespace TeltaNex.Entities
         {
             // The reader must already sit on the SplineWalkerData element; anything else is
             // treated as corrupt data.
-            if (aReader.Name.ToUpper() != "SPLINEWALKERDATA")
+            if (aReader.Name.ToUpperInvariant() != "SPLINEWALKERDATA")
             {
                 throw new Exception("Read error");
             }

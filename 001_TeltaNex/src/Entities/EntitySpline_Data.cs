@@ -38,7 +38,7 @@ public class EntitySpline_Data : Entity_Data_Base
 
 	public override void read(XmlTextReader aReader)
 	{
-		if (aReader.Name.ToUpper() != "SPLINEDATA")
+		if (aReader.Name.ToUpperInvariant() != "SPLINEDATA")
 		{ throw new Exception("Read error");}
 
 		aReader.MoveToFirstAttribute();

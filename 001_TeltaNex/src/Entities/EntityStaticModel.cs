@@ -28,7 +28,7 @@ namespace TeltaNex.Entities
 
         public override void readSettings(XmlTextReader aReader)
         {
-            if (aReader.Name.ToUpper() != "SETTINGS")
+            if (aReader.Name.ToUpperInvariant() != "SETTINGS")
                 throw (new Exception("Read error"));
             aReader.Read(); aReader.MoveToContent(); //move off settings tag
 

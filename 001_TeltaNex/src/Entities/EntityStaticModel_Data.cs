@@ -32,7 +32,7 @@ namespace TeltaNex.Entities
 
         public override void read(XmlTextReader aReader)
         {
-            if(aReader.Name.ToUpper() != "STATICMODELDATA")
+            if(aReader.Name.ToUpperInvariant() != "STATICMODELDATA")
             {
                 throw new Exception("Read error");
             }

@@ -104,7 +104,7 @@ namespace TeltaNex.Entities
         /// </summary>
         public override void read(XmlTextReader aReader)
         {
-            if (aReader.Name.ToUpper() != ("TextItemData".ToUpper()))
+            if (aReader.Name.ToUpperInvariant() != ("TextItemData".ToUpperInvariant()))
             {
                 throw (new Exception("Read error"));
             }

@@ -65,23 +65,24 @@ namespace TeltaNex.Util
             Vector3 rotAxis = Vector3.Cross(aFrom, aTo);
             float cosRotAngle = Vector3.Dot(aFrom, aTo);
 
-            if (cosRotAngle > (float.MaxValue))
+            if (cosRotAngle > (1 - sMinFloat))
             {
                 aMatrix = Matrix.Identity;
                 return;
             }
-            else if (cosRotAngle < (float.MinValue))
+            else if (cosRotAngle < (-1 + sMinFloat))
             {
                 sTempLeft.X = 0;
                 sTempLeft.Y = aFrom.Z;
                 sTempLeft.Z = -aFrom.Y;
 
                 float tempLenSquared = Vector3.Dot(sTempLeft, sTempLeft);
-                if (tempLenSquared < (float.MinValue))
+                if (tempLenSquared < sMinFloat)
                 {
                     sTempLeft.X = -aFrom.Z;
                     sTempLeft.Y = 0;
                     sTempLeft.Z = aFrom.X;
+                    tempLenSquared = Vector3.Dot(sTempLeft, sTempLeft);
                 }
                 float tempLen = (float)System.Math.Sqrt(tempLenSquared);
                 if (tempLen == 0)
@@ -165,7 +166,8 @@ namespace TeltaNex.Util
             // unchanged.
             aVec1.Normalize();
             aVec2.Normalize();
-            float theDot = Vector2.Dot(aVec1, aVec2);
+            // Rounding can take the dot of two unit vectors just past 1 or -1, outside Acos's range.
+            float theDot = MathHelper.Clamp(Vector2.Dot(aVec1, aVec2), -1.0f, 1.0f);
             return (System.Math.Acos(theDot));
         }
 

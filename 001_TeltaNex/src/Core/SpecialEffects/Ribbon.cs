@@ -30,11 +30,17 @@ namespace TeltaNex.Core.SpecialEffects
                 iPosition = aPos;
                 iDirA.X = -aDir.Y;
                 iDirA.Y = aDir.X;
-                // A zero direction produces zero-length normals, so this segment has no width.
-                iDirA.Normalize();
+                // A zero direction leaves zero-length normals, so this segment has no width.
+                if (aDir != Vector2.Zero)
+                {
+                    iDirA.Normalize();
+                }
                 iDirB.X = aDir.Y;
                 iDirB.Y = -aDir.X;
-                iDirB.Normalize();
+                if (aDir != Vector2.Zero)
+                {
+                    iDirB.Normalize();
+                }
             }
         }
 
