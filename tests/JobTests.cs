@@ -253,6 +253,12 @@ namespace Game_01.Tests
             Assert.True(Globals.PhysicsSimulatorPaused);
         }
 
+        /// <summary>Casts the character's spell once more, as the fifth letter does.</summary>
+        void castAgain()
+        {
+            H.onGame(() => stage().GetType().GetMethod("startMagicSpellSequence", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(stage(), null));
+        }
+
         void leaveForTheMainMenu()
         {
             H.press(START);
@@ -604,8 +610,11 @@ namespace Game_01.Tests
                 Assert.True(tag(lTag - 10).Base_Data.Visible);
             }
             Assert.True(Globals.PhysicsSimulatorPaused);
+            // A second cast while the first one's balls are coming is taken by that run.
+            castAgain();
             H.until(() => balls(UserDataBase.UserDataType.MultiballUserDataType).Count > 0, 600, "an extra ball");
             H.until(() => stageField<int>("iMultiballsLaunched") == 5, 120, "five extra balls");
+            H.until(() => !Globals.PhysicsSimulatorPaused, 300, "motion after both casts");
             Assert.False(tag(8880).Base_Data.Visible);
             Assert.Equal("6", text(4011));
         }
@@ -755,6 +764,11 @@ namespace Game_01.Tests
             H.until(() => ball() == null, 60, "the bucket catch");
             Assert.False(stageField<bool>("iCannonballIsAlive"));
             Assert.Equal("10", text(4011));
+            // A message added while another one presents waits its turn.
+            ScreenQuad lFirst = stageField<EntityScreenQuad>("iMessage_ReincarnationSpell").Data.ScreenQuad;
+            H.until(() => lFirst.Position.X == (int)(400 - lFirst.Width / 2), 120, "the first message presenting");
+            H.onGame(() => stageField<GameplayMessageTicker>("iMessageTicker").addMessage(stageField<EntityScreenQuad>("iMessage_Excellent"), 250, 1000, 250));
+            Assert.Equal((int)(400 - lFirst.Width / 2), lFirst.Position.X);
             H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the tally after the free ball");
             Assert.Equal("10", text(4013));
         }
@@ -952,6 +966,8 @@ namespace Game_01.Tests
             H.until(() => balls(UserDataBase.UserDataType.MagicBumperUserDataType).Count == 13, 300, "13 magic bumpers");
             List<EntityFarseerBody> lBumpers = balls(UserDataBase.UserDataType.MagicBumperUserDataType);
             Assert.Equal(Enumerable.Range(0, 13).Select(i => -60f + i * 10), lBumpers.Select(b => b.Data.Body.Position.X).OrderBy(x => x));
+            // Cast again, the bumpers stay as they are and motion still resumes.
+            castAgain();
             // Risen when motion resumes; the ball is taken to one before it falls onto another.
             H.until(() => !Globals.PhysicsSimulatorPaused, 300, "the spell's end");
             Assert.All(lBumpers, b => Assert.Equal(-53f, b.Data.Body.Position.Y, 0.01f));
@@ -977,6 +993,7 @@ namespace Game_01.Tests
             Assert.False(H.iExiting);
             H.press(B);
             H.until(() => H.iExiting, 300, "Game.Exit");
+            Assert.Null(label("Main Menu Objects"));
         }
     }
 }

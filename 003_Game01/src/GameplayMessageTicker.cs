@@ -60,9 +60,9 @@ namespace Game_01
             item.ScrollOutDuration = aScrollOutDuration;
             item.PlaySound = aPlaySound;
             iPendingItems.Add(item);
-            // Always true after the Add, so every call restarts the sequence for the head item,
-            // even when a message is already moving.
-            if (iPendingItems.Count > 0)
+            // Only a message added to an empty queue, or one that ends an infinite message, starts
+            // the sequence; any other waits for scrollOutComplete of the messages before it.
+            if (iPendingItems.Count == 1 || iPresentingInfiniteMessage)
             {
                 startNextMessage();
             }

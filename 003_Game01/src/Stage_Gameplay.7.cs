@@ -170,9 +170,9 @@ namespace Game_01
 
         private void startMultiBallSpellSequence()
         {
+            unpauseMotion();
             if (iMultiballInProgress) return;
             if (iMultiballsRemaining > 0) return; // if there are already balls in play, this one is picked up by the currently active session
-            unpauseMotion();
             iMultiballInProgress = true;
             iMultiballsLaunched = 0;
             iMultiballsRemaining = 5;
@@ -211,7 +211,11 @@ namespace Game_01
 
         private void startExplosionSpellSequence()
         {
-            if (iExplosionInProgress) return;
+            if (iExplosionInProgress)
+            {
+                unpauseMotion();
+                return;
+            }
             iExplosionInProgress = true;
 
             Entity3DTransform pivot = new Entity3DTransform();
@@ -346,7 +350,11 @@ namespace Game_01
 
         private void startMagicBumpersSpellSequence()
         {
-            if (iMagicBumpersActivated) return;
+            if (iMagicBumpersActivated)
+            {
+                unpauseMotion();
+                return;
+            }
             iMagicBumpersActivated = true;
 
             hideBigBumpers();

@@ -669,6 +669,7 @@ public void stopAdvertMenuSpinning(EntityBase aEntity, EventBase aEvent)
     // itself instead of rotating to another message.
     if (!Guide.IsTrialMode)
     {
+        clearAdvertEventManager();
         doCloseAdvertMenu();
         return;
     }
@@ -1455,15 +1456,17 @@ public override void reportEvent(EntityBase aEntity, EventBase aEvent)
 }
 
 /// <summary>
-/// When the advert was shown on entering the game and quick play mode is off, closing the advert
-/// goes straight into the next adventure level. Otherwise it returns to the main menu.
+/// When the advert was shown before quitting, closing it only quits. Otherwise, when it was shown
+/// on entering the game and quick play mode is off, closing the advert goes straight into the
+/// next adventure level, and in any other case it returns to the main menu.
 /// </summary>
 private void doCloseAdvertMenu()
 {
     closeAdvertMenu();
 
     // By the time this runs, closeAdvertMenu has already quit the game if iQuittingGame was set,
-    // so this branch only decides where to go when the player stays.
+    // so nothing more is done then; otherwise this only decides where to go when the player stays.
+    if (iQuittingGame) { return; }
     if (iShowAdvert && !MasterGameController.QuickPlayMode)
     {
          startNextAdventureLevel();
