@@ -138,7 +138,11 @@ namespace Game_01
             public void play()
             {
                 // The cue is created lazily on the first play, and again after stop() has dropped
-                // it.
+                // it; a cue that has finished by itself is dropped first, as a cue plays only once.
+                if (iCue != null && !iCue.IsPlaying && !iCue.IsPaused)
+                {
+                    stop();
+                }
                 if (iCue == null)
                 { //Create the cue:
                     iCue = TeltaNex.Core.Globals.SoundBank.GetCue(iSoundName);

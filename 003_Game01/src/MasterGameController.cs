@@ -209,6 +209,7 @@ namespace Game_01
             public void save()
             {
                 StorageContainer container = null;
+                System.IO.StreamWriter fWriter = null;
                 try
                 {
                     // If the device is gone, nothing is written and no error is raised. Any I/O
@@ -222,7 +223,7 @@ namespace Game_01
                         filename += ".dat";
                         filename = System.IO.Path.Combine(container.Path, filename);
 
-                        System.IO.StreamWriter fWriter = System.IO.File.CreateText(filename);
+                        fWriter = System.IO.File.CreateText(filename);
                         // The layout is four lines, one count per realm, in the order
                         // GamerData.readFromFile parses them.
                         for (int i = 0; i < 4; i++)
@@ -235,8 +236,10 @@ namespace Game_01
                 catch (System.Exception)
                 {
                 }
-                // The container is disposed on both paths, including after an exception, so it is
-                // never left open.
+                // The writer and container are closed on both paths, including after an exception,
+                // so neither is left open.
+                if (fWriter != null)
+                    fWriter.Close();
                 if (container != null)
                     container.Dispose();
             }
@@ -333,6 +336,7 @@ namespace Game_01
         {
             List<MasterGameController.LevelScore> rScores = new List<LevelScore>();
             StorageContainer container = null;
+            System.IO.StreamReader fReader = null;
             try
             {
                 if (CoreController.CurrentStorageDevice.IsConnected)
@@ -347,7 +351,7 @@ namespace Game_01
                     if (!System.IO.File.Exists(filename))
                         throw new System.Exception();
 
-                    System.IO.StreamReader fReader = System.IO.File.OpenText(filename);
+                    fReader = System.IO.File.OpenText(filename);
                     // Exactly five entries are read. A shorter file throws part way through, and
                     // any entries read so far are replaced by the defaults.
                     for (int i = 0; i < 5; i++)
@@ -366,6 +370,8 @@ namespace Game_01
             catch (System.Exception)
             {
             }
+            if (fReader != null)
+                fReader.Close();
             if (container != null)
                 container.Dispose();
             // Used when the device is disconnected, the file is missing or it cannot be parsed.
@@ -397,6 +403,7 @@ namespace Game_01
         public static void saveLevelScoresStorageDeviceCB()
         {
             StorageContainer container = null;
+            System.IO.StreamWriter fWriter = null;
             try
             {
                 if (CoreController.CurrentStorageDevice.IsConnected)
@@ -404,7 +411,7 @@ namespace Game_01
                     string filename = "ScoreTable_" + sCurrentLevelIdx.ToString("000") + ".dat";
                     container = CoreController.CurrentStorageDevice.OpenContainer("Orbyx: MOOC");
                     filename = System.IO.Path.Combine(container.Path, filename);
-                    System.IO.StreamWriter fWriter = System.IO.File.CreateText(filename);
+                    fWriter = System.IO.File.CreateText(filename);
                     // Iterates the fixed five-slot static array, so the file always holds five
                     // entries in the order given.
                     for (int i = 0; i < MasterGameController.sCurrentLevelScores.Length; i++)
@@ -417,6 +424,8 @@ namespace Game_01
             catch (System.Exception)
             {
             }
+            if (fWriter != null)
+                fWriter.Close();
             if (container != null)
                 container.Dispose();
             // The callback fires even when the write failed or the device was disconnected. It is
@@ -465,6 +474,7 @@ namespace Game_01
             // line 430 rather than kept.
             sCurrentGamerData = new GamerData();
             StorageContainer container = null;
+            System.IO.StreamReader fReader = null;
             try
             {
                 if (CoreController.CurrentStorageDevice.IsConnected)
@@ -476,7 +486,7 @@ namespace Game_01
                     if (!System.IO.File.Exists(filename))
                         throw new System.Exception();
 
-                    System.IO.StreamReader fReader = System.IO.File.OpenText(filename);
+                    fReader = System.IO.File.OpenText(filename);
                     sCurrentGamerData.readFromFile(ref fReader);
                     fReader.Close();
                     // Disposed here because the early return skips the shared cleanup below.
@@ -488,6 +498,8 @@ namespace Game_01
             catch (System.Exception)
             {
             }
+            if (fReader != null)
+                fReader.Close();
             if (container != null)
                 container.Dispose();
             // Any failure resets to defaults, with only the first level of realm 0 open.
@@ -623,7 +635,7 @@ namespace Game_01
 
                 // Pause fires on the release of Start, not the press, and only in free-cursor
                 // mode.
-                if (iNewMouseState.StartButton == ButtonState.Released && Globals.PreviousMouseState.StartButton == ButtonState.Pressed)
+                if (iNewMouseState.StartButton == ButtonState.Released && Globals.CurrentMouseState.StartButton == ButtonState.Pressed)
                 {
                     if (iStageGameplay != null)
                         iStageGameplay.requestGameplayPause();

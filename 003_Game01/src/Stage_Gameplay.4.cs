@@ -314,12 +314,10 @@ namespace Game_01
             iCounter_SecondaryScoreBoard.Value += aBonusValue;
             string bonusmessage = Utils.numberToString(aBonusValue) + " Points";
 
-            iBonusValue.Base_Data.Visible = true;
-            iBonusValueShadow.Base_Data.Visible = true;
+            iBonusValue.Base_Data.Visible = false;
+            iBonusValueShadow.Base_Data.Visible = false;
             iBonusValue.Data.Text = bonusmessage;
-            // The show is delayed 1750 and the hide fires at 3000. Because Visible is already set
-            // to true above, the text is visible at once and these events only reassert it and
-            // then end it.
+            // The text stays hidden until the show at 1750, and the hide at 3000 ends it.
             Globals.EventManager.scheduleEvent(new EventShow(iBonusValue), 1750, false);
             Globals.EventManager.scheduleEvent(new EventHide(iBonusValue), 3000, false);
 

@@ -615,17 +615,17 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                // Stop the current frame from processing this block more than once
-                if (Globals.CurrentFrameUID == iLastGreenBlockCollisionFrame)
-                    return;
-                else
-                    iLastGreenBlockCollisionFrame = (long)Globals.CurrentFrameUID;
-
                 EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
 
                 // Ignore collisions with entities that carry no user data
                 if (aCollision.EntityB.UserData == null)
                     return;
+
+                // Stop the current frame from processing this block more than once
+                if (Globals.CurrentFrameUID == iLastGreenBlockCollisionFrame && aCollision.EntityA == iLastGreenBlockCollided)
+                    return;
+                iLastGreenBlockCollisionFrame = (long)Globals.CurrentFrameUID;
+                iLastGreenBlockCollided = aCollision.EntityA;
 
                 // If this block is already dead, don't interact with the event
                 if (((UserData_Peg)aCollision.EntityA.UserData).IsDead)

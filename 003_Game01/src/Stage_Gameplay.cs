@@ -509,6 +509,7 @@ namespace Game_01
 			iLevelObjects.flagForDelete();
 			iCommonObjects.flagForDelete();
 			iDynamicEntities.flagForDelete();
+			iLevelObjectsPivot.flagForDelete();
 
 			iLevelNameTicker.dispose();
 
@@ -689,6 +690,7 @@ namespace Game_01
       private bool                     iShown2RemainingOrbsMessage;
       private bool                     iShown1RemainingOrbMessage;
 		private long                     iLastGreenBlockCollisionFrame;
+		private EntityFarseerGeometry    iLastGreenBlockCollided;
 
 		private EntityFarseerBody        iGhostBall;
 		private Entity3DTransform        iGhostTransform;
