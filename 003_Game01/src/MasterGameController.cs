@@ -470,8 +470,8 @@ namespace Game_01
 
         public static void getGamerDataStorageDeviceCB()
         {
-            // A fresh GamerData is created before reading, so a partial parse is overwritten at
-            // line 430 rather than kept.
+            // A fresh GamerData is created before reading; a partial parse is replaced by new
+            // defaults after the catch below rather than kept.
             sCurrentGamerData = new GamerData();
             StorageContainer container = null;
             System.IO.StreamReader fReader = null;
