@@ -30,15 +30,12 @@ namespace TeltaNex.Core.SpecialEffects
                 iPosition = aPos;
                 iDirA.X = -aDir.Y;
                 iDirA.Y = aDir.X;
+                iDirB.X = aDir.Y;
+                iDirB.Y = -aDir.X;
                 // A zero direction leaves zero-length normals, so this segment has no width.
                 if (aDir != Vector2.Zero)
                 {
                     iDirA.Normalize();
-                }
-                iDirB.X = aDir.Y;
-                iDirB.Y = -aDir.X;
-                if (aDir != Vector2.Zero)
-                {
                     iDirB.Normalize();
                 }
             }
