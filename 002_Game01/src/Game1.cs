@@ -130,10 +130,9 @@ namespace Game_01
         {
             Rectangle rect;
             Viewport vp = GraphicsDevice.Viewport;
-            // Only the X offset comes from vp; Y, width and height are read again from
-            // GraphicsDevice.Viewport, and X and Y are then overwritten from the border fraction,
-            // so the result ignores any viewport origin.
-            rect = new Rectangle( vp.X, GraphicsDevice.Viewport.Y, GraphicsDevice.Viewport.Width, GraphicsDevice.Viewport.Height );
+            // X and Y are overwritten below from the border fraction, so the result ignores any
+            // viewport origin.
+            rect = new Rectangle( vp.X, vp.Y, vp.Width, vp.Height );
 
             /* Calculate the percentage difference between the full size of the viewport
              * and the title safe area */
