@@ -18,8 +18,8 @@ namespace Game_01
         private static Random sRandom = new Random();
         private static List<GameplayFloatingTextItem> sItems = new List<GameplayFloatingTextItem>();
 
-        private EntityTextItem iText;
         private EntityTextItem iTextShadow;
+        private EntityTextItem iText;
 
         public GameplayFloatingTextItem(string aText, Vector3 aPosition, EntityBase aParentEntity, Color aColour, int aLifeTime)
         {
@@ -31,25 +31,25 @@ namespace Game_01
             // transform.
             Vector3 screenPos = Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Project(aPosition, Globals.CurrentCameraRig.Camera.ProjectionMatrix, Globals.CurrentCameraRig.Camera.ViewMatrix, Matrix.Identity);
 
-            iText = EntityFactory.create<EntityTextItem>();
-            iText.Data.FontName = "Fonts/Candara";
-            iText.Data.Text = aText;
-            // The black copy is drawn one pixel left and down from the coloured one, giving a
-            // drop-shadow effect.
-            iText.Data.ScreenQuad.Position.fromViewportPosition(new Vector2(screenPos.X - 1, screenPos.Y + 1)); // offset by 1 for shadow
-            iText.Data.ScreenQuad.moveTo(iText.Data.ScreenQuad.Position.Position + targetDist, aLifeTime, ValueModifier.InterpolationStyleType.Linear, null);
-            iText.Data.Colour = Color.Black;
-            iText.EventReportTarget = this;
-            aParentEntity.addChild(iText);
-
             iTextShadow = EntityFactory.create<EntityTextItem>();
             iTextShadow.Data.FontName = "Fonts/Candara";
             iTextShadow.Data.Text = aText;
-            iTextShadow.Data.ScreenQuad.Position.fromViewportPosition(new Vector2(screenPos.X, screenPos.Y));
+            // The black copy is drawn one pixel left and down from the coloured one, giving a
+            // drop-shadow effect.
+            iTextShadow.Data.ScreenQuad.Position.fromViewportPosition(new Vector2(screenPos.X - 1, screenPos.Y + 1)); // offset by 1 for shadow
             iTextShadow.Data.ScreenQuad.moveTo(iTextShadow.Data.ScreenQuad.Position.Position + targetDist, aLifeTime, ValueModifier.InterpolationStyleType.Linear, null);
-            iTextShadow.Data.Colour = aColour;
+            iTextShadow.Data.Colour = Color.Black;
             iTextShadow.EventReportTarget = this;
             aParentEntity.addChild(iTextShadow);
+
+            iText = EntityFactory.create<EntityTextItem>();
+            iText.Data.FontName = "Fonts/Candara";
+            iText.Data.Text = aText;
+            iText.Data.ScreenQuad.Position.fromViewportPosition(new Vector2(screenPos.X, screenPos.Y));
+            iText.Data.ScreenQuad.moveTo(iText.Data.ScreenQuad.Position.Position + targetDist, aLifeTime, ValueModifier.InterpolationStyleType.Linear, null);
+            iText.Data.Colour = aColour;
+            iText.EventReportTarget = this;
+            aParentEntity.addChild(iText);
 
             sItems.Add(this);
 
@@ -78,15 +78,15 @@ namespace Game_01
         /// </summary>
         public void dispose()
         {
-            if (iText != null)
-            {
-                iText.flagForDelete();
-                iText = null;
-            }
             if (iTextShadow != null)
             {
                 iTextShadow.flagForDelete();
                 iTextShadow = null;
+            }
+            if (iText != null)
+            {
+                iText.flagForDelete();
+                iText = null;
             }
             sItems.Remove(this);
         }
