@@ -447,8 +447,8 @@ namespace Game_01
             // The ratio runs from 0 to 1. With 300 items, after 150 loads it is 0.5 and the bar is
             // (int)(250 * 0.5) = 125 wide, so 250 is the full bar width. iTotalItemCount must be
             // set by initialise first, or the divide gives NaN or infinity.
-            float num2 = ((float)this.iLoadedItemCount) / ((float)this.iTotalItemCount);
-            this.iProgressBar.Data.ScreenQuad.Width = (int)(250f * num2);
+            float lRatio = (float)this.iLoadedItemCount / this.iTotalItemCount;
+            this.iProgressBar.Data.ScreenQuad.Width = (int)(250f * lRatio);
             return true;
         }
 
