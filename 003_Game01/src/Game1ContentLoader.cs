@@ -308,9 +308,9 @@ namespace Game_01
             this.iTextures.Add("Textures/magic_i_lit");
             this.iTextures.Add("Textures/magic_c_lit");
             this.iTextures.Add("Textures/cannonball_icon");
-            // 0x20 is 32 level shots, named 001 to 032 by the "000" format. Changing the level
+            // 32 level shots, named 001 to 032 by the "000" format. Changing the level
             // count means changing this bound.
-            for (int i = 0; i < 0x20; i++)
+            for (int i = 0; i < 32; i++)
             {
                 string item = "Textures/levelshots/" + (i + 1).ToString("000");
                 this.iTextures.Add(item);
@@ -436,9 +436,9 @@ namespace Game_01
                     // finished state without changing the first bar.
                     this.iProgressBar2.Data.ScreenQuad.Width = this.iProgressBar.Data.ScreenQuad.Width;
                     this.iProgressBar2.Base_Data.Visible = true;
-                    // 0x5dc is 1500. The callback builds the screen-size panel only when the
-                    // fade-out has finished.
-                    CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenDirectionOut, 0x5dc, new CoreController.FadeCompleteCallbackType(this.fadeScreenOutComplete));
+                    // The callback builds the screen-size panel only when the fade-out has
+                    // finished.
+                    CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenDirectionOut, 1500, new CoreController.FadeCompleteCallbackType(this.fadeScreenOutComplete));
                     this.iFadingScreenOut = true;
                 }
                 // Returning here skips the width update below, which is already at its full value.
@@ -471,8 +471,8 @@ namespace Game_01
             this.iScreenTypeObjects = new EntityGroup();
             EntityScreenQuad entity = new EntityScreenQuad();
             entity.Data.ScreenQuad.setTexture("Textures/screen_sizes", true);
-            entity.Data.ScreenQuad.Position.X = 0x92;
-            entity.Data.ScreenQuad.Position.Y = 0xcc;
+            entity.Data.ScreenQuad.Position.X = 146;
+            entity.Data.ScreenQuad.Position.Y = 204;
             this.iScreenTypeObjects.addChild(entity);
             EntityTextItem item = new EntityTextItem();
             // This font is one of those loaded above, so by now it is already in the content
