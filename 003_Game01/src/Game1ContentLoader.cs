@@ -312,8 +312,7 @@ namespace Game_01
             // count means changing this bound.
             for (int i = 0; i < 32; i++)
             {
-                string item = "Textures/levelshots/" + (i + 1).ToString("000");
-                this.iTextures.Add(item);
+                this.iTextures.Add("Textures/levelshots/" + (i + 1).ToString("000"));
             }
             // The total is taken after every list is filled. Anything added to the lists later
             // would not count toward the bar and would push it past full.
@@ -474,18 +473,18 @@ namespace Game_01
             entity.Data.ScreenQuad.Position.X = 146;
             entity.Data.ScreenQuad.Position.Y = 204;
             this.iScreenTypeObjects.addChild(entity);
-            EntityTextItem item = new EntityTextItem();
+            EntityTextItem lTitleText = new EntityTextItem();
             // This font is one of those loaded above, so by now it is already in the content
             // cache.
-            item.Data.FontName = "Fonts/Candara_Large";
-            item.Data.Text = "SELECT SCREEN SIZE";
-            item.Data.ScreenQuad.Position = this.iTextPos1;
-            this.iScreenTypeObjects.addChild(item);
-            EntityTextItem item2 = new EntityTextItem();
-            item2.Data.FontName = "Fonts/Candara_Large";
-            item2.Data.Text = "Press START to continue...";
-            item2.Data.ScreenQuad.Position = this.iTextPos2;
-            this.iScreenTypeObjects.addChild(item2);
+            lTitleText.Data.FontName = "Fonts/Candara_Large";
+            lTitleText.Data.Text = "SELECT SCREEN SIZE";
+            lTitleText.Data.ScreenQuad.Position = this.iTextPos1;
+            this.iScreenTypeObjects.addChild(lTitleText);
+            EntityTextItem lPromptText = new EntityTextItem();
+            lPromptText.Data.FontName = "Fonts/Candara_Large";
+            lPromptText.Data.Text = "Press START to continue...";
+            lPromptText.Data.ScreenQuad.Position = this.iTextPos2;
+            this.iScreenTypeObjects.addChild(lPromptText);
             this.iScreenTypeArrow = new EntityScreenQuad();
             this.iScreenTypeArrow.Data.ScreenQuad.setTexture("Textures/green_arrow", true);
             // The arrow starts on widescreen to match the default iWidescreen = true.
