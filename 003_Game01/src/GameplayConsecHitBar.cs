@@ -32,11 +32,11 @@ namespace Game_01
 
         public override void updateDisplay()
         {
-            float lScale = ((float)Value / (float)Maximum);
+            float lScale = (float)Value / Maximum;
 
             // Height is cut down to whole pixels. With iMaxHeight 100, Value 3 and Maximum 10, it
             // is 30, and Y becomes iBaseY - 30.
-            iScreenQuad.Data.ScreenQuad.Height = (float)((int)(iMaxHeight * lScale));
+            iScreenQuad.Data.ScreenQuad.Height = (int)(iMaxHeight * lScale);
             iScreenQuad.Data.ScreenQuad.Position.Y = iBaseY - iScreenQuad.Data.ScreenQuad.Height;
 
             // Only the bottom fraction of the texture is shown, so the image does not squash as
