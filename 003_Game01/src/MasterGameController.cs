@@ -580,19 +580,19 @@ namespace Game_01
                 // movement. The tilt size is passed on as the movement strength.
                 if (iGamePadState.ThumbSticks.Left.Y < -0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideBelow, (float)Math.Abs(iGamePadState.ThumbSticks.Left.Y));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideBelow, Math.Abs(iGamePadState.ThumbSticks.Left.Y));
                 }
                 else if (iGamePadState.ThumbSticks.Left.Y > 0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideAbove, (float)Math.Abs(iGamePadState.ThumbSticks.Left.Y));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideAbove, Math.Abs(iGamePadState.ThumbSticks.Left.Y));
                 }
                 if (iGamePadState.ThumbSticks.Left.X < -0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideLeft, (float)Math.Abs(iGamePadState.ThumbSticks.Left.X));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideLeft, Math.Abs(iGamePadState.ThumbSticks.Left.X));
                 }
                 else if (iGamePadState.ThumbSticks.Left.X > 0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideRight, (float)Math.Abs(iGamePadState.ThumbSticks.Left.X));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideRight, Math.Abs(iGamePadState.ThumbSticks.Left.X));
                 }
 
                 // The cursor sits 5 pixels inside the top-left corner of the focused button's
