@@ -514,43 +514,43 @@ namespace Game_01
 
         private void processGamepad()
         {
-            GamePadState iGamePadState = GamePad.GetState(CoreController.CurrentPlayerIndex);
+            GamePadState lGamePadState = GamePad.GetState(CoreController.CurrentPlayerIndex);
             iNewMouseState.resetDefault();
             // Gamepad buttons are mapped onto a mouse-like state. A is left click; X and B are
             // both right click; Y is middle. A disconnected pad reads as all released.
-            if (iGamePadState.IsConnected && iGamePadState.Buttons.A == ButtonState.Pressed)
+            if (lGamePadState.IsConnected && lGamePadState.Buttons.A == ButtonState.Pressed)
                 iNewMouseState.LeftButton = ButtonState.Pressed;
             else
                 iNewMouseState.LeftButton = ButtonState.Released;
-            if ((iGamePadState.IsConnected && iGamePadState.Buttons.X == ButtonState.Pressed) || (iGamePadState.IsConnected && iGamePadState.Buttons.B == ButtonState.Pressed))
+            if ((lGamePadState.IsConnected && lGamePadState.Buttons.X == ButtonState.Pressed) || (lGamePadState.IsConnected && lGamePadState.Buttons.B == ButtonState.Pressed))
                 iNewMouseState.RightButton = ButtonState.Pressed;
             else
                 iNewMouseState.RightButton = ButtonState.Released;
-            if (iGamePadState.IsConnected && iGamePadState.Buttons.Y == ButtonState.Pressed)
+            if (lGamePadState.IsConnected && lGamePadState.Buttons.Y == ButtonState.Pressed)
                 iNewMouseState.MiddleButton = ButtonState.Pressed;
             else
                 iNewMouseState.MiddleButton = ButtonState.Released;
-            if (iGamePadState.IsConnected && iGamePadState.DPad.Down == ButtonState.Pressed)
+            if (lGamePadState.IsConnected && lGamePadState.DPad.Down == ButtonState.Pressed)
                 iNewMouseState.DPadDown = ButtonState.Pressed;
             else
                 iNewMouseState.DPadDown = ButtonState.Released;
-            if (iGamePadState.IsConnected && iGamePadState.DPad.Up == ButtonState.Pressed)
+            if (lGamePadState.IsConnected && lGamePadState.DPad.Up == ButtonState.Pressed)
                 iNewMouseState.DPadUp = ButtonState.Pressed;
             else
                 iNewMouseState.DPadUp = ButtonState.Released;
-            if (iGamePadState.IsConnected && iGamePadState.DPad.Left == ButtonState.Pressed)
+            if (lGamePadState.IsConnected && lGamePadState.DPad.Left == ButtonState.Pressed)
                 iNewMouseState.DPadLeft = ButtonState.Pressed;
             else
                 iNewMouseState.DPadLeft = ButtonState.Released;
-            if (iGamePadState.IsConnected && iGamePadState.DPad.Right == ButtonState.Pressed)
+            if (lGamePadState.IsConnected && lGamePadState.DPad.Right == ButtonState.Pressed)
                 iNewMouseState.DPadRight = ButtonState.Pressed;
             else
                 iNewMouseState.DPadRight = ButtonState.Released;
-            if (iGamePadState.IsConnected && iGamePadState.Buttons.Back == ButtonState.Pressed)
+            if (lGamePadState.IsConnected && lGamePadState.Buttons.Back == ButtonState.Pressed)
                 iNewMouseState.BackButton = ButtonState.Pressed;
             else
                 iNewMouseState.BackButton = ButtonState.Released;
-            if (iGamePadState.IsConnected && iGamePadState.Buttons.Start == ButtonState.Pressed)
+            if (lGamePadState.IsConnected && lGamePadState.Buttons.Start == ButtonState.Pressed)
                 iNewMouseState.StartButton = ButtonState.Pressed;
             else
                 iNewMouseState.StartButton = ButtonState.Released;
@@ -578,21 +578,21 @@ namespace Game_01
 
                 // A stick tilt of 0.25 or less in either direction is a dead zone and causes no
                 // movement. The tilt size is passed on as the movement strength.
-                if (iGamePadState.ThumbSticks.Left.Y < -0.25f)
+                if (lGamePadState.ThumbSticks.Left.Y < -0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideBelow, Math.Abs(iGamePadState.ThumbSticks.Left.Y));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideBelow, Math.Abs(lGamePadState.ThumbSticks.Left.Y));
                 }
-                else if (iGamePadState.ThumbSticks.Left.Y > 0.25f)
+                else if (lGamePadState.ThumbSticks.Left.Y > 0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideAbove, Math.Abs(iGamePadState.ThumbSticks.Left.Y));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideAbove, Math.Abs(lGamePadState.ThumbSticks.Left.Y));
                 }
-                if (iGamePadState.ThumbSticks.Left.X < -0.25f)
+                if (lGamePadState.ThumbSticks.Left.X < -0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideLeft, Math.Abs(iGamePadState.ThumbSticks.Left.X));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideLeft, Math.Abs(lGamePadState.ThumbSticks.Left.X));
                 }
-                else if (iGamePadState.ThumbSticks.Left.X > 0.25f)
+                else if (lGamePadState.ThumbSticks.Left.X > 0.25f)
                 {
-                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideRight, Math.Abs(iGamePadState.ThumbSticks.Left.X));
+                    Globals.CurrentPushButtonMesh.moveToNeighbour(PushButtonMesh.PushButtonMeshSide.PushButtonMeshSideRight, Math.Abs(lGamePadState.ThumbSticks.Left.X));
                 }
 
                 // The cursor sits 5 pixels inside the top-left corner of the focused button's
@@ -603,13 +603,13 @@ namespace Game_01
             else
             {
                 float mouseSpeed = 10.0f;
-                if (iGamePadState.IsConnected)
+                if (lGamePadState.IsConnected)
                 {
                     // The harder trigger slows the free cursor. A full trigger gives a speed of 10
                     // - 9.5 = 0.5; a half trigger gives 5.25.
-                    float maxTrigger = iGamePadState.Triggers.Left;
-                    if (iGamePadState.Triggers.Right > maxTrigger)
-                        maxTrigger = iGamePadState.Triggers.Right;
+                    float maxTrigger = lGamePadState.Triggers.Left;
+                    if (lGamePadState.Triggers.Right > maxTrigger)
+                        maxTrigger = lGamePadState.Triggers.Right;
                     if (maxTrigger > 0.0f)
                     {
                         float maxMouseSpeedReduction = mouseSpeed - 0.5f;
@@ -618,10 +618,10 @@ namespace Game_01
                 }
 
 
-                iNewMouseState.X = Globals.CurrentMouseState.X + iGamePadState.ThumbSticks.Left.X * mouseSpeed;
+                iNewMouseState.X = Globals.CurrentMouseState.X + lGamePadState.ThumbSticks.Left.X * mouseSpeed;
                 // The stick's Y axis points up and screen Y points down, so the stick value is
                 // subtracted.
-                iNewMouseState.Y = Globals.CurrentMouseState.Y - iGamePadState.ThumbSticks.Left.Y * mouseSpeed;
+                iNewMouseState.Y = Globals.CurrentMouseState.Y - lGamePadState.ThumbSticks.Left.Y * mouseSpeed;
 
                 // The free cursor is kept inside the box from 110 to 710 by 100 to 550.
                 if (iNewMouseState.X < 110.0f)
@@ -644,7 +644,7 @@ namespace Game_01
             }
 
             // Losing the controller pauses gameplay if a gameplay stage is running.
-            if (iGamePadState.IsConnected == false)
+            if (lGamePadState.IsConnected == false)
             {
                 if (iStageGameplay != null)
                     iStageGameplay.requestGameplayPause();
