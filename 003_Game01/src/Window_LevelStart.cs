@@ -40,20 +40,20 @@ namespace Game_01
         public void stageLoadCompleteCallback(ref EntityBase aFirstEntity, object aUserData)
         {
             iStageHierarchy = aFirstEntity;
-            List<EntityBase> entities1 = new List<EntityBase>();
-            iStageHierarchy.findDescendantsByUserTag(USERTAG_INPUT_BUTTON, ref entities1);
+            List<EntityBase> lInputButtons = new List<EntityBase>();
+            iStageHierarchy.findDescendantsByUserTag(USERTAG_INPUT_BUTTON, ref lInputButtons);
             // Each tag lookup expects at least one match in the loaded layout, otherwise indexing
             // [0] throws.
-            iInputButton = (EntityPushButton)entities1[0];
-            List<EntityBase> entities2 = new List<EntityBase>();
-            iStageHierarchy.findDescendantsByUserTag(USERTAG_REALM_NAME, ref entities2);
-            iRealmName = (EntityScreenQuad)entities2[0];
-            List<EntityBase> entities3 = new List<EntityBase>();
-            iStageHierarchy.findDescendantsByUserTag(USERTAG_TEXT_LEVELNAME, ref entities3);
-            iLevelName = (EntityTextItem)entities3[0];
-            List<EntityBase> entities4 = new List<EntityBase>();
-            iStageHierarchy.findDescendantsByUserTag(USERTAG_TEXT_LEVELNAME_SHADOW, ref entities4);
-            iLevelNameShadow = (EntityTextItem)entities4[0];
+            iInputButton = (EntityPushButton)lInputButtons[0];
+            List<EntityBase> lRealmNames = new List<EntityBase>();
+            iStageHierarchy.findDescendantsByUserTag(USERTAG_REALM_NAME, ref lRealmNames);
+            iRealmName = (EntityScreenQuad)lRealmNames[0];
+            List<EntityBase> lLevelNames = new List<EntityBase>();
+            iStageHierarchy.findDescendantsByUserTag(USERTAG_TEXT_LEVELNAME, ref lLevelNames);
+            iLevelName = (EntityTextItem)lLevelNames[0];
+            List<EntityBase> lLevelNameShadows = new List<EntityBase>();
+            iStageHierarchy.findDescendantsByUserTag(USERTAG_TEXT_LEVELNAME_SHADOW, ref lLevelNameShadows);
+            iLevelNameShadow = (EntityTextItem)lLevelNameShadows[0];
 
             // Eight levels per realm, e.g. level 11 gives realm 2, level 3, shown as "Level 2-3".
             int realm = ((iLevelNumber - 1) / 8) + 1;
