@@ -97,18 +97,18 @@ namespace Game_01
         public void stageLoadCompleteCallback(ref EntityBase aFirstEntity, object aUserData)
         {
             iStageHierarchy = aFirstEntity;
-            List<EntityBase> entities1 = new List<EntityBase>();
-            iStageHierarchy.findDescendantsByUserTag(USERTAG_INPUT_BUTTON, ref entities1);
-            iInputButton = (EntityPushButton)entities1[0];
+            List<EntityBase> lInputButtons = new List<EntityBase>();
+            iStageHierarchy.findDescendantsByUserTag(USERTAG_INPUT_BUTTON, ref lInputButtons);
+            iInputButton = (EntityPushButton)lInputButtons[0];
 
             iTextItems = new List<EntityTextItem>();
             for (int i = 0; i < TEXT_ITEM_COUNT; i++)
             {
-                List<EntityBase> entities2 = new List<EntityBase>();
+                List<EntityBase> lLineItems = new List<EntityBase>();
                 // Text items use consecutive tags starting at USERTAG_TEXT_ITEM_BASE, one per
                 // line.
-                iStageHierarchy.findDescendantsByUserTag(USERTAG_TEXT_ITEM_BASE + i, ref entities2);
-                iTextItems.Add((EntityTextItem)entities2[0]);
+                iStageHierarchy.findDescendantsByUserTag(USERTAG_TEXT_ITEM_BASE + i, ref lLineItems);
+                iTextItems.Add((EntityTextItem)lLineItems[0]);
             }
 
 
