@@ -179,17 +179,17 @@ namespace Game_01
 
             for (int i = 0; i < (CHAR_COUNT - 1); i++)
             {
-                List<EntityBase> lUnlockIconShadow = new List<EntityBase>(); iStageHierarchy.findDescendantsByUserTag(USERTAG_LOCK_ICON_BASE + i, ref lUnlockIconShadow);
+                List<EntityBase> lLockIcon = new List<EntityBase>(); iStageHierarchy.findDescendantsByUserTag(USERTAG_LOCK_ICON_BASE + i, ref lLockIcon);
                 // Without gamer data every lock icon stays hidden. Icon i shows the lock state of
                 // character i + 1.
                 if (MasterGameController.CurrentGamerData == null ||
                     MasterGameController.CurrentGamerData.levelsToCompleteToUnlockCharacter(i + 1) <= 0)
                 {
-                    lUnlockIconShadow[0].Base_Data.Visible = false;   
+                    lLockIcon[0].Base_Data.Visible = false;   
                 }
                 else
                 {
-                    lUnlockIconShadow[0].Base_Data.Visible = true;   
+                    lLockIcon[0].Base_Data.Visible = true;   
                 }
             }
 
