@@ -85,8 +85,7 @@ namespace Game_01
             }
             // Centres the message on an 800-pixel-wide screen, e.g. a 200-wide quad gets X = 400 -
             // 100 = 300.
-            int X = (int)(400f - iPendingItems[0].Entity.Data.ScreenQuad.Width / 2f);
-            iTargetPos.X = X;
+            iTargetPos.X = (int)(400f - iPendingItems[0].Entity.Data.ScreenQuad.Width / 2f);
             iTargetPos.Y = iPendingItems[0].Entity.Data.ScreenQuad.Position.Y;
             // Starts fully off-screen to the left so the move slides it in.
             iPendingItems[0].Entity.Data.ScreenQuad.Position.set(-iPendingItems[0].Entity.Data.ScreenQuad.Width, iPendingItems[0].Entity.Data.ScreenQuad.Position.Y);
