@@ -1,7 +1,7 @@
 namespace Game_01_Logic_PC
 {
     /// <summary>
-    /// This class has no members and is not used by the code shown.
+    /// This class has no members and no code uses it; Game1.cs only imports its namespace.
     /// </summary>
     public class Class1
     {
