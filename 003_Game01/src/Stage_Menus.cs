@@ -378,12 +378,12 @@ public void startTitlePresentSequence()
         lButton.Data.ScreenQuad.flagForRebuild();
      }
 	 
-    List<EntityBase> entities = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(SCREENQUAD_TITLE, ref entities);
-    iTitle = (EntityScreenQuad)entities[0];
-    List<EntityBase> entities2 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(SCREENQUAD_SUBTITLE, ref entities2);
-    iSubTitle = (EntityScreenQuad)entities2[0];
+    List<EntityBase> lTitles = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(SCREENQUAD_TITLE, ref lTitles);
+    iTitle = (EntityScreenQuad)lTitles[0];
+    List<EntityBase> lSubTitles = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(SCREENQUAD_SUBTITLE, ref lSubTitles);
+    iSubTitle = (EntityScreenQuad)lSubTitles[0];
 
     // Hide the text items
     for (int tag = 7471; tag <= 7480; ++tag) 
@@ -934,12 +934,12 @@ private void initialiseMainMenuObjects()
 	// Main menu text
     EntityTextItem welcomeText = null;
     EntityTextItem welcomeShadowText = null;
-    List<EntityBase> entities = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_MAIN_MENU_WELCOME, ref entities);
-	welcomeText = (EntityTextItem)entities[0];
-    List<EntityBase> entities1 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_MAIN_MENU_WELCOME_SHADOW, ref entities1);
-	welcomeShadowText = (EntityTextItem)entities1[0];
+    List<EntityBase> lWelcomeTexts = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_MAIN_MENU_WELCOME, ref lWelcomeTexts);
+	welcomeText = (EntityTextItem)lWelcomeTexts[0];
+    List<EntityBase> lWelcomeShadowTexts = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_MAIN_MENU_WELCOME_SHADOW, ref lWelcomeShadowTexts);
+	welcomeShadowText = (EntityTextItem)lWelcomeShadowTexts[0];
 	welcomeText.Data.Text = "Greetings.";
     string signedInGamerTag = CoreController.getSignedInGamerTag();
     welcomeText.Data.Text = "Loaded profile: " + signedInGamerTag;
@@ -992,9 +992,9 @@ private void initialiseRealmMenuObjects()
 	PushButtonMesh.Node mLastNode = null;
 
 	// Get a reference to the realm selection highlight outline
-    List<EntityBase> tempEntity_1 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_BUTTON_OUTLINE, ref tempEntity_1);
-	iRealmsButtonOutline = (EntityScreenQuad)tempEntity_1[0];
+    List<EntityBase> lOutlines = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_BUTTON_OUTLINE, ref lOutlines);
+	iRealmsButtonOutline = (EntityScreenQuad)lOutlines[0];
 
 	// Fill lists of realm buttons
     iRealmButtons.Clear();
@@ -1032,30 +1032,30 @@ private void initialiseRealmMenuObjects()
 
 
     // Get the realm locked text
-    List<EntityBase> tempEntity_10 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_UNLOCKED, ref tempEntity_10);
-    iRealmText_Unlocked = (EntityTextItem)tempEntity_10[0];
+    List<EntityBase> lUnlockedTexts = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_UNLOCKED, ref lUnlockedTexts);
+    iRealmText_Unlocked = (EntityTextItem)lUnlockedTexts[0];
 
-    List<EntityBase> tempEntity_11 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_UNLOCKED_SHADOW, ref tempEntity_11);
-    iRealmText_Unlocked_Shadow = (EntityTextItem)tempEntity_11[0];
+    List<EntityBase> lUnlockedShadowTexts = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_UNLOCKED_SHADOW, ref lUnlockedShadowTexts);
+    iRealmText_Unlocked_Shadow = (EntityTextItem)lUnlockedShadowTexts[0];
 
     // Get the realm description text strings
-    List<EntityBase> tempEntity_20 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_MSG_1, ref tempEntity_20);
-    iRealmText_Msg_1 = (EntityTextItem)tempEntity_20[0];
+    List<EntityBase> lMsg1Texts = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_MSG_1, ref lMsg1Texts);
+    iRealmText_Msg_1 = (EntityTextItem)lMsg1Texts[0];
 
-    List<EntityBase> tempEntity_22= new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_MSG_1_SHADOW, ref tempEntity_22);
-    iRealmText_Msg_1_Shadow = (EntityTextItem)tempEntity_22[0];
+    List<EntityBase> lMsg1ShadowTexts= new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_MSG_1_SHADOW, ref lMsg1ShadowTexts);
+    iRealmText_Msg_1_Shadow = (EntityTextItem)lMsg1ShadowTexts[0];
 
-    List<EntityBase> tempEntity_30 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_MSG_2, ref tempEntity_30);
-    iRealmText_Msg_2 = (EntityTextItem)tempEntity_30[0];
+    List<EntityBase> lMsg2Texts = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_MSG_2, ref lMsg2Texts);
+    iRealmText_Msg_2 = (EntityTextItem)lMsg2Texts[0];
 
-    List<EntityBase> tempEntity_31= new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_MSG_2_SHADOW, ref tempEntity_31);
-    iRealmText_Msg_2_Shadow = (EntityTextItem)tempEntity_31[0];
+    List<EntityBase> lMsg2ShadowTexts= new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_REALMS_TEXT_MSG_2_SHADOW, ref lMsg2ShadowTexts);
+    iRealmText_Msg_2_Shadow = (EntityTextItem)lMsg2ShadowTexts[0];
 
     // Get references to the realm name decorative items
     iRealmNames.Clear();
@@ -1094,47 +1094,47 @@ private void initialiseRealmMenuObjects()
 private void initialiseLevelMenuObjects(int aRealmIdx)
 {
     // Get a handle to the levels button outline
-    List<EntityBase> tempEntity = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_BUTTON_OUTLINE, ref tempEntity);
-    iLevelsButtonOutline = (EntityScreenQuad)tempEntity[0];
+    List<EntityBase> lOutlines = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_BUTTON_OUTLINE, ref lOutlines);
+    iLevelsButtonOutline = (EntityScreenQuad)lOutlines[0];
 
     // Get a handle the level name text
-    List<EntityBase> tempEntity_1 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LEVELNAME, ref tempEntity_1);
-    iLevelName = (EntityTextItem)tempEntity_1[0];
+    List<EntityBase> lLevelNames = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LEVELNAME, ref lLevelNames);
+    iLevelName = (EntityTextItem)lLevelNames[0];
 
-    List<EntityBase> tempEntity_2 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LEVELNAME_SHADOW, ref tempEntity_2);
-    iLevelNameShadow = (EntityTextItem)tempEntity_2[0];
+    List<EntityBase> lLevelNameShadows = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LEVELNAME_SHADOW, ref lLevelNameShadows);
+    iLevelNameShadow = (EntityTextItem)lLevelNameShadows[0];
 
     // Get a handle the locked off text
-    List<EntityBase> tempEntity_3 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LOCKED, ref tempEntity_3);
-    iLockedText = (EntityTextItem)tempEntity_3[0];
+    List<EntityBase> lLockedTexts = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LOCKED, ref lLockedTexts);
+    iLockedText = (EntityTextItem)lLockedTexts[0];
 
-    List<EntityBase> tempEntity_4 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LOCKED_SHADOW, ref tempEntity_4);
-    iLockedTextShadow = (EntityTextItem)tempEntity_4[0];
+    List<EntityBase> lLockedShadowTexts = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LOCKED_SHADOW, ref lLockedShadowTexts);
+    iLockedTextShadow = (EntityTextItem)lLockedShadowTexts[0];
 
 	// Fill lists of level buttons
     iLevelButtons.Clear();
     for (int i = 0; i < 8; ++i)
     {
 	    // Get a reference to the level button entity
-	    List<EntityBase> tempEntity_11 = new List<EntityBase>();
-        Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_BUTTON_BASE + i, ref tempEntity_11);
-	    tempEntity_11[0].EventReportTarget = this;
-	    EntityPushButton lButton = (EntityPushButton)tempEntity_11[0];
+	    List<EntityBase> lButtons = new List<EntityBase>();
+        Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_BUTTON_BASE + i, ref lButtons);
+	    lButtons[0].EventReportTarget = this;
+	    EntityPushButton lButton = (EntityPushButton)lButtons[0];
 
         // Add to lsit
         iLevelButtons.Add(lButton);
 	    
         // Get a reference to the associated levels locked entity
         EntityScreenQuad lButtonLocked = null;
-        List<EntityBase> tempEntity_12 = new List<EntityBase>();
-        Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LOCKS_BASE + i, ref tempEntity_12);
+        List<EntityBase> lLocks = new List<EntityBase>();
+        Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_LEVELS_LOCKS_BASE + i, ref lLocks);
         // A level slot without a lock graphic is allowed, so lButtonLocked may stay null.
-        if (tempEntity_12.Count > 0) { lButtonLocked = (EntityScreenQuad)tempEntity_12[0]; }
+        if (lLocks.Count > 0) { lButtonLocked = (EntityScreenQuad)lLocks[0]; }
 
         // Set button's texture if this level has been unlocked
         
@@ -1208,16 +1208,16 @@ private void initialiseAdventureMenuObjects()
 	Globals.CurrentPushButtonMesh = new PushButtonMesh();
 
     // Greetings text
-    List<EntityBase> entities = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVENTURE_GREETINGS, ref entities);
-	iGreetingsText = (EntityTextItem)entities[0];
+    List<EntityBase> lGreetingsTexts = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVENTURE_GREETINGS, ref lGreetingsTexts);
+	iGreetingsText = (EntityTextItem)lGreetingsTexts[0];
     string signedInGamerTag = CoreController.getSignedInGamerTag();
     iGreetingsText.Data.Text = "Greetings " + signedInGamerTag + ".";
 
 	// Find the input button object
-    List<EntityBase> entities2= new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVENTURE_INPUT_BUTTON, ref entities2);
-	iAdventureInputButton = (EntityPushButton)entities2[0];
+    List<EntityBase> lInputButtons= new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVENTURE_INPUT_BUTTON, ref lInputButtons);
+	iAdventureInputButton = (EntityPushButton)lInputButtons[0];
 	iAdventureInputButton.EventReportTarget = this;
 
 	// Create a pushbutton mesh node from it
@@ -1267,9 +1267,9 @@ private void initialiseCreditsMenuObjects()
     Globals.CurrentPushButtonMesh = new PushButtonMesh();
 
 	// Find the input button object
-    List<EntityBase> entities_3 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_CREDITS_MENU_INPUT_BUTTON, ref entities_3);
-	EntityPushButton lInputButton = (EntityPushButton)entities_3[0];
+    List<EntityBase> lInputButtons = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_CREDITS_MENU_INPUT_BUTTON, ref lInputButtons);
+	EntityPushButton lInputButton = (EntityPushButton)lInputButtons[0];
 	lInputButton.EventReportTarget = this;
 
 	// Create a pushbutton mesh node from it
