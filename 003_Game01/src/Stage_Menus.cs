@@ -947,8 +947,8 @@ private void initialiseMainMenuObjects()
 	
 	// Create gamepad menu
 	Globals.CurrentPushButtonMesh = new PushButtonMesh();
-	PushButtonMesh.Node mRootNode = null;
-	PushButtonMesh.Node mLastNode = null;
+	PushButtonMesh.Node lRootNode = null;
+	PushButtonMesh.Node lLastNode = null;
 
     int noButtons = 5; if (!Guide.IsTrialMode) { noButtons--; }
 
@@ -966,20 +966,20 @@ private void initialiseMainMenuObjects()
 		PushButtonMesh.Node lMeshNode = new PushButtonMesh.Node(lButton);
 		
 		// Insert into linked list as appropriate
-		if(mLastNode == null)
+		if(lLastNode == null)
 		{
 			Globals.CurrentPushButtonMesh.CurrentNode = lMeshNode;
-			mRootNode = lMeshNode;			
+			lRootNode = lMeshNode;			
 		}
 		else
 		{
-			mLastNode.Neighbour_Below = lMeshNode;
-			lMeshNode.Neighbour_Above = mLastNode;
-			lMeshNode.Neighbour_Below = mRootNode;
-			mRootNode.Neighbour_Above = lMeshNode;			
+			lLastNode.Neighbour_Below = lMeshNode;
+			lMeshNode.Neighbour_Above = lLastNode;
+			lMeshNode.Neighbour_Below = lRootNode;
+			lRootNode.Neighbour_Above = lMeshNode;			
 		}	
 		
-		mLastNode = lMeshNode;		
+		lLastNode = lMeshNode;		
 	}		
 }
 
@@ -988,8 +988,8 @@ private void initialiseRealmMenuObjects()
 {
 	// Create gamepad menu
 	Globals.CurrentPushButtonMesh = new PushButtonMesh();
-	PushButtonMesh.Node mRootNode = null;
-	PushButtonMesh.Node mLastNode = null;
+	PushButtonMesh.Node lRootNode = null;
+	PushButtonMesh.Node lLastNode = null;
 
 	// Get a reference to the realm selection highlight outline
     List<EntityBase> lOutlines = new List<EntityBase>();
@@ -1013,21 +1013,21 @@ private void initialiseRealmMenuObjects()
 	    PushButtonMesh.Node lMeshNode = new PushButtonMesh.Node(lButton);
 	    
 	    // Insert into linked list as appropriate
-	    if(mLastNode == null)
+	    if(lLastNode == null)
 	    {
 		    Globals.CurrentPushButtonMesh.CurrentNode = lMeshNode;
-		    mRootNode = lMeshNode;			
+		    lRootNode = lMeshNode;			
 	    }
 	    else
 	    {
 		    // The realm buttons form a horizontal ring that wraps left and right.
-		    mLastNode.Neighbour_Right = lMeshNode;
-		    lMeshNode.Neighbour_Left = mLastNode;
-		    lMeshNode.Neighbour_Right = mRootNode;
-		    mRootNode.Neighbour_Left = lMeshNode;			
+		    lLastNode.Neighbour_Right = lMeshNode;
+		    lMeshNode.Neighbour_Left = lLastNode;
+		    lMeshNode.Neighbour_Right = lRootNode;
+		    lRootNode.Neighbour_Left = lMeshNode;			
 	    }	
 	
-	    mLastNode = lMeshNode;		
+	    lLastNode = lMeshNode;		
     }
 
 
@@ -1159,46 +1159,46 @@ private void initialiseLevelMenuObjects(int aRealmIdx)
     Globals.CurrentPushButtonMesh = new PushButtonMesh();
 
     // Create a pushbutton mesh node from each level button
-    List<PushButtonMesh.Node> mLevelNodes = new List<PushButtonMesh.Node>();
+    List<PushButtonMesh.Node> lLevelNodes = new List<PushButtonMesh.Node>();
     for (int i = 0; i < 8; ++i)
     {
-        mLevelNodes.Add(new PushButtonMesh.Node(iLevelButtons[i]));
+        lLevelNodes.Add(new PushButtonMesh.Node(iLevelButtons[i]));
     }
 
     // Wire up the nodes manually in the correct order using magic numbers
-    Globals.CurrentPushButtonMesh.CurrentNode = mLevelNodes[0];
-    mLevelNodes[0].Neighbour_Right = mLevelNodes[1];
-    mLevelNodes[0].Neighbour_Left = mLevelNodes[3];
-    mLevelNodes[0].Neighbour_Above = mLevelNodes[4];
-    mLevelNodes[0].Neighbour_Below = mLevelNodes[4];
-    mLevelNodes[1].Neighbour_Right = mLevelNodes[2];
-    mLevelNodes[1].Neighbour_Left = mLevelNodes[0];
-    mLevelNodes[1].Neighbour_Above = mLevelNodes[5];
-    mLevelNodes[1].Neighbour_Below = mLevelNodes[5];
-    mLevelNodes[2].Neighbour_Right = mLevelNodes[3];
-    mLevelNodes[2].Neighbour_Left = mLevelNodes[1];
-    mLevelNodes[2].Neighbour_Above = mLevelNodes[6];
-    mLevelNodes[2].Neighbour_Below = mLevelNodes[6];
-    mLevelNodes[3].Neighbour_Right = mLevelNodes[0];
-    mLevelNodes[3].Neighbour_Left = mLevelNodes[2];
-    mLevelNodes[3].Neighbour_Above = mLevelNodes[7];
-    mLevelNodes[3].Neighbour_Below = mLevelNodes[7];
-    mLevelNodes[4].Neighbour_Right = mLevelNodes[5];
-    mLevelNodes[4].Neighbour_Left = mLevelNodes[7];
-    mLevelNodes[4].Neighbour_Above = mLevelNodes[0];
-    mLevelNodes[4].Neighbour_Below = mLevelNodes[0];
-    mLevelNodes[5].Neighbour_Right = mLevelNodes[6];
-    mLevelNodes[5].Neighbour_Left = mLevelNodes[4];
-    mLevelNodes[5].Neighbour_Above = mLevelNodes[1];
-    mLevelNodes[5].Neighbour_Below = mLevelNodes[1];
-    mLevelNodes[6].Neighbour_Right = mLevelNodes[7];
-    mLevelNodes[6].Neighbour_Left = mLevelNodes[5];
-    mLevelNodes[6].Neighbour_Above = mLevelNodes[2];
-    mLevelNodes[6].Neighbour_Below = mLevelNodes[2];
-    mLevelNodes[7].Neighbour_Right = mLevelNodes[4];
-    mLevelNodes[7].Neighbour_Left = mLevelNodes[6];
-    mLevelNodes[7].Neighbour_Above = mLevelNodes[3];
-    mLevelNodes[7].Neighbour_Below = mLevelNodes[3];
+    Globals.CurrentPushButtonMesh.CurrentNode = lLevelNodes[0];
+    lLevelNodes[0].Neighbour_Right = lLevelNodes[1];
+    lLevelNodes[0].Neighbour_Left = lLevelNodes[3];
+    lLevelNodes[0].Neighbour_Above = lLevelNodes[4];
+    lLevelNodes[0].Neighbour_Below = lLevelNodes[4];
+    lLevelNodes[1].Neighbour_Right = lLevelNodes[2];
+    lLevelNodes[1].Neighbour_Left = lLevelNodes[0];
+    lLevelNodes[1].Neighbour_Above = lLevelNodes[5];
+    lLevelNodes[1].Neighbour_Below = lLevelNodes[5];
+    lLevelNodes[2].Neighbour_Right = lLevelNodes[3];
+    lLevelNodes[2].Neighbour_Left = lLevelNodes[1];
+    lLevelNodes[2].Neighbour_Above = lLevelNodes[6];
+    lLevelNodes[2].Neighbour_Below = lLevelNodes[6];
+    lLevelNodes[3].Neighbour_Right = lLevelNodes[0];
+    lLevelNodes[3].Neighbour_Left = lLevelNodes[2];
+    lLevelNodes[3].Neighbour_Above = lLevelNodes[7];
+    lLevelNodes[3].Neighbour_Below = lLevelNodes[7];
+    lLevelNodes[4].Neighbour_Right = lLevelNodes[5];
+    lLevelNodes[4].Neighbour_Left = lLevelNodes[7];
+    lLevelNodes[4].Neighbour_Above = lLevelNodes[0];
+    lLevelNodes[4].Neighbour_Below = lLevelNodes[0];
+    lLevelNodes[5].Neighbour_Right = lLevelNodes[6];
+    lLevelNodes[5].Neighbour_Left = lLevelNodes[4];
+    lLevelNodes[5].Neighbour_Above = lLevelNodes[1];
+    lLevelNodes[5].Neighbour_Below = lLevelNodes[1];
+    lLevelNodes[6].Neighbour_Right = lLevelNodes[7];
+    lLevelNodes[6].Neighbour_Left = lLevelNodes[5];
+    lLevelNodes[6].Neighbour_Above = lLevelNodes[2];
+    lLevelNodes[6].Neighbour_Below = lLevelNodes[2];
+    lLevelNodes[7].Neighbour_Right = lLevelNodes[4];
+    lLevelNodes[7].Neighbour_Left = lLevelNodes[6];
+    lLevelNodes[7].Neighbour_Above = lLevelNodes[3];
+    lLevelNodes[7].Neighbour_Below = lLevelNodes[3];
 }
 
 // Initialise references, create gampead mesh
