@@ -59,24 +59,24 @@ namespace Game_01
                 int count = iScreenQuads.Count;
                 for (int i = count; i < Value; i++)
                 {
-                    Vector2 offset = new Vector2();
+                    Vector2 lPosition = new Vector2();
                     if (iType == GameplayCounterScreenQuads.GameplayCounterScreenQuadType.GameplayCounterScreenQuadLinear)
                     {
                         // Icon i sits i steps from the origin, e.g. origin (10,10), offset (20,0),
                         // i = 3 gives (70,10).
-                        offset = iOrigin + (iOffset * i);
+                        lPosition = iOrigin + (iOffset * i);
                     }
                     else
                     {
                         // Icon 0 sits straight above the origin at distance iRadius, and each
                         // later icon is one stride angle further round the circle.
-                        offset.X = iOrigin.X - (float)(iRadius * Math.Sin(iStrideAngle * i));
-                        offset.Y = iOrigin.Y - (float)(iRadius * Math.Cos(iStrideAngle * i));
+                        lPosition.X = iOrigin.X - (float)(iRadius * Math.Sin(iStrideAngle * i));
+                        lPosition.Y = iOrigin.Y - (float)(iRadius * Math.Cos(iStrideAngle * i));
                     }
 
                     EntityScreenQuad entity = new EntityScreenQuad();
                     entity.Data.ScreenQuad.setTexture(iTextureName, true);
-                    entity.Data.ScreenQuad.Position.set(offset);
+                    entity.Data.ScreenQuad.Position.set(lPosition);
                     iQuadGroup.addChild(entity);
                     iScreenQuads.Add(entity);
                 }
