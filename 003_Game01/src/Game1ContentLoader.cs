@@ -308,12 +308,11 @@ namespace Game_01
             this.iTextures.Add("Textures/magic_i_lit");
             this.iTextures.Add("Textures/magic_c_lit");
             this.iTextures.Add("Textures/cannonball_icon");
-            // 0x20 is 32 level shots, named 001 to 032 by the "000" format. Changing the level
+            // 32 level shots, named 001 to 032 by the "000" format. Changing the level
             // count means changing this bound.
-            for (int i = 0; i < 0x20; i++)
+            for (int i = 0; i < 32; i++)
             {
-                string item = "Textures/levelshots/" + (i + 1).ToString("000");
-                this.iTextures.Add(item);
+                this.iTextures.Add("Textures/levelshots/" + (i + 1).ToString("000"));
             }
             // The total is taken after every list is filled. Anything added to the lists later
             // would not count toward the bar and would push it past full.
@@ -436,9 +435,9 @@ namespace Game_01
                     // finished state without changing the first bar.
                     this.iProgressBar2.Data.ScreenQuad.Width = this.iProgressBar.Data.ScreenQuad.Width;
                     this.iProgressBar2.Base_Data.Visible = true;
-                    // 0x5dc is 1500. The callback builds the screen-size panel only when the
-                    // fade-out has finished.
-                    CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenDirectionOut, 0x5dc, new CoreController.FadeCompleteCallbackType(this.fadeScreenOutComplete));
+                    // The callback builds the screen-size panel only when the fade-out has
+                    // finished.
+                    CoreController.startFadeScreenSequence(CoreController.FadeScreenDirection.FadeScreenDirectionOut, 1500, new CoreController.FadeCompleteCallbackType(this.fadeScreenOutComplete));
                     this.iFadingScreenOut = true;
                 }
                 // Returning here skips the width update below, which is already at its full value.
@@ -447,8 +446,8 @@ namespace Game_01
             // The ratio runs from 0 to 1. With 300 items, after 150 loads it is 0.5 and the bar is
             // (int)(250 * 0.5) = 125 wide, so 250 is the full bar width. iTotalItemCount must be
             // set by initialise first, or the divide gives NaN or infinity.
-            float num2 = ((float)this.iLoadedItemCount) / ((float)this.iTotalItemCount);
-            this.iProgressBar.Data.ScreenQuad.Width = (int)(250f * num2);
+            float lRatio = (float)this.iLoadedItemCount / this.iTotalItemCount;
+            this.iProgressBar.Data.ScreenQuad.Width = (int)(250f * lRatio);
             return true;
         }
 
@@ -471,21 +470,21 @@ namespace Game_01
             this.iScreenTypeObjects = new EntityGroup();
             EntityScreenQuad entity = new EntityScreenQuad();
             entity.Data.ScreenQuad.setTexture("Textures/screen_sizes", true);
-            entity.Data.ScreenQuad.Position.X = 0x92;
-            entity.Data.ScreenQuad.Position.Y = 0xcc;
+            entity.Data.ScreenQuad.Position.X = 146;
+            entity.Data.ScreenQuad.Position.Y = 204;
             this.iScreenTypeObjects.addChild(entity);
-            EntityTextItem item = new EntityTextItem();
+            EntityTextItem lTitleText = new EntityTextItem();
             // This font is one of those loaded above, so by now it is already in the content
             // cache.
-            item.Data.FontName = "Fonts/Candara_Large";
-            item.Data.Text = "SELECT SCREEN SIZE";
-            item.Data.ScreenQuad.Position = this.iTextPos1;
-            this.iScreenTypeObjects.addChild(item);
-            EntityTextItem item2 = new EntityTextItem();
-            item2.Data.FontName = "Fonts/Candara_Large";
-            item2.Data.Text = "Press START to continue...";
-            item2.Data.ScreenQuad.Position = this.iTextPos2;
-            this.iScreenTypeObjects.addChild(item2);
+            lTitleText.Data.FontName = "Fonts/Candara_Large";
+            lTitleText.Data.Text = "SELECT SCREEN SIZE";
+            lTitleText.Data.ScreenQuad.Position = this.iTextPos1;
+            this.iScreenTypeObjects.addChild(lTitleText);
+            EntityTextItem lPromptText = new EntityTextItem();
+            lPromptText.Data.FontName = "Fonts/Candara_Large";
+            lPromptText.Data.Text = "Press START to continue...";
+            lPromptText.Data.ScreenQuad.Position = this.iTextPos2;
+            this.iScreenTypeObjects.addChild(lPromptText);
             this.iScreenTypeArrow = new EntityScreenQuad();
             this.iScreenTypeArrow.Data.ScreenQuad.setTexture("Textures/green_arrow", true);
             // The arrow starts on widescreen to match the default iWidescreen = true.
