@@ -203,7 +203,7 @@ namespace Game_01.Tests
         [Fact]
         public void TransformsAndCamerasGlideTurnAndWalkWhereTheyAreSent()
         {
-            Globals.LatestGateTime = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100));
+            Globals.LatestGameTime = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100));
             Globals.CurrentViewportSettings ??= new ViewportSettings();
             void tick(int aCount)
             {

@@ -116,7 +116,7 @@ namespace TeltaNex.Core
             SignedInGamer lLocalUser = Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers[CurrentPlayerIndex];
             if (!sSelectingStorageDevice)
             {
-                Globals.LatestGateTime = gameTime;
+                Globals.LatestGameTime = gameTime;
                 Globals.CurrentSceneGraph.update(ref iIdentity);
 
                 if (sLoadingIcon != null)

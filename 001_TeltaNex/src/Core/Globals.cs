@@ -138,7 +138,7 @@ namespace TeltaNex.Core
         /// Holds the most recent GameTime; PushButtonMesh reads it for move timing, so it must be
         /// set before focus moves.
         /// </summary>
-        public static GameTime LatestGateTime
+        public static GameTime LatestGameTime
         {
             get { return iGameTime; }
             set { iGameTime = value; }

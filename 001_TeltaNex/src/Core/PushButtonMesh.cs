@@ -56,14 +56,14 @@ namespace TeltaNex.Core
             // 275 ms.
             v_move_delay = (float)MINUMUM_MOVE_DELAY + (float)((float)ADDITIONAL_MOVE_DELAY - ((float)ADDITIONAL_MOVE_DELAY * aUrgency)); 
 
-            if ((Globals.LatestGateTime.TotalGameTime.TotalMilliseconds - iPreviousMoveTime) < v_move_delay)
+            if ((Globals.LatestGameTime.TotalGameTime.TotalMilliseconds - iPreviousMoveTime) < v_move_delay)
             {
                 return;
             }
 
             // The time is recorded even when there is no neighbour, so a blocked move still starts
             // the delay.
-            iPreviousMoveTime = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds;
+            iPreviousMoveTime = Globals.LatestGameTime.TotalGameTime.TotalMilliseconds;
 
             switch (aSide)
             {

@@ -144,19 +144,19 @@ namespace TeltaNex.Core
             // frame is not counted.
             if (iLatestFPSRecalcTime == 0) // start and draw nothing
             {
-                iLatestFPSRecalcTime = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds;
+                iLatestFPSRecalcTime = Globals.LatestGameTime.TotalGameTime.TotalMilliseconds;
                 iLatestFPS = 0;
             }
             else
             {
                 iFramesSinceRecalc++;
-                double diffms = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds - iLatestFPSRecalcTime;
+                double diffms = Globals.LatestGameTime.TotalGameTime.TotalMilliseconds - iLatestFPSRecalcTime;
                 if (diffms >= 1000) // 1 second passed
                 {
                     iLatestFPS = (iFramesSinceRecalc / diffms) * 1000;
 
                     // reset for next time slice
-                    iLatestFPSRecalcTime = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds;
+                    iLatestFPSRecalcTime = Globals.LatestGameTime.TotalGameTime.TotalMilliseconds;
                     iFramesSinceRecalc = 0;
                 }
             }

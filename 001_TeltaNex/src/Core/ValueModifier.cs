@@ -86,7 +86,7 @@ namespace TeltaNex.Core
 
             // Elapsed time is accumulated, not measured from a start time, so updates that do not
             // run do not advance it.
-            iTimeAlive += Globals.LatestGateTime.ElapsedGameTime.TotalMilliseconds;     
+            iTimeAlive += Globals.LatestGameTime.ElapsedGameTime.TotalMilliseconds;     
 
             // With a lifespan of 0 this is infinity, which clamps to 1 and expires on the first
             // update.

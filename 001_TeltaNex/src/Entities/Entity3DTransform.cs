@@ -85,7 +85,7 @@ namespace TeltaNex.Entities
             // time.
             iScaleModifier = aModification;
             iScaleModifierDuration = aDurationMS;
-            iScaleModifierStartTime = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds;
+            iScaleModifierStartTime = Globals.LatestGameTime.TotalGameTime.TotalMilliseconds;
             iModifyingScale = true;
         }
        
@@ -177,7 +177,7 @@ namespace TeltaNex.Entities
                            // Fraction of the modifier's duration elapsed; a zero duration gives
                            // infinity (or NaN at the same instant), and infinity ends the modifier
                            // at once.
-                           double lOption = (Globals.LatestGateTime.TotalGameTime.TotalMilliseconds - iScaleModifierStartTime) / iScaleModifierDuration;
+                           double lOption = (Globals.LatestGameTime.TotalGameTime.TotalMilliseconds - iScaleModifierStartTime) / iScaleModifierDuration;
                            if (lOption >= 1)
                            {
                                iModifyingScale = false;

@@ -91,7 +91,7 @@ namespace TeltaNex.Entities
             Base_Data.iType = aType;
             Base_Data.iGUID = this.getNextAvailableGUID();
             Parent = null;
-            iCreationTime = Globals.LatestGateTime;
+            iCreationTime = Globals.LatestGameTime;
         }
 
         public virtual void Dispose()
