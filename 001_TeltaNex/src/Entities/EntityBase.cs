@@ -503,14 +503,14 @@ namespace TeltaNex.Entities
         /// </summary>
         public static EntityBase loadHierarchyFromFile(EntityBase aRootEntity, string aFilePath)
         {
-            MemoryStream iMemStream = null;
+            MemoryStream lMemStream = null;
             // The whole file is re-encoded as UTF-16 in memory before parsing.
-            loadHierarchyToMemory(aFilePath, out iMemStream);
+            loadHierarchyToMemory(aFilePath, out lMemStream);
 
-            if (iMemStream == null)
+            if (lMemStream == null)
                 return null;
 
-            return EntityBase.loadHierarchyFromMemStream(aRootEntity, iMemStream);
+            return EntityBase.loadHierarchyFromMemStream(aRootEntity, lMemStream);
         }
 
         public static void loadHierarchyToMemory(string aFilePath, out MemoryStream aMemStream)
@@ -526,7 +526,7 @@ namespace TeltaNex.Entities
         }
         public static EntityBase loadHierarchyFromMemStream(EntityBase aRootEntity, MemoryStream aMemStream)
         {
-            EntityBase item = null;
+            EntityBase firstEntity = null;
 
             aMemStream.Seek(0, System.IO.SeekOrigin.Begin);
 
@@ -550,9 +550,9 @@ namespace TeltaNex.Entities
 
                 // Returns only the first loaded entity; the rest are still attached to
                 // aRootEntity.
-                if (item == null)
+                if (firstEntity == null)
                 {
-                    item = childEntity;
+                    firstEntity = childEntity;
 
                     //assumes first child of root element is an EntitySceneGraph.
                     //parent code should check for this and provide some robustness for non-graph parents.
@@ -563,7 +563,7 @@ namespace TeltaNex.Entities
             }
 
             reader.Close();
-            return item;
+            return firstEntity;
         }
     }
 }
