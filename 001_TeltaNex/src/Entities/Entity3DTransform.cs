@@ -177,8 +177,8 @@ namespace TeltaNex.Entities
                            // Fraction of the modifier's duration elapsed; a zero duration gives
                            // infinity (or NaN at the same instant), and infinity ends the modifier
                            // at once.
-                           double lOption = (Globals.LatestGameTime.TotalGameTime.TotalMilliseconds - iScaleModifierStartTime) / iScaleModifierDuration;
-                           if (lOption >= 1)
+                           double lProgress = (Globals.LatestGameTime.TotalGameTime.TotalMilliseconds - iScaleModifierStartTime) / iScaleModifierDuration;
+                           if (lProgress >= 1)
                            {
                                iModifyingScale = false;
                                // Scale modifier returns to identity once the duration is over.
@@ -186,7 +186,7 @@ namespace TeltaNex.Entities
                            }
                            else
                            {
-                               iTransform.ScaleModifier = iScaleModifier.getValueAt(lOption);
+                               iTransform.ScaleModifier = iScaleModifier.getValueAt(lProgress);
                            }
                         }
                     }
