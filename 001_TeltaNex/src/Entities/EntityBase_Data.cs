@@ -94,7 +94,7 @@ namespace TeltaNex.Entities
         /// </summary>
         public static EntityBase_Data create(XmlTextReader aReader)
         {
-            EntityBase_Data v_d = new EntityBase_Data();
+            EntityBase_Data v_data = new EntityBase_Data();
 
             // get type out:
             for (int j = 0; j < aReader.AttributeCount; j++)
@@ -106,31 +106,31 @@ namespace TeltaNex.Entities
 
                 if (v_name == "TYPENAME")
                 {
-                    v_d.iType = EntityBase.getTypeEnum(aReader.Value);
+                    v_data.iType = EntityBase.getTypeEnum(aReader.Value);
                 }
                 else if (v_name == "LABEL")
                 {
-                    v_d.iLabel = aReader.Value;
+                    v_data.iLabel = aReader.Value;
                 }
                 else if (v_name == "USERTAG")
                 {
-                    v_d.iUserTag = Int32.Parse(aReader.Value);
+                    v_data.iUserTag = Int32.Parse(aReader.Value);
                 }
                 else if (v_name == "ENABLED")
                 {
-                    v_d.Enabled = Boolean.Parse(aReader.Value);
+                    v_data.Enabled = Boolean.Parse(aReader.Value);
                 }
                 else if (v_name == "VISIBLE")
                 {
-                    v_d.Visible = Boolean.Parse(aReader.Value);
+                    v_data.Visible = Boolean.Parse(aReader.Value);
                 }
                 else if (v_name == "LIFESPAN")
                 {
-                    v_d.LifeTimeRemaining = Utils.SAFE_READ_FLOAT(aReader.Value);
+                    v_data.LifeTimeRemaining = Utils.SAFE_READ_FLOAT(aReader.Value);
                 }
             }
 
-            return v_d;
+            return v_data;
         }
     }
 }
