@@ -80,15 +80,15 @@ namespace TeltaNex.Core
             // 720/600 = 1.2 and a 750x600 one 750/800, so the layout fits without clipping.
             if (v_width_to_height_ratio > (800.0f / 600.0f))
             {
-                sScaleFactor = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height / (float)600);
+                sScaleFactor = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height / 600);
             }
             else
             {
-                sScaleFactor = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width / (float)800);
+                sScaleFactor = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width / 800);
             }
 
-            sHalfWidth = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width / (float)2);
-            sHalfHeight = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height / (float)2);
+            sHalfWidth = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width / 2);
+            sHalfHeight = ((float)Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height / 2);
         }
 
         /// <summary>
@@ -102,8 +102,8 @@ namespace TeltaNex.Core
                 (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeWidescreen)
                )
             {
-                aOut.X = (((float)iPos.X - 400.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + sHalfWidth;
-                aOut.Y = (((float)iPos.Y - 300.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + sHalfHeight;
+                aOut.X = ((iPos.X - 400.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + sHalfWidth;
+                aOut.Y = ((iPos.Y - 300.0f) * Globals.CurrentViewportSettings.GameWindowScaleFactor) + sHalfHeight;
             }
             else
             {
@@ -115,8 +115,8 @@ namespace TeltaNex.Core
                 }
                 else
                 {
-                    aOut.X = ((float)sHalfWidth + ((float)iPos.X - 400.0f) * sScaleFactor);
-                    aOut.Y = ((float)sHalfHeight + ((float)iPos.Y - 300.0f) * sScaleFactor);
+                    aOut.X = (sHalfWidth + (iPos.X - 400.0f) * sScaleFactor);
+                    aOut.Y = (sHalfHeight + (iPos.Y - 300.0f) * sScaleFactor);
                 }
             }
         }
@@ -131,8 +131,8 @@ namespace TeltaNex.Core
                 (Globals.CurrentViewportSettings.CurrentTelevisionType == ViewportSettings.TelevisionType.TelevisionTypeWidescreen)
                )
             {
-                iPos.X = (((float)aVPPos.X - sHalfWidth) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 400.0f;
-                iPos.Y = (((float)aVPPos.Y - sHalfHeight) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 300.0f;
+                iPos.X = ((aVPPos.X - sHalfWidth) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 400.0f;
+                iPos.Y = ((aVPPos.Y - sHalfHeight) / Globals.CurrentViewportSettings.GameWindowScaleFactor) + 300.0f;
             }
             else
             {
@@ -143,8 +143,8 @@ namespace TeltaNex.Core
                 }
                 else
                 {
-                    X = ((((float)aVPPos.X - (float)sHalfWidth) / sScaleFactor) + 400.0f);
-                    Y = ((((float)aVPPos.Y - (float)sHalfHeight) / sScaleFactor) + 300.0f);
+                    X = (((aVPPos.X - sHalfWidth) / sScaleFactor) + 400.0f);
+                    Y = (((aVPPos.Y - sHalfHeight) / sScaleFactor) + 300.0f);
                 }
             }
         }
