@@ -16,6 +16,6 @@ namespace TeltaNex
         /// <summary>
         /// One flag per entity type, indexed by type; all start false.
         /// </summary>
-        public bool[] iRenderEntityType = new bool[18];
+        public bool[] iRenderEntityType = new bool[(int)EntityBase.EntityTypeEnum.EntityTypeCount];
     }
 }
