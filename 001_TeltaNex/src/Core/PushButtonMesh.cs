@@ -36,7 +36,7 @@ namespace TeltaNex.Core
         /// <summary>
         /// A move needs at least this long since the last one.
         /// </summary>
-        private const int MINUMUM_MOVE_DELAY = 150; // ms
+        private const int MINIMUM_MOVE_DELAY = 150; // ms
         private const int ADDITIONAL_MOVE_DELAY = 250; // ms
 
         /// <summary>
@@ -54,7 +54,7 @@ namespace TeltaNex.Core
 
             // Example: urgency 0 gives 150 + 250 = 400 ms, urgency 1 gives 150 ms, and 0.5 gives
             // 275 ms.
-            v_move_delay = (float)MINUMUM_MOVE_DELAY + (float)((float)ADDITIONAL_MOVE_DELAY - ((float)ADDITIONAL_MOVE_DELAY * aUrgency)); 
+            v_move_delay = (float)MINIMUM_MOVE_DELAY + (float)((float)ADDITIONAL_MOVE_DELAY - ((float)ADDITIONAL_MOVE_DELAY * aUrgency)); 
 
             if ((Globals.LatestGameTime.TotalGameTime.TotalMilliseconds - iPreviousMoveTime) < v_move_delay)
             {
