@@ -54,7 +54,7 @@ namespace TeltaNex.Core
 
             // Example: urgency 0 gives 150 + 250 = 400 ms, urgency 1 gives 150 ms, and 0.5 gives
             // 275 ms.
-            v_move_delay = (float)MINIMUM_MOVE_DELAY + (float)((float)ADDITIONAL_MOVE_DELAY - ((float)ADDITIONAL_MOVE_DELAY * aUrgency)); 
+            v_move_delay = MINIMUM_MOVE_DELAY + (ADDITIONAL_MOVE_DELAY - (ADDITIONAL_MOVE_DELAY * aUrgency)); 
 
             if ((Globals.LatestGameTime.TotalGameTime.TotalMilliseconds - iPreviousMoveTime) < v_move_delay)
             {
