@@ -59,7 +59,7 @@ namespace TeltaNex.Core
                 {
                     // The simulator takes seconds, hence the division of the milliseconds value by
                     // 1000.
-                    Globals.PhysicsSimulator.Update((float)Globals.ModifiedElapsedGameTimeMS / 1000f);
+                    Globals.PhysicsSimulator.Update(Globals.ModifiedElapsedGameTimeMS / 1000f);
                 }
                 // Tick stamp identifying this frame; load jobs compare against it so a job never
                 // executes in the frame it was queued.
@@ -234,7 +234,7 @@ namespace TeltaNex.Core
             }
             sFadeSpriteBatch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied);
             // Fade value maps to alpha, so 0.5 gives 127 of 255.
-            sFadeSpriteBatch.Draw(aTexture, new Rectangle(0, 0, Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width, Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height), new Color((byte)255, (byte)255, (byte)255, (byte)((float)255 * aFadeValue)));
+            sFadeSpriteBatch.Draw(aTexture, new Rectangle(0, 0, Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Width, Globals.CurrentGraphicsDeviceManager.GraphicsDevice.Viewport.Height), new Color((byte)255, (byte)255, (byte)255, (byte)(255 * aFadeValue)));
             sFadeSpriteBatch.End();
         }
         /// <summary>
