@@ -220,10 +220,10 @@ namespace TeltaNex.Core
 
             // Calculate the first barycentric coordinate
             float inverseDeterminant = 1.0f / determinant;
-            Vector3 xv3;
-            Vector3.Subtract(ref ray.Position, ref vertex1, out xv3);
+            Vector3 rayToVertex;
+            Vector3.Subtract(ref ray.Position, ref vertex1, out rayToVertex);
             float u;
-            Vector3.Dot(ref xv3, ref normal, out u);
+            Vector3.Dot(ref rayToVertex, ref normal, out u);
             u = u * inverseDeterminant;
 
             // We are outside the triangle if the first barycentric coordinate is out of bounds
@@ -234,10 +234,10 @@ namespace TeltaNex.Core
             }
 
             // Calculate the second barycentric coordinate
-            Vector3 temp;
-            Vector3.Cross(ref xv3, ref edge1, out temp);
+            Vector3 rayToVertexCrossEdge1;
+            Vector3.Cross(ref rayToVertex, ref edge1, out rayToVertexCrossEdge1);
             float v;
-            Vector3.Dot(ref ray.Direction, ref temp, out v);
+            Vector3.Dot(ref ray.Direction, ref rayToVertexCrossEdge1, out v);
             v = v * inverseDeterminant;
 
             // We are outside the triangle if the second barycentric coordinate is out of bounds
@@ -249,7 +249,7 @@ namespace TeltaNex.Core
 
             // The ray hits the triangle, if the distance along the ray is positive
             float distance;
-            Vector3.Dot(ref edge2, ref temp, out distance);
+            Vector3.Dot(ref edge2, ref rayToVertexCrossEdge1, out distance);
             distance = distance * inverseDeterminant;
             // Hits behind the ray origin do not count.
             if (distance < 0)
