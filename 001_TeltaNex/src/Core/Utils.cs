@@ -314,7 +314,7 @@ namespace TeltaNex.Core
                         {
                             closestIntersection = intersectionDistance;
                             Vector3.Transform(ref vertices[i], ref modelTransform, out vertex1);
-                            Vector3.Transform(ref vertices[i + 1], ref modelTransform, out vertex2); ;
+                            Vector3.Transform(ref vertices[i + 1], ref modelTransform, out vertex2);
                             Vector3.Transform(ref vertices[i + 2], ref modelTransform, out vertex3);
                         }
                     }
