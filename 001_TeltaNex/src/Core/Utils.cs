@@ -363,14 +363,14 @@ namespace TeltaNex.Core
         {
             if (aText == null || aText.Length == 0)
                 return;
-            Vector2 stringsize3;
+            Vector2 lTextPos;
             // The text is centred on aPos, then moved 20 pixels down. Halves are cut to whole
             // pixels so the glyphs stay sharp.
-            stringsize3 = aFont.MeasureString(aText) * 0.5f; // calculate half the size
-            stringsize3.X = (int)(aPos.X - stringsize3.X);
-            stringsize3.Y = (int)(aPos.Y - stringsize3.Y) + 20;
+            lTextPos = aFont.MeasureString(aText) * 0.5f; // calculate half the size
+            lTextPos.X = (int)(aPos.X - lTextPos.X);
+            lTextPos.Y = (int)(aPos.Y - lTextPos.Y) + 20;
             Globals.SpriteBatch.Begin();
-            Globals.SpriteBatch.DrawString(aFont, aText, stringsize3, aColour);
+            Globals.SpriteBatch.DrawString(aFont, aText, lTextPos, aColour);
             Globals.SpriteBatch.End();
         }
 
