@@ -109,8 +109,8 @@ namespace TeltaNex.Core
             {
                 // Eases out: fast at first, slowing near the target; e.g. progress 0.5 gives about
                 // 0.707 of the way.
-                float lOption = (float)System.Math.Sin(System.Math.PI/2 * iProgress);
-                iValue = iInitialValue + (iTarget - iInitialValue) * lOption;
+                float lEased = (float)System.Math.Sin(System.Math.PI/2 * iProgress);
+                iValue = iInitialValue + (iTarget - iInitialValue) * lEased;
             }
             else if (InterpolationStyle == InterpolationStyleType.InverseSinusoidal)
             {
@@ -120,8 +120,8 @@ namespace TeltaNex.Core
                 
                 // Eases in: 1 - sin(PI/2 * (1 - p)); e.g. progress 0.5 gives about 0.293 of the
                 // way.
-                float lOption = 1- (float)System.Math.Sin(System.Math.PI / 2 * iProgress);
-                iValue = iInitialValue + (iTarget - iInitialValue) * lOption;
+                float lEased = 1- (float)System.Math.Sin(System.Math.PI / 2 * iProgress);
+                iValue = iInitialValue + (iTarget - iInitialValue) * lEased;
             }
 
 
