@@ -116,7 +116,7 @@ namespace TeltaNex.Core
                     {
                         iHoldingEntity.addChild(newEntity);
                     }
-                };
+                }
                 iReader.Close();
                 iReader = null;
                 Status = LoadJobStatus.LoadJobStatusLoaded;
