@@ -34,8 +34,8 @@ namespace TeltaNex.Core
         /// <summary>
         /// The vertex colour is white with alpha 128.
         /// </summary>
-        Color sVertexCol = new Color(Color.White, 128);
-        Vector3[] tScreenVerts = new Vector3[4];
+        Color iVertexCol = new Color(Color.White, 128);
+        Vector3[] iScreenVerts = new Vector3[4];
 
         public RectangleF TextureRect
         {
@@ -119,15 +119,15 @@ namespace TeltaNex.Core
 
         private void rebuild()
         {            
-            getVertices(ref tScreenVerts);
-            iTriVerts[0].Position = tScreenVerts[0];
-            iTriVerts[0].Color = sVertexCol;
-            iTriVerts[1].Position = tScreenVerts[1];
-            iTriVerts[1].Color = sVertexCol;
-            iTriVerts[2].Position = tScreenVerts[2];
-            iTriVerts[2].Color = sVertexCol;
-            iTriVerts[3].Position = tScreenVerts[3];
-            iTriVerts[3].Color = sVertexCol;
+            getVertices(ref iScreenVerts);
+            iTriVerts[0].Position = iScreenVerts[0];
+            iTriVerts[0].Color = iVertexCol;
+            iTriVerts[1].Position = iScreenVerts[1];
+            iTriVerts[1].Color = iVertexCol;
+            iTriVerts[2].Position = iScreenVerts[2];
+            iTriVerts[2].Color = iVertexCol;
+            iTriVerts[3].Position = iScreenVerts[3];
+            iTriVerts[3].Color = iVertexCol;
             
             float lTexScaling = 0;
             float lTexCoordOffsetY = 0;
