@@ -214,10 +214,10 @@ namespace TeltaNex.Core
             {
                 // The callback is cleared before it is invoked so a moveTo started from inside it
                 // is not wiped out; the position snaps exactly to the target.
-                MoveToCompleteCallbackType temp = iMoveToCompleteCB;
+                MoveToCompleteCallbackType lCallback = iMoveToCompleteCB;
                 iMoveToCompleteCB = null;
                 Position.set(iMoveToPos.X, iMoveToPos.Y);
-                if (temp != null) temp();
+                if (lCallback != null) lCallback();
             }
         }
 
