@@ -39,7 +39,7 @@ namespace TeltaNex.Core
             iPolyVerts.Clear();
             // Half the angle per point, since each point adds one outer and one inner vertex; e.g.
             // 5 points gives 36 degrees per step.
-            lAngleInc = (float)(MathHelper.TwoPi / aNumOfPoints / 2);
+            lAngleInc = MathHelper.TwoPi / aNumOfPoints / 2;
             for (int i = 0; i < aNumOfPoints; ++i)
             {
                 // Sin gives X and Cos gives Y, so the first vertex sits on the positive Y axis.
@@ -63,7 +63,7 @@ namespace TeltaNex.Core
 
             iPolyVerts.Clear();
             // A point count of 0 divides by zero, and the loop then adds no vertices.
-            float lAngleInc = (float)(MathHelper.TwoPi / aNumOfPoints);
+            float lAngleInc = MathHelper.TwoPi / aNumOfPoints;
             for (int i = 0; i < aNumOfPoints; ++i)
             {
                 PolyVerts.Add(new Vector2((float)(aRadius * Math.Sin(lAngle)),
