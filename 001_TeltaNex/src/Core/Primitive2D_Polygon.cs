@@ -105,12 +105,12 @@ namespace TeltaNex.Core
             // the polygon empty.
             if (aReader.Name.ToUpperInvariant() != "PRIMITIVE2D_POLYGONDATA") { throw new Exception("Read error"); }
 
-            int x = 0;
+            int lReadCount = 0;
             while (true)
             {
                 // Guards against an endless loop on malformed input; more than 9999 elements
                 // raises a read error.
-                if (x++ == 9999) { throw new Exception("Read error"); }
+                if (lReadCount++ == 9999) { throw new Exception("Read error"); }
 
                 aReader.Read();
                 aReader.MoveToContent();
