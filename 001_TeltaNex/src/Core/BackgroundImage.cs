@@ -24,7 +24,7 @@ namespace TeltaNex.Core
         VertexPositionColorTexture[] iVerts;
         Texture2D iTexture;
 
-        Color aVertexCol = Color.Magenta;
+        Color iVertexCol = Color.Magenta;
 
         public BackgroundImage()
         {
@@ -94,7 +94,7 @@ namespace TeltaNex.Core
             iVerts[0].Position.X = aLeft;
             iVerts[0].Position.Y = aBottom;
             iVerts[0].Position.Z = 1;
-            iVerts[0].Color = aVertexCol;
+            iVerts[0].Color = iVertexCol;
             iVerts[0].TextureCoordinate.X = startUV;
             iVerts[0].TextureCoordinate.Y = 1;
 
@@ -102,21 +102,21 @@ namespace TeltaNex.Core
             iVerts[1].Position.Y = aTop;
             iVerts[1].Position.Z = 1;
 
-            iVerts[1].Color = aVertexCol;
+            iVerts[1].Color = iVertexCol;
             iVerts[1].TextureCoordinate.X = startUV;
             iVerts[1].TextureCoordinate.Y = 0;
 
             iVerts[2].Position.X = aRight;
             iVerts[2].Position.Y = aBottom;
             iVerts[2].Position.Z = 1;
-            iVerts[2].Color = aVertexCol;
+            iVerts[2].Color = iVertexCol;
             iVerts[2].TextureCoordinate.X = endUV;
             iVerts[2].TextureCoordinate.Y = 1;
 
             iVerts[3].Position.X = aRight;
             iVerts[3].Position.Y = aTop;
             iVerts[3].Position.Z = 1;
-            iVerts[3].Color = aVertexCol;
+            iVerts[3].Color = iVertexCol;
             iVerts[3].TextureCoordinate.X = endUV;
             iVerts[3].TextureCoordinate.Y = 0;
         }
