@@ -43,8 +43,8 @@ namespace TeltaNex.Core
             // cause a jump.
             if (aWindowHasFocus && Globals.CurrentCameraRig.Camera.LocalTransform != null)
             {
-                iMouseDelta.X = (aMouseState.X - iPreviousMousePosition.X); ;
-                iMouseDelta.Y = (aMouseState.Y - iPreviousMousePosition.Y); ;
+                iMouseDelta.X = (aMouseState.X - iPreviousMousePosition.X);
+                iMouseDelta.Y = (aMouseState.Y - iPreviousMousePosition.Y);
 
                 if (aMouseState.LeftButton == ButtonState.Pressed)
                 {
