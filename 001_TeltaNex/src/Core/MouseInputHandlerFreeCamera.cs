@@ -54,10 +54,10 @@ namespace TeltaNex.Core
                         Matrix cameraMatrix = Globals.CurrentCameraRig.Camera.LocalTransform.RotationMatrix;
                         // Screen Y grows downward, so it is negated to move up when dragging up.
                         float yDist = iMouseDelta.Y * -iPanDistPerPixel;
-                        Vector3 movement = cameraMatrix.Up * yDist;
+                        Vector3 upMovement = cameraMatrix.Up * yDist;
                         float xDist = iMouseDelta.X * iPanDistPerPixel;
-                        Vector3 movement2 = cameraMatrix.Right * xDist;
-                        Globals.CurrentCameraRig.Camera.LocalTransform.Position += movement + movement2;
+                        Vector3 rightMovement = cameraMatrix.Right * xDist;
+                        Globals.CurrentCameraRig.Camera.LocalTransform.Position += upMovement + rightMovement;
                     }
                     else
                     {
