@@ -65,17 +65,17 @@ namespace TeltaNex.Core
                 // middle over right.
                 if (aMouseState.LeftButton == ButtonState.Pressed)
                 {
-                    float rot = (float)(iMouseDelta.Y * iRotDistPerPixel);
+                    float rot = iMouseDelta.Y * iRotDistPerPixel;
                     iTransform.rotateOnAxis(iTransform.RotationMatrix.Right, rot);
                 }
                 else if (aMouseState.MiddleButton == ButtonState.Pressed)
                 {
-                    float rot = (float)(iMouseDelta.Y * iRotDistPerPixel);
+                    float rot = iMouseDelta.Y * iRotDistPerPixel;
                     iTransform.rotateOnAxis(iTransform.RotationMatrix.Up, rot);
                 }
                 else if (aMouseState.RightButton == ButtonState.Pressed)
                 {
-                    float rot = (float)(iMouseDelta.Y * iRotDistPerPixel);
+                    float rot = iMouseDelta.Y * iRotDistPerPixel;
                     iTransform.rotateOnAxis(iTransform.RotationMatrix.Forward, rot);
                 }
             }
