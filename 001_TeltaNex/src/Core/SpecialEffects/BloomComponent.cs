@@ -88,7 +88,7 @@ namespace TeltaNex.Core.SpecialEffects
         public delegate void MoveToCompleteCallbackType();
         // holder for call back delegate
         private MoveToCompleteCallbackType iMoveToCompleteCB;
-        private bool bMoving = false;
+        private bool iMoving = false;
         // variables for moveTo implementation
         private int iMoveToPresetIdx = -1;        // target preset for bloom settings
         private int iInitialPresetIdx = -1;       // initial preset for bloom settings at start of move
@@ -98,7 +98,7 @@ namespace TeltaNex.Core.SpecialEffects
         {
             // While a move is running, new requests are dropped rather than queued. Call
             // cancelMove first to redirect the blend.
-            if (bMoving)
+            if (iMoving)
             {
                 return;
             }
@@ -112,7 +112,7 @@ namespace TeltaNex.Core.SpecialEffects
             // the target.
             iMoveValueModifier = new ValueModifier(0.0f, 1.0f, aTransitionTime, MoveToCallback);
             iMoveValueModifier.InterpolationStyle = aInterpolationType;
-            bMoving = true;
+            iMoving = true;
         }
         /// <summary>
         /// Settings keep whatever blend they last reached, CurrentSettingsIndex is unchanged, and
@@ -123,7 +123,7 @@ namespace TeltaNex.Core.SpecialEffects
             if (iMoveValueModifier != null)
             {
                 iMoveValueModifier.cancel();
-                bMoving = false;
+                iMoving = false;
                 iMoveValueModifier = null;
             }
         }
@@ -147,13 +147,13 @@ namespace TeltaNex.Core.SpecialEffects
             {
                 // ensure we cannot recurse in infinity loop
                 MoveToCompleteCallbackType temp = iMoveToCompleteCB;
-                // The callback is taken out and cleared before bMoving is reset. A callback that
+                // The callback is taken out and cleared before iMoving is reset. A callback that
                 // starts another moveTo then installs its own callback, and this call does not
                 // overwrite it.
                 iMoveToCompleteCB = null;
 
                 // mark all of the variables used during move to as done
-                bMoving = false;
+                iMoving = false;
                 // This rebuilds Settings from the target preset, so the end state equals that
                 // preset exactly.
                 CurrentSettingsIndex = iMoveToPresetIdx;
