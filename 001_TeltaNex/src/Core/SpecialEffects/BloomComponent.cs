@@ -146,7 +146,7 @@ namespace TeltaNex.Core.SpecialEffects
             if (aValue >= 1.0f)
             {
                 // ensure we cannot recurse in infinity loop
-                MoveToCompleteCallbackType temp = iMoveToCompleteCB;
+                MoveToCompleteCallbackType lCallback = iMoveToCompleteCB;
                 // The callback is taken out and cleared before iMoving is reset. A callback that
                 // starts another moveTo then installs its own callback, and this call does not
                 // overwrite it.
@@ -159,11 +159,11 @@ namespace TeltaNex.Core.SpecialEffects
                 CurrentSettingsIndex = iMoveToPresetIdx;
 
                 // do call-back on move to complete
-                if (temp != null)
+                if (lCallback != null)
                 {
                     // The callback runs last, after all move state is final, so it may safely
                     // start a new move.
-                    temp();
+                    lCallback();
                 }
             }
         }
