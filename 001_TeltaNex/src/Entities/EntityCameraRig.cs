@@ -11,7 +11,7 @@ namespace TeltaNex.Entities
         private BasicCamera iCamera = new BasicCamera();
 
         //Transition
-        private bool bMoving = false;
+        private bool iMoving = false;
         private Vector3 iMoveToTransitionalPos = Vector3.Zero; //Position is updated as camera moves towards target
         private Vector3 iInitialTransitionPos = Vector3.Zero;  //Camera's initial position at start of move
         private EntityCameraRig iMoveToRig;
@@ -35,7 +35,7 @@ namespace TeltaNex.Entities
             if (Base_Data.Enabled)
             {
                 // While gliding, the interpolated position overrides the rig's own transform.
-                if(bMoving)
+                if(iMoving)
                 {
                     this.Camera.WorldTransform.Position = iMoveToTransitionalPos;
                 } else {
@@ -67,11 +67,11 @@ namespace TeltaNex.Entities
             // through the callback from 0 to 1.
             iMoveModifier = new ValueModifier(0.0f, 1.0f, aTransitionTime, new ValueModifier.ValueModifierCallbackType(MoveToRigCallback));
             iMoveModifier.InterpolationStyle = aInterpolationType;
-            bMoving = true;
+            iMoving = true;
         }
         private void MoveToRigCallback(float aValue)
         {
-            if (!bMoving)
+            if (!iMoving)
                 return;
 
             if (iMoveToRig == null) return;
@@ -89,7 +89,7 @@ namespace TeltaNex.Entities
                 MoveToCompleteCallbackType lCallback = iMoveToCompleteCB;
                 iMoveToRig = null;
                 iMoveToCompleteCB = null;
-                bMoving = false;
+                iMoving = false;
                 this.Camera.WorldTransform.Position = endValue;
 
                 if (lCallback != null)
@@ -113,11 +113,11 @@ namespace TeltaNex.Entities
 
             iMoveModifier = new ValueModifier(0.0f, 1.0f, aTransitionTime, new ValueModifier.ValueModifierCallbackType(MoveToPositionCallback));
             iMoveModifier.InterpolationStyle = aInterpolationType;
-            bMoving = true;
+            iMoving = true;
         }
         private void MoveToPositionCallback(float aValue)
         {
-            if (!bMoving)
+            if (!iMoving)
                 return;
 
             // At aValue 0.5 from (0,0,0) toward (10,4,0) the position is (5,2,0).
@@ -129,7 +129,7 @@ namespace TeltaNex.Entities
 
                 MoveToCompleteCallbackType lCallback = iMoveToCompleteCB;
                 iMoveToCompleteCB = null;
-                bMoving = false;
+                iMoving = false;
                 this.Camera.WorldTransform.Position = endValue;
 
                 if (lCallback != null)
