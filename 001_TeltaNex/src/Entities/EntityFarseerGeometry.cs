@@ -58,7 +58,7 @@ namespace TeltaNex.Entities
             Geometry.FrictionCoefficient = 0.2f;
             Geometry.CollisionGroup = Data.CollisionGroup;
             Geometry.CollisionCategories = Data.CollisionCategories;
-            Geometry.CollidesWith = (CollisionCategory)Data.CollidesWith;
+            Geometry.CollidesWith = Data.CollidesWith;
             Geometry.Tag = this;
             // Each new geom gets its own handler subscription; the old geom has already been
             // removed from the simulator.
@@ -80,7 +80,7 @@ namespace TeltaNex.Entities
             Geometry.FrictionCoefficient = 0.2f;
             Geometry.CollisionGroup = Data.CollisionGroup;
             Geometry.CollisionCategories = Data.CollisionCategories;
-            Geometry.CollidesWith = (CollisionCategory)Data.CollidesWith;
+            Geometry.CollidesWith = Data.CollidesWith;
             Geometry.Tag = this;
             Geometry.OnCollision += onCollision;
 
@@ -112,7 +112,7 @@ namespace TeltaNex.Entities
             Geometry.FrictionCoefficient = 0.4f;
             Geometry.CollisionGroup = Data.CollisionGroup;
             Geometry.CollisionCategories = Data.CollisionCategories;
-            Geometry.CollidesWith = (CollisionCategory)Data.CollidesWith;
+            Geometry.CollidesWith = Data.CollidesWith;
             Geometry.Tag = this;
             Geometry.OnCollision += onCollision;
             Data.Poly.flagForRebuild();
