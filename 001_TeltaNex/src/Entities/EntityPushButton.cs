@@ -36,7 +36,7 @@ namespace TeltaNex.Entities
             iEntityData = new EntityPushButton_Data();
             // Mouse events from the quad are routed to this button's reportEvent.
             Data.ScreenQuad.MouseActivityTarget = this;
-            Data.ScreenQuad.Position.@set(50, 50);
+            Data.ScreenQuad.Position.set(50, 50);
             Data.DisabledTexture = "Textures/btnDisabled";
             Data.NormalTexture = "Textures/btnNormal";
             Data.HoverTexture = "Textures/btnHover";
