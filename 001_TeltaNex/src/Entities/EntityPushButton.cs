@@ -110,7 +110,7 @@ namespace TeltaNex.Entities
             // Rebounding ignores mouse events until the scheduled timer expiry arrives after
             // ReboundTime.
             Data.State = PushButtonState.Rebounding;
-            EventManager.scheduleEvent(new EventTimerExpiry((IEntityEventReportTarget)this), Data.ReboundTime, true);
+            EventManager.scheduleEvent(new EventTimerExpiry(this), Data.ReboundTime, true);
         }
 
         /// <summary>
