@@ -120,24 +120,24 @@ namespace TeltaNex.Entities
                 aProgress = 0.0;
             }
 
-            int iNumberOfWaypoints = iWaypoints.Count - 1;
-            int iCurrentWaypoint = (int)((float)(iNumberOfWaypoints) * aProgress);
-            double dParametricInterval = 1.0 / iNumberOfWaypoints;
-            double iParametricTime = aProgress - (iCurrentWaypoint * dParametricInterval);
+            int lNumberOfWaypoints = iWaypoints.Count - 1;
+            int lCurrentWaypoint = (int)((float)(lNumberOfWaypoints) * aProgress);
+            double lParametricInterval = 1.0 / lNumberOfWaypoints;
+            double lParametricTime = aProgress - (lCurrentWaypoint * lParametricInterval);
 
-            double iParametricTimeScaled = iParametricTime * iNumberOfWaypoints;
+            double lParametricTimeScaled = lParametricTime * lNumberOfWaypoints;
 
             // Progress 1 lands exactly on the last index, which has no following waypoint to
             // interpolate toward.
-            if (iCurrentWaypoint == iNumberOfWaypoints)
+            if (lCurrentWaypoint == lNumberOfWaypoints)
             {
-                return (iWaypoints[iCurrentWaypoint].iTransform.Position);
+                return (iWaypoints[lCurrentWaypoint].iTransform.Position);
             }
 
-            Transform3D waypoint1Transfrom = iWaypoints[iCurrentWaypoint].iTransform;
-            Transform3D waypoint2Transfrom = iWaypoints[iCurrentWaypoint + 1].iTransform;
+            Transform3D waypoint1Transfrom = iWaypoints[lCurrentWaypoint].iTransform;
+            Transform3D waypoint2Transfrom = iWaypoints[lCurrentWaypoint + 1].iTransform;
 
-            return (waypoint1Transfrom.Position + ((waypoint2Transfrom.Position - waypoint1Transfrom.Position) * (float)iParametricTimeScaled));
+            return (waypoint1Transfrom.Position + ((waypoint2Transfrom.Position - waypoint1Transfrom.Position) * (float)lParametricTimeScaled));
         }
 
         public Transform3D getTransform(double aProgress)
