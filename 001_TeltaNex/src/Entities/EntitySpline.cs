@@ -134,10 +134,10 @@ namespace TeltaNex.Entities
                 return (iWaypoints[lCurrentWaypoint].iTransform.Position);
             }
 
-            Transform3D waypoint1Transfrom = iWaypoints[lCurrentWaypoint].iTransform;
-            Transform3D waypoint2Transfrom = iWaypoints[lCurrentWaypoint + 1].iTransform;
+            Transform3D waypoint1Transform = iWaypoints[lCurrentWaypoint].iTransform;
+            Transform3D waypoint2Transform = iWaypoints[lCurrentWaypoint + 1].iTransform;
 
-            return (waypoint1Transfrom.Position + ((waypoint2Transfrom.Position - waypoint1Transfrom.Position) * (float)lParametricTimeScaled));
+            return (waypoint1Transform.Position + ((waypoint2Transform.Position - waypoint1Transform.Position) * (float)lParametricTimeScaled));
         }
 
         public Transform3D getTransform(double aProgress)
