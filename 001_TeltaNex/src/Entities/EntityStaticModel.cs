@@ -55,12 +55,12 @@ namespace TeltaNex.Entities
                 // transform.
                 bool currentMouseHover = Utils.mousePick(iModel.Model, aWorldMatrix, ref iTempIntersection);
 
-                bool iPrevLeft = Globals.PreviousMouseState.LeftButton == ButtonState.Pressed;
-                bool iCurLeft  = Globals.CurrentMouseState.LeftButton == ButtonState.Pressed;
-                bool iPrevRight = Globals.PreviousMouseState.RightButton == ButtonState.Pressed;
-                bool iCurRight = Globals.CurrentMouseState.RightButton == ButtonState.Pressed;
-                bool iPrevMiddle = Globals.PreviousMouseState.MiddleButton == ButtonState.Pressed;
-                bool iCurMiddle = Globals.CurrentMouseState.MiddleButton == ButtonState.Pressed;
+                bool lPrevLeft = Globals.PreviousMouseState.LeftButton == ButtonState.Pressed;
+                bool lCurLeft  = Globals.CurrentMouseState.LeftButton == ButtonState.Pressed;
+                bool lPrevRight = Globals.PreviousMouseState.RightButton == ButtonState.Pressed;
+                bool lCurRight = Globals.CurrentMouseState.RightButton == ButtonState.Pressed;
+                bool lPrevMiddle = Globals.PreviousMouseState.MiddleButton == ButtonState.Pressed;
+                bool lCurMiddle = Globals.CurrentMouseState.MiddleButton == ButtonState.Pressed;
 
                 // Hover begin and end fire only on a change between frames.
                 if (currentMouseHover && !iMouseHoverPrevFrame)
@@ -82,34 +82,34 @@ namespace TeltaNex.Entities
                  
                 // Presses and releases count only while hovering, so a release off the model
                 // raises no event.
-                if (iCurLeft && !iPrevLeft && currentMouseHover == true)
+                if (lCurLeft && !lPrevLeft && currentMouseHover == true)
                 { //Pressed
                     EventLButtonPressed e = new EventLButtonPressed(this);
                     e.trigger();
                 }
-                else if (!iCurLeft && iPrevLeft && currentMouseHover == true)
+                else if (!lCurLeft && lPrevLeft && currentMouseHover == true)
                 { //Released
                     EventLButtonReleased e = new EventLButtonReleased(iTempIntersection, this);
                     e.trigger();
                 }
 
-                if (iCurRight && !iPrevRight && currentMouseHover == true)
+                if (lCurRight && !lPrevRight && currentMouseHover == true)
                 { //Pressed
                     EventRButtonPressed e = new EventRButtonPressed(this);
                     e.trigger();
                 }
-                else if (!iCurRight && iPrevRight && currentMouseHover == true)
+                else if (!lCurRight && lPrevRight && currentMouseHover == true)
                 { //Released
                     EventRButtonReleased e = new EventRButtonReleased(iTempIntersection, this);
                     e.trigger();
                 }
 
-                if (iCurMiddle && !iPrevMiddle && currentMouseHover == true)
+                if (lCurMiddle && !lPrevMiddle && currentMouseHover == true)
                 { //Pressed
                     EventMButtonPressed e = new EventMButtonPressed(this);
                     e.trigger();
                 }
-                else if (!iCurMiddle && iPrevMiddle && currentMouseHover == true)
+                else if (!lCurMiddle && lPrevMiddle && currentMouseHover == true)
                 { //Released
                     EventMButtonReleased e = new EventMButtonReleased(iTempIntersection, this);
                     e.trigger();
