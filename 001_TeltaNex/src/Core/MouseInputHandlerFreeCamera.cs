@@ -43,8 +43,8 @@ namespace TeltaNex.Core
             // cause a jump.
             if (aWindowHasFocus && Globals.CurrentCameraRig.Camera.LocalTransform != null)
             {
-                iMouseDelta.X = (aMouseState.X - iPreviousMousePosition.X); ;
-                iMouseDelta.Y = (aMouseState.Y - iPreviousMousePosition.Y); ;
+                iMouseDelta.X = (aMouseState.X - iPreviousMousePosition.X);
+                iMouseDelta.Y = (aMouseState.Y - iPreviousMousePosition.Y);
 
                 if (aMouseState.LeftButton == ButtonState.Pressed)
                 {
@@ -54,10 +54,10 @@ namespace TeltaNex.Core
                         Matrix cameraMatrix = Globals.CurrentCameraRig.Camera.LocalTransform.RotationMatrix;
                         // Screen Y grows downward, so it is negated to move up when dragging up.
                         float yDist = iMouseDelta.Y * -iPanDistPerPixel;
-                        Vector3 movement = cameraMatrix.Up * yDist;
+                        Vector3 upMovement = cameraMatrix.Up * yDist;
                         float xDist = iMouseDelta.X * iPanDistPerPixel;
-                        Vector3 movement2 = cameraMatrix.Right * xDist;
-                        Globals.CurrentCameraRig.Camera.LocalTransform.Position += movement + movement2;
+                        Vector3 rightMovement = cameraMatrix.Right * xDist;
+                        Globals.CurrentCameraRig.Camera.LocalTransform.Position += upMovement + rightMovement;
                     }
                     else
                     {

@@ -144,19 +144,19 @@ namespace TeltaNex.Core
             // frame is not counted.
             if (iLatestFPSRecalcTime == 0) // start and draw nothing
             {
-                iLatestFPSRecalcTime = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds;
+                iLatestFPSRecalcTime = Globals.LatestGameTime.TotalGameTime.TotalMilliseconds;
                 iLatestFPS = 0;
             }
             else
             {
                 iFramesSinceRecalc++;
-                double diffms = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds - iLatestFPSRecalcTime;
+                double diffms = Globals.LatestGameTime.TotalGameTime.TotalMilliseconds - iLatestFPSRecalcTime;
                 if (diffms >= 1000) // 1 second passed
                 {
                     iLatestFPS = (iFramesSinceRecalc / diffms) * 1000;
 
                     // reset for next time slice
-                    iLatestFPSRecalcTime = Globals.LatestGateTime.TotalGameTime.TotalMilliseconds;
+                    iLatestFPSRecalcTime = Globals.LatestGameTime.TotalGameTime.TotalMilliseconds;
                     iFramesSinceRecalc = 0;
                 }
             }
@@ -220,10 +220,10 @@ namespace TeltaNex.Core
 
             // Calculate the first barycentric coordinate
             float inverseDeterminant = 1.0f / determinant;
-            Vector3 xv3;
-            Vector3.Subtract(ref ray.Position, ref vertex1, out xv3);
+            Vector3 rayToVertex;
+            Vector3.Subtract(ref ray.Position, ref vertex1, out rayToVertex);
             float u;
-            Vector3.Dot(ref xv3, ref normal, out u);
+            Vector3.Dot(ref rayToVertex, ref normal, out u);
             u = u * inverseDeterminant;
 
             // We are outside the triangle if the first barycentric coordinate is out of bounds
@@ -234,10 +234,10 @@ namespace TeltaNex.Core
             }
 
             // Calculate the second barycentric coordinate
-            Vector3 temp;
-            Vector3.Cross(ref xv3, ref edge1, out temp);
+            Vector3 rayToVertexCrossEdge1;
+            Vector3.Cross(ref rayToVertex, ref edge1, out rayToVertexCrossEdge1);
             float v;
-            Vector3.Dot(ref ray.Direction, ref temp, out v);
+            Vector3.Dot(ref ray.Direction, ref rayToVertexCrossEdge1, out v);
             v = v * inverseDeterminant;
 
             // We are outside the triangle if the second barycentric coordinate is out of bounds
@@ -249,7 +249,7 @@ namespace TeltaNex.Core
 
             // The ray hits the triangle, if the distance along the ray is positive
             float distance;
-            Vector3.Dot(ref edge2, ref temp, out distance);
+            Vector3.Dot(ref edge2, ref rayToVertexCrossEdge1, out distance);
             distance = distance * inverseDeterminant;
             // Hits behind the ray origin do not count.
             if (distance < 0)
@@ -314,7 +314,7 @@ namespace TeltaNex.Core
                         {
                             closestIntersection = intersectionDistance;
                             Vector3.Transform(ref vertices[i], ref modelTransform, out vertex1);
-                            Vector3.Transform(ref vertices[i + 1], ref modelTransform, out vertex2); ;
+                            Vector3.Transform(ref vertices[i + 1], ref modelTransform, out vertex2);
                             Vector3.Transform(ref vertices[i + 2], ref modelTransform, out vertex3);
                         }
                     }
@@ -363,14 +363,14 @@ namespace TeltaNex.Core
         {
             if (aText == null || aText.Length == 0)
                 return;
-            Vector2 stringsize3;
+            Vector2 lTextPos;
             // The text is centred on aPos, then moved 20 pixels down. Halves are cut to whole
             // pixels so the glyphs stay sharp.
-            stringsize3 = aFont.MeasureString(aText) * 0.5f; // calculate half the size
-            stringsize3.X = (int)(aPos.X - stringsize3.X);
-            stringsize3.Y = (int)(aPos.Y - stringsize3.Y) + 20;
+            lTextPos = aFont.MeasureString(aText) * 0.5f; // calculate half the size
+            lTextPos.X = (int)(aPos.X - lTextPos.X);
+            lTextPos.Y = (int)(aPos.Y - lTextPos.Y) + 20;
             Globals.SpriteBatch.Begin();
-            Globals.SpriteBatch.DrawString(aFont, aText, stringsize3, aColour);
+            Globals.SpriteBatch.DrawString(aFont, aText, lTextPos, aColour);
             Globals.SpriteBatch.End();
         }
 

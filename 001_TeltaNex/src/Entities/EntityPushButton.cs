@@ -36,7 +36,7 @@ namespace TeltaNex.Entities
             iEntityData = new EntityPushButton_Data();
             // Mouse events from the quad are routed to this button's reportEvent.
             Data.ScreenQuad.MouseActivityTarget = this;
-            Data.ScreenQuad.Position.@set(50, 50);
+            Data.ScreenQuad.Position.set(50, 50);
             Data.DisabledTexture = "Textures/btnDisabled";
             Data.NormalTexture = "Textures/btnNormal";
             Data.HoverTexture = "Textures/btnHover";
@@ -110,7 +110,7 @@ namespace TeltaNex.Entities
             // Rebounding ignores mouse events until the scheduled timer expiry arrives after
             // ReboundTime.
             Data.State = PushButtonState.Rebounding;
-            EventManager.scheduleEvent(new EventTimerExpiry((IEntityEventReportTarget)this), Data.ReboundTime, true);
+            EventManager.scheduleEvent(new EventTimerExpiry(this), Data.ReboundTime, true);
         }
 
         /// <summary>
