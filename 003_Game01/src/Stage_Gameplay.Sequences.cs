@@ -220,7 +220,7 @@ namespace Game_01
             MasterGameController.Audio.Music_Gameplay_01.resume();
 
             // Play resumes 2 s into the name's 4 s display.
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(LevelNameTimeoutCallback)), 2000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(LevelNameTimeoutCallback)), LEVEL_NAME_SHOW_DURATION, false);
         }
 
         public void LevelNameTimeoutCallback(EntityBase aEntity, EventBase aEvent)
@@ -283,7 +283,7 @@ namespace Game_01
         #region Dead Peg Removal Sequence Methods
         void startDeadPegRemovalSequence()
         {
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRemovalSequenceCallback)), 120, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRemovalSequenceCallback)), DEAD_PEG_REMOVAL_RATE, false);
         }
 
         public void PegRemovalSequenceCallback(EntityBase aEntity, EventBase aEvent)
@@ -334,7 +334,7 @@ namespace Game_01
                 // next step is scheduled 120 ms later. This repeats until the list is empty, which
                 // then ends the sequence.
                 iDeadPegs.RemoveAt(0);
-                Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRemovalSequenceCallback)), 120, false);
+                Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRemovalSequenceCallback)), DEAD_PEG_REMOVAL_RATE, false);
             }
             else
             {
@@ -436,7 +436,7 @@ namespace Game_01
 			pauseMotion();
             
 			// Motion is paused and the message runs 2 s before the first peg comes back.
-			Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRevivalSequenceCallback)), 2000, false);
+			Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRevivalSequenceCallback)), DEAD_PEG_REVIVAL_INITIAL_PAUSE, false);
 		}
 
         public void reversionSpellMsgShown()
@@ -482,7 +482,7 @@ namespace Game_01
 
                 MasterGameController.Audio.Sfx_RevivePeg.play();
                 
-                Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRevivalSequenceCallback)), 120, false);
+                Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRevivalSequenceCallback)), DEAD_PEG_REVIVAL_RATE, false);
             }
             else
             {
@@ -518,7 +518,7 @@ namespace Game_01
             iMessageTicker.addMessage(iMessage_FreeBall, MULTIBALL_INTERVAL, 1000, MULTIBALL_INTERVAL, false);
             MasterGameController.Audio.Sfx_GameplayMessage_Good.play();
             // Peg removal starts after 2750 ms, once the free ball messages have had time to show.
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(endFreeBallSequence)), 2250 + 500, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(endFreeBallSequence)), FREE_BALL_PRESENTATION_DURATION, false);
         }
 
         public void endFreeBallSequence(EntityBase aEntity, EventBase aEvent)
@@ -542,7 +542,7 @@ namespace Game_01
             MasterGameController.Audio.Sfx_UpdateMultiplier.play();
             // The spin runs 500 ms, then the large multiplier display shows for 1000 ms before
             // motion resumes.
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(medallionSpinComplete)), 500, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(medallionSpinComplete)), MEDALLION_SPIN_DURATION, false);
         }
 
         void medallionSpinComplete(EntityBase aEntity, EventBase aEvent)
@@ -554,7 +554,7 @@ namespace Game_01
             // iCurrentMultiplierIdx has to index iMultiplierIconsLarge. It is read again at the
             // end, so it must not change between these callbacks.
             iMultiplierIconsLarge[iCurrentMultiplierIdx].Base_Data.Visible = true;
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(endMultiplierChangedSequence)), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(endMultiplierChangedSequence)), MULTIPLIER_PRESENTATION_DURATION, false);
         }
 
         void endMultiplierChangedSequence(EntityBase aEntity, EventBase aEvent)

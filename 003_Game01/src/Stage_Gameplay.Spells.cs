@@ -27,12 +27,12 @@ namespace Game_01
             if (!iAllowCannonballZoomSequence) return;
             iCannonballZoomInProgress = true;
             iZoomToCameraRig = aZoomToCameraRig;
-            Globals.CurrentCameraRig.moveTo(ref aZoomToCameraRig, 600.0f, ValueModifier.InterpolationStyleType.Linear, MoveToCannonCameraRigComplete);
+            Globals.CurrentCameraRig.moveTo(ref aZoomToCameraRig, CANNONBALL_ZOOM_IN_DURATION, ValueModifier.InterpolationStyleType.Linear, MoveToCannonCameraRigComplete);
             Globals.iGameSpeedFactor = SLOWMO_SPEED_FACTOR;
             MasterGameController.Audio.Sfx_ApproachFinalPeg.play();
             if (Globals.BloomEffect != null)
             {
-                Globals.BloomEffect.moveTo(7, 600, ValueModifier.InterpolationStyleType.Linear);
+                Globals.BloomEffect.moveTo(7, CANNONBALL_ZOOM_IN_DURATION, ValueModifier.InterpolationStyleType.Linear);
             }
             GameplayFloatingTextItem.disposeAll();
         }
@@ -50,13 +50,13 @@ namespace Game_01
             {
                 iSlowMoModifier.cancel();
             }
-            iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, 3000, SlowMoValueUpdate);
+            iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, CANNONBALL_CANCELLATION_DURATION, SlowMoValueUpdate);
         }
 
         private void MoveToCannonCameraRigComplete()
         {
             Globals.CurrentCameraRig = iZoomToCameraRig;
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, zoomOnCannonballTimeout), 150, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, zoomOnCannonballTimeout), CANNONBALL_ZOOM_DURATION, false);
         }
 
         private void zoomOnCannonballTimeout(EntityBase aEntity, EventBase aEvent)
@@ -68,7 +68,7 @@ namespace Game_01
 
             Globals.CurrentCameraRig.moveTo(
                 defaultCameraPos,
-                600, ValueModifier.InterpolationStyleType.Linear, endCannonballZoomSequence
+                CANNONBALL_ZOOM_OUT_DURATION, ValueModifier.InterpolationStyleType.Linear, endCannonballZoomSequence
             );
 
             if (!iCannonballZoomSequenceCancelled)
@@ -76,10 +76,10 @@ namespace Game_01
 
                 if (Globals.BloomEffect != null)
                 {
-                    Globals.BloomEffect.moveTo(6, 600, ValueModifier.InterpolationStyleType.Linear);
+                    Globals.BloomEffect.moveTo(6, CANNONBALL_ZOOM_OUT_DURATION, ValueModifier.InterpolationStyleType.Linear);
                 }
 
-                iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, 600, SlowMoValueUpdate);
+                iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, CANNONBALL_ZOOM_OUT_DURATION, SlowMoValueUpdate);
             }
 
         }
@@ -106,7 +106,7 @@ namespace Game_01
             iGhostBallEventManager.scheduleEvent(
                 new EventTimerExpiry(
                     this, endGhostBallSequence
-                ), 2000.0f, false
+                ), GHOST_BALL_LIFESPAN, false
             );
         }
 
@@ -124,18 +124,18 @@ namespace Game_01
             MasterGameController.Audio.Sfx_MagicSpell.play();
             if (Globals.BloomEffect != null)
             {
-                Globals.BloomEffect.moveTo(9, 1000, ValueModifier.InterpolationStyleType.Linear);
+                Globals.BloomEffect.moveTo(9, MAGIC_SPELL_IN_DURATION, ValueModifier.InterpolationStyleType.Linear);
             }
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellIn), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellIn), MAGIC_SPELL_IN_DURATION, false);
         }
 
         public void endMagicSpellIn(EntityBase aEntity, EventBase aEvent)
         {
             if (Globals.BloomEffect != null)
             {
-                Globals.BloomEffect.moveTo(6, 1000, ValueModifier.InterpolationStyleType.Linear);
+                Globals.BloomEffect.moveTo(6, MAGIC_SPELL_OUT_DURATION, ValueModifier.InterpolationStyleType.Linear);
             }
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellSequence), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellSequence), MAGIC_SPELL_OUT_DURATION, false);
         }
 
         public void endMagicSpellSequence(EntityBase aEntity, EventBase aEvent)
@@ -175,7 +175,7 @@ namespace Game_01
             if (iMultiballsRemaining > 0) return; // if there are already balls in play, this one is picked up by the currently active session
             iMultiballInProgress = true;
             iMultiballsLaunched = 0;
-            iMultiballsRemaining = 5;
+            iMultiballsRemaining = MULTIBALL_COUNT;
             multiBallTimeout(null, null);
         }
 
@@ -194,7 +194,7 @@ namespace Game_01
 
             launchMultiball(targetPt);
             iMultiballsLaunched++;
-            if (iMultiballsLaunched == 5)
+            if (iMultiballsLaunched == MULTIBALL_COUNT)
             {
                 endMultiBallSpellSequence();
             }
@@ -237,7 +237,7 @@ namespace Game_01
             MasterGameController.Audio.Sfx_Magic_Explosion.play();
 
             Globals.EventManager.scheduleEvent(
-                new EventTimerExpiry(this, endExplosionSpellSequence), 3000, false
+                new EventTimerExpiry(this, endExplosionSpellSequence), EXPLOSION_MAGIC_SPELL_DURATION, false
             );
         }
 
@@ -286,7 +286,7 @@ namespace Game_01
             body2.moveBodyToTransformMatrix(Matrix.Identity);
 
             dropBonusBubble();
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), BONUSBUBBLEDROP_INTERVAL, false);
         }
         private void startBonusBubbleDropSequence()
         {
@@ -299,7 +299,7 @@ namespace Game_01
         {
             if (!iDroppingBonusBubbles) return;
             dropBonusBubble();
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), BONUSBUBBLEDROP_INTERVAL, false);
         }
 
         private void stopBonusBubbleDropSequence()
@@ -322,7 +322,7 @@ namespace Game_01
             wave.X = new Wave(Wave.WaveformType.SinWaveformType, 0.5, 3.0, 0, 0);
             wave.Y = new Wave(Wave.WaveformType.SinWaveformType, 0.5, 3.0, 0, 0);
             wave.Z = new Wave(Wave.WaveformType.TriangleWaveformType, 0.5, 2.0, 0, -1);
-            iTeleportSwirl.triggerScaleModifier(wave, 3000);
+            iTeleportSwirl.triggerScaleModifier(wave, TELEPORT_DURATION);
 
             EntityStaticModel model = new EntityStaticModel();
             model.setModel("Models/teleport_swirl");
@@ -380,7 +380,7 @@ namespace Game_01
             {
                 Entity3DTransform direction3DTransform = new Entity3DTransform();
                 direction3DTransform.iTransform.Position = new Vector3(-60 + i * 10, -65, 0);
-                direction3DTransform.iTransform.moveTo(new Vector3(-60 + i * 10, -53, 0), 2000.0f,
+                direction3DTransform.iTransform.moveTo(new Vector3(-60 + i * 10, -53, 0), MAGIC_BUMPER_SLIDE_DURATION,
                     ValueModifier.InterpolationStyleType.Sinusoidal);
                 
                 EntityFarseerBody eb = new EntityFarseerBody();
@@ -410,7 +410,7 @@ namespace Game_01
             iDynamicEntities.addChild(iMagicBumpers);
 
             MasterGameController.Audio.Sfx_PresentMagicBumpers.play();
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, stopMagicBumpersSpellSequence), 2000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, stopMagicBumpersSpellSequence), MAGIC_BUMPER_SLIDE_DURATION, false);
         }
 
         private void stopMagicBumpersSpellSequence(EntityBase aEntity, EventBase aEvent)
