@@ -19,9 +19,9 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
-                EntityFarseerBody aBody = (EntityFarseerBody)aCollision.EntityA.Parent;
-                aBody.Data.Body.IgnoreGravity = false;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
+                EntityFarseerBody lBody = (EntityFarseerBody)lCollision.EntityA.Parent;
+                lBody.Data.Body.IgnoreGravity = false;
             }
         }
 
@@ -30,46 +30,46 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
                 // Only the cannonball and multiball collect letters; ghost balls and other bodies
                 // pass through without effect.
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType || ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType || ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                 {
-                    EntityFarseerGeometry aGeometry = aCollision.EntityA;
-                    Entity3DTransform aLetterPivot = (Entity3DTransform)aCollision.EntityA.Children[0];
+                    EntityFarseerGeometry lGeometry = lCollision.EntityA;
+                    Entity3DTransform lLetterPivot = (Entity3DTransform)lCollision.EntityA.Children[0];
 
                     // Get the location & scale of the letter pivot
-                    Vector3 aStartLocation;
-                    Vector3 aFlyToTarget;
-                    Matrix aMatrix;
+                    Vector3 lStartLocation;
+                    Vector3 lFlyToTarget;
+                    Matrix lMatrix;
 
-                    aMatrix = aLetterPivot.getWorldTransform();
-                    aStartLocation = aMatrix.Translation;
+                    lMatrix = lLetterPivot.getWorldTransform();
+                    lStartLocation = lMatrix.Translation;
 
                     // Now reparent the letter to the dynamic entity pool
-                    iDynamicEntities.addChild(aLetterPivot);
+                    iDynamicEntities.addChild(lLetterPivot);
 
 
                     // Now move the letter rapidly toward the camera
-                    aLetterPivot.iTransform.Position = aStartLocation;
+                    lLetterPivot.iTransform.Position = lStartLocation;
                     // This axis makes the letter tumble while it flies.
-                    aLetterPivot.RotationAxis = new Vector3(1.5f, 1f, 2f);
-                    aFlyToTarget = Globals.CurrentCameraRig.Camera.WorldTransform.Position;
+                    lLetterPivot.RotationAxis = new Vector3(1.5f, 1f, 2f);
+                    lFlyToTarget = Globals.CurrentCameraRig.Camera.WorldTransform.Position;
                     // The target sits 10 units along Z from the camera so the letter flies toward
                     // the viewer without landing exactly on the camera position.
-                    aFlyToTarget.Z += 10;
-                    aLetterPivot.iTransform.moveTo(aFlyToTarget, 1500f, InterpolationStyleType.InverseSinusoidal, null);
+                    lFlyToTarget.Z += 10;
+                    lLetterPivot.iTransform.moveTo(lFlyToTarget, 1500f, InterpolationStyleType.InverseSinusoidal, null);
                     // The lifetime is a little longer than the 1500 ms flight so the letter
                     // finishes its move before it is removed.
-                    aLetterPivot.Base_Data.LifeTimeRemaining = 1600;
+                    lLetterPivot.Base_Data.LifeTimeRemaining = 1600;
 
                     // Handle the physics object for the incoming ball
-                    EntityFarseerBody aBody;
-                    aBody = (EntityFarseerBody)aCollision.EntityB.Parent;
+                    EntityFarseerBody lBody;
+                    lBody = (EntityFarseerBody)lCollision.EntityB.Parent;
                     // The ball's position is saved before the spell can start so the spell
                     // sequence knows where the cannonball was when the last letter was hit.
-                    iMagicSpellStartCannonballPos = aBody.getWorldTransform().Translation;
+                    iMagicSpellStartCannonballPos = lBody.getWorldTransform().Translation;
 
                     // Handle the local game logic
                     if (iMagicLetterHitCount < 4)
@@ -84,26 +84,26 @@ namespace Game_01
                     // If we're on the first level, let the player know what happened
                     if (iCurrentLevelNumber == 1 && iMagicLetterHitCount == 0)
                     {
-                        EntityTextItem aTextItem = new EntityTextItem();
-                        aTextItem.Data.Text = "Collect all five MAGIC letters to activate your magic spell.";
-                        aTextItem.Data.FontName = "Fonts/Candara_Med";
-                        aTextItem.Data.ScreenQuad.Position.X = 400;
-                        aTextItem.Data.ScreenQuad.Position.Y = 525;
-                        aTextItem.Data.ScreenQuad.flagForRebuild();
-                        aTextItem.Base_Data.LifeTimeRemaining = 8000;
-                        iDynamicEntities.addChild(aTextItem);
+                        EntityTextItem lTextItem = new EntityTextItem();
+                        lTextItem.Data.Text = "Collect all five MAGIC letters to activate your magic spell.";
+                        lTextItem.Data.FontName = "Fonts/Candara_Med";
+                        lTextItem.Data.ScreenQuad.Position.X = 400;
+                        lTextItem.Data.ScreenQuad.Position.Y = 525;
+                        lTextItem.Data.ScreenQuad.flagForRebuild();
+                        lTextItem.Base_Data.LifeTimeRemaining = 8000;
+                        iDynamicEntities.addChild(lTextItem);
                     }
 
                     // And make it visible
-                    System.Collections.Generic.List<EntityBase> aLetterList;
-                    aLetterList = new System.Collections.Generic.List<EntityBase>();
+                    System.Collections.Generic.List<EntityBase> lLetterList;
+                    lLetterList = new System.Collections.Generic.List<EntityBase>();
                     // The matching HUD letter is tagged 10 below the collectible letter's tag;
                     // this expects at least one such entity to exist, or ElementAt(0) throws.
-                    Globals.CurrentSceneGraph.findDescendantsByUserTag(aGeometry.Base_Data.UserTag - 10, ref aLetterList);
-                    aLetterList.ElementAt(0).Base_Data.Visible = true;
+                    Globals.CurrentSceneGraph.findDescendantsByUserTag(lGeometry.Base_Data.UserTag - 10, ref lLetterList);
+                    lLetterList.ElementAt(0).Base_Data.Visible = true;
 
                     // Delete the letter
-                    ((EntityFarseerGeometry)aCollision.EntityA).Parent.flagForDelete();
+                    ((EntityFarseerGeometry)lCollision.EntityA).Parent.flagForDelete();
 
                     // Increment the letter counter
                     iMagicLetterHitCount++;
@@ -116,36 +116,36 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
-                if (aCollision.EntityB.UserData == null)
+                if (lCollision.EntityB.UserData == null)
                     return;
 
                 // Small bubbles carry user data but must not trigger bumpers, so they are filtered
                 // out here before any bounce is applied.
-                if (aCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
+                if (lCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
                     return;
 
-                applyCommonBumperCollisionBehaviour(aCollision, MAGIC_BUMPER_IMPULSE, false);
+                applyCommonBumperCollisionBehaviour(lCollision, MAGIC_BUMPER_IMPULSE, false);
 
-                if (aCollision.EntityB.UserData != null)
+                if (lCollision.EntityB.UserData != null)
                 {
-                    if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
-                        ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                    if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
+                        ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                     {
                         MasterGameController.Audio.Sfx_HitMagicBumper.play();
 
                         // A ball hit removes the bumper's collision body at once so it cannot be
                         // hit again while its pivot sinks out of view.
-                        aCollision.EntityA.Parent.flagForDelete();
+                        lCollision.EntityA.Parent.flagForDelete();
 
-                        Entity3DTransform a3DPivot = (Entity3DTransform)aCollision.EntityA.Parent.Parent;
-                        Vector3 aBubblePosition = a3DPivot.iTransform.Position;
+                        Entity3DTransform l3DPivot = (Entity3DTransform)lCollision.EntityA.Parent.Parent;
+                        Vector3 lBubblePosition = l3DPivot.iTransform.Position;
                         // The pivot drops to a fixed Y of -65 over one second, and its lifetime
                         // matches that one second so it is removed when the move ends.
-                        aBubblePosition.Y = -65;
-                        a3DPivot.iTransform.moveTo(aBubblePosition, 1000, InterpolationStyleType.Sinusoidal, null);
-                        a3DPivot.Base_Data.LifeTimeRemaining = 1000;
+                        lBubblePosition.Y = -65;
+                        l3DPivot.iTransform.moveTo(lBubblePosition, 1000, InterpolationStyleType.Sinusoidal, null);
+                        l3DPivot.Base_Data.LifeTimeRemaining = 1000;
                     }
                 }
             }
@@ -153,72 +153,72 @@ namespace Game_01
 
         private void applyCommonPegCollisionBehaviour(EventGeometryCollision aEvent)
         {
-            EntityFarseerBody aPeg = (EntityFarseerBody)aEvent.EntityA.Parent;
-            EntityFarseerBody aBall = (EntityFarseerBody)aEvent.EntityB.Parent;
+            EntityFarseerBody lPeg = (EntityFarseerBody)aEvent.EntityA.Parent;
+            EntityFarseerBody lBall = (EntityFarseerBody)aEvent.EntityB.Parent;
 
-            Matrix aMatrix = aPeg.getWorldTransform();
-            Vector2 aVector = new Vector2();
-            aVector.X = aBall.Transform.Position.X - aMatrix.Translation.X;
-            aVector.Y = aBall.Transform.Position.Y - aMatrix.Translation.Y;
+            Matrix lMatrix = lPeg.getWorldTransform();
+            Vector2 lVector = new Vector2();
+            lVector.X = lBall.Transform.Position.X - lMatrix.Translation.X;
+            lVector.Y = lBall.Transform.Position.Y - lMatrix.Translation.Y;
             // The push points from the peg's centre out through the ball, so the ball is sent
             // straight away from the peg. If the two centres coincide this vector has no direction
             // and normalizing it yields NaN.
-            aVector.Normalize();
+            lVector.Normalize();
             // A dead peg has its impulse set to zero, so any ball that reaches this point on a
             // dead peg loses all its velocity and only falls under gravity afterwards.
-            aVector *= ((UserData_Peg)aEvent.EntityA.UserData).Impulse;
+            lVector *= ((UserData_Peg)aEvent.EntityA.UserData).Impulse;
 
-            Vector2 aBallPosition = aBall.Data.Body.Position;
+            Vector2 lBallPosition = lBall.Data.Body.Position;
             // Clearing the dynamics discards the incoming velocity so the bounce always leaves at
             // the peg's own impulse strength, whatever speed the ball arrived with. The position
             // is read first and written back after the reset so the ball stays where it was.
-            aBall.Data.Body.ResetDynamics();
-            aBall.Data.Body.Position = aBallPosition;
-            aBall.Data.Body.ApplyImpulse(aVector);
+            lBall.Data.Body.ResetDynamics();
+            lBall.Data.Body.Position = lBallPosition;
+            lBall.Data.Body.ApplyImpulse(lVector);
 
             // If a cannonball or multiball hit the peg, calculate the points score
             if (((UserDataBase)aEvent.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
                 ((UserDataBase)aEvent.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
             {
-                UserData_Peg aUserDataPeg = (UserData_Peg)aEvent.EntityA.UserData;
+                UserData_Peg lUserDataPeg = (UserData_Peg)aEvent.EntityA.UserData;
                 // The awarded amount is stored on the peg so that a later black peg hit can add up
                 // exactly what this peg earned and report it as lost.
-                aUserDataPeg.AwardedPoints = multipliedPoints(aUserDataPeg.Points);
+                lUserDataPeg.AwardedPoints = multipliedPoints(lUserDataPeg.Points);
 
-                iCounter_SecondaryScoreBoard.Value += aUserDataPeg.AwardedPoints;
+                iCounter_SecondaryScoreBoard.Value += lUserDataPeg.AwardedPoints;
 
                 // If the player is supposed to receive points, make a floater for it
-                if (aUserDataPeg.AwardedPoints > 0)
+                if (lUserDataPeg.AwardedPoints > 0)
                 {
                     // The floater shows the base points times the current consecutive hit count,
                     // then the multiplier, for example 10 points at 3 hits with a multiplier of 2
                     // reads "30 x 2".
-                    String aString = Utils.numberToString(aUserDataPeg.Points * iCounter_ConsecutiveHits.Value) + " x " + iCounter_Multiplier.Value.ToString();
-                    GameplayFloatingTextItem aFloatBacon = new GameplayFloatingTextItem(aString, aBall.Transform.Position, iGroupHUD, Color.White, 1500);
+                    String lString = Utils.numberToString(lUserDataPeg.Points * iCounter_ConsecutiveHits.Value) + " x " + iCounter_Multiplier.Value.ToString();
+                    GameplayFloatingTextItem lFloatBacon = new GameplayFloatingTextItem(lString, lBall.Transform.Position, iGroupHUD, Color.White, 1500);
                 }
             }
         }
 
         
-        private void processGreenPegHit(EntityFarseerGeometry tPeg)
+        private void processGreenPegHit(EntityFarseerGeometry aPeg)
         {
             // Set the peg's values
-            ((UserData_Peg)tPeg.UserData).IsDead = true;
-            ((UserData_Peg)tPeg.UserData).Impulse = 0;
+            ((UserData_Peg)aPeg.UserData).IsDead = true;
+            ((UserData_Peg)aPeg.UserData).Impulse = 0;
             // Dead pegs are kept in a list so a black peg hit can total the points they awarded
             // and revive them.
-            iDeadPegs.Add(tPeg.Parent);
+            iDeadPegs.Add(aPeg.Parent);
 
             // Change the model to 'poppable state'
-            EntityStaticModel aStaticModel = (EntityStaticModel)tPeg.findDescendant("PegModel");
-            aStaticModel.setModel("Models/Peg_Red");
+            EntityStaticModel lStaticModel = (EntityStaticModel)aPeg.findDescendant("PegModel");
+            lStaticModel.setModel("Models/Peg_Red");
 
             // Add a little pop glow emitter to the peg
             if (iOrbGlowData_Red != null)
             {
-                EntityParticleEmitter aEmitter = new EntityParticleEmitter(iOrbGlowData_Red);
-                aEmitter.Base_Data.UserTag = USERTAG_PEG_POP_EMITTER;
-                tPeg.Children[0].addChild(aEmitter);
+                EntityParticleEmitter lEmitter = new EntityParticleEmitter(iOrbGlowData_Red);
+                lEmitter.Base_Data.UserTag = USERTAG_PEG_POP_EMITTER;
+                aPeg.Children[0].addChild(lEmitter);
             }
         }
 
@@ -226,22 +226,22 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
-                if (aCollision.EntityB.UserData == null)
+                if (lCollision.EntityB.UserData == null)
                     return;
 
-                if (aCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
+                if (lCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
                     return;
 
                 // A peg that is already dead is ignored, so a ball resting against it cannot score
                 // the same peg twice.
-                if (((UserData_Peg)aCollision.EntityA.UserData).IsDead)
+                if (((UserData_Peg)lCollision.EntityA.UserData).IsDead)
                     return;
 
                 // If the projectile is a ball, then update the score and hit counters
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
-                    ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
+                    ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                 {
                     iCounter_ConsecutiveHits.increment();
                     iConsecHitBar.increment();
@@ -254,20 +254,20 @@ namespace Game_01
                 }
 
                 // Apply stuff that works for both ghost & monster balls
-                applyCommonPegCollisionBehaviour(aCollision);
+                applyCommonPegCollisionBehaviour(lCollision);
 
                 // If the ball type is a ghost ball, handle it!
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
                 {
                     handleGhostBallHitPeg();
                     return;
                 }
 
                 // Continue with the monster ball checks
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
-                    ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
+                    ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                 {
-                    processGreenPegHit(aCollision.EntityA);
+                    processGreenPegHit(lCollision.EntityA);
 
                     playNextPegCollisionSound();
                 }
@@ -278,22 +278,22 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
-                if (aCollision.EntityB.UserData == null)
+                if (lCollision.EntityB.UserData == null)
                     return;
 
-                if (aCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
+                if (lCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
                     return;
 
                 // Dead yellow pegs are skipped so the remaining count is lowered only once for
                 // each peg.
-                if (((UserData_Peg)aCollision.EntityA.UserData).IsDead)
+                if (((UserData_Peg)lCollision.EntityA.UserData).IsDead)
                     return;
 
                 // If the projectile is a ball, then update the score and hit counters
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
-                    ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
+                    ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                 {
                     iCounter_ConsecutiveHits.increment();
                     iConsecHitBar.increment();
@@ -304,54 +304,54 @@ namespace Game_01
                 }
 
                 // Apply stuff that works for both ghost & monster balls
-                applyCommonPegCollisionBehaviour(aCollision);
+                applyCommonPegCollisionBehaviour(lCollision);
 
                 // If the ball type is a ghost ball, handle it!
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
                 {
                     handleGhostBallHitPeg();
                     return;
                 }
 
                 // Continue with the monster ball checks
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
-                    ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
+                    ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                 {
                     // Set the peg's values
-                    ((UserData_Peg)aCollision.EntityA.UserData).IsDead = true;
-                    ((UserData_Peg)aCollision.EntityA.UserData).Impulse = 0;
-                    iDeadPegs.Add(aCollision.EntityA.Parent);
+                    ((UserData_Peg)lCollision.EntityA.UserData).IsDead = true;
+                    ((UserData_Peg)lCollision.EntityA.UserData).Impulse = 0;
+                    iDeadPegs.Add(lCollision.EntityA.Parent);
 
                     // Launch an orb explosion!
                     if (iOrbExplosionData != null)
                     {
-                        EntityParticleEmitter aEmitter = new EntityParticleEmitter(iOrbExplosionData);
-                        aCollision.EntityA.Children[0].addChild(aEmitter);
-                        aEmitter.Base_Data.LifeTimeRemaining = 1000;
+                        EntityParticleEmitter lEmitter = new EntityParticleEmitter(iOrbExplosionData);
+                        lCollision.EntityA.Children[0].addChild(lEmitter);
+                        lEmitter.Base_Data.LifeTimeRemaining = 1000;
                     }
 
                     if (iOrbShardData_Yellow != null)
                     {
-                        EntityParticleEmitter aEmitter = new EntityParticleEmitter(iOrbShardData_Yellow);
-                        aCollision.EntityA.Children[0].addChild(aEmitter);
-                        aEmitter.Base_Data.LifeTimeRemaining = 1000;
+                        EntityParticleEmitter lEmitter = new EntityParticleEmitter(iOrbShardData_Yellow);
+                        lCollision.EntityA.Children[0].addChild(lEmitter);
+                        lEmitter.Base_Data.LifeTimeRemaining = 1000;
                     }
 
                     // Change the color of the peg
-                    setPegColour(aCollision.EntityA, UserData_Peg.PegColourEnum.PegColourRed);
+                    setPegColour(lCollision.EntityA, UserData_Peg.PegColourEnum.PegColourRed);
 
                     // Play the pop sound!
-                    int aSfxPopIndex = iDeadPegs.Count;
+                    int lSfxPopIndex = iDeadPegs.Count;
                     // The pop sound rises with the number of pegs cleared this shot: the first
                     // dead peg gives 1 + 3 = 4, so the array is read at index 3, and the 32nd or
                     // later dead peg is capped at 35, reading index 34, which keeps the lookup
                     // inside a 35-entry sound array.
-                    aSfxPopIndex += 3;
+                    lSfxPopIndex += 3;
                     // The cap keeps a long streak of pops from running past the last pitch, so
                     // every later pop replays the highest sound.
-                    if (aSfxPopIndex > 35)
-                        aSfxPopIndex = 35;
-                    MasterGameController.Audio.Sfx_HitYellowPeg[aSfxPopIndex - 1].play();
+                    if (lSfxPopIndex > 35)
+                        lSfxPopIndex = 35;
+                    MasterGameController.Audio.Sfx_HitYellowPeg[lSfxPopIndex - 1].play();
 
                     // Update the level remaining yellows & check sensor state
                     iYellowPegsRemaining--;
@@ -374,7 +374,7 @@ namespace Game_01
                             result.ElementAt(i).flagForDelete();
 
                         // Add an explosion to the scene
-                        aCollision.EntityB.addChild(iBigExplosionParticles);
+                        lCollision.EntityB.addChild(iBigExplosionParticles);
                         iBigExplosionParticles.Children[0].Base_Data.Enabled = true;
                         iBigExplosionParticles.Children[1].Base_Data.Enabled = true;
                         iBigExplosionParticles.Children[2].Base_Data.Enabled = true;
@@ -413,46 +413,46 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
-                if (aCollision.EntityB.UserData == null)
+                if (lCollision.EntityB.UserData == null)
                     return;
 
-                if (aCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
+                if (lCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
                     return;
 
                 // Apply stuff that works for both ghost & monster balls
-                applyCommonPegCollisionBehaviour(aCollision);
+                applyCommonPegCollisionBehaviour(lCollision);
 
                 // If the ball type is a ghost ball, handle it!
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
                 {
                     handleGhostBallHitPeg();
                     return;
                 }
 
                 // Continue with the monster ball checks
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
-                    ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
+                    ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                 {
-                    int aPointsLost = 0;
+                    int lPointsLost = 0;
                     // Each dead peg's user data is read from its first child, the geometry that
                     // was hit, to total the points those pegs had awarded.
                     for (int i = 0; i < iDeadPegs.Count; i++)
                     {
-                        aPointsLost += ((UserData_Peg)iDeadPegs[i].Children[0].UserData).AwardedPoints;
+                        lPointsLost += ((UserData_Peg)iDeadPegs[i].Children[0].UserData).AwardedPoints;
                     }
                     // The lost points floater appears only when the dead pegs had awarded
                     // something.
-                    if (aPointsLost > 0)
+                    if (lPointsLost > 0)
                     {
                         // Get the location of the ball that got deleted
-                        EntityFarseerBody aBody = (EntityFarseerBody)aCollision.EntityB.Parent;
+                        EntityFarseerBody lBody = (EntityFarseerBody)lCollision.EntityB.Parent;
 
                         // Make a floater for it
-                        GameplayFloatingTextItem aFloatBacon = new GameplayFloatingTextItem(
-                            Utils.numberToString(aPointsLost) + " Points Lost",
-                            aBody.Transform.Position,
+                        GameplayFloatingTextItem lFloatBacon = new GameplayFloatingTextItem(
+                            Utils.numberToString(lPointsLost) + " Points Lost",
+                            lBody.Transform.Position,
                             iGroupHUD,
                             new Color(255, 105, 245),
                             3000);
@@ -461,18 +461,18 @@ namespace Game_01
                     // On the first level, explain what the black orb does
                     if (iCurrentLevelNumber == 1)
                     {
-                        EntityTextItem aTextItem = new EntityTextItem();
-                        aTextItem.Data.Text = "Hitting a black orb reverts all red orbs to their original color!";
-                        aTextItem.Data.FontName = "Fonts/Candara_Med";
-                        aTextItem.Data.ScreenQuad.Position.X = 400;
-                        aTextItem.Data.ScreenQuad.Position.Y = 225;
-                        aTextItem.Data.ScreenQuad.flagForRebuild();
-                        aTextItem.Base_Data.LifeTimeRemaining = 8000;
-                        iDynamicEntities.addChild(aTextItem);
+                        EntityTextItem lTextItem = new EntityTextItem();
+                        lTextItem.Data.Text = "Hitting a black orb reverts all red orbs to their original color!";
+                        lTextItem.Data.FontName = "Fonts/Candara_Med";
+                        lTextItem.Data.ScreenQuad.Position.X = 400;
+                        lTextItem.Data.ScreenQuad.Position.Y = 225;
+                        lTextItem.Data.ScreenQuad.flagForRebuild();
+                        lTextItem.Base_Data.LifeTimeRemaining = 8000;
+                        iDynamicEntities.addChild(lTextItem);
                     }
 
                     // Delete the peg
-                    ((EntityFarseerGeometry)aCollision.EntityA).Parent.flagForDelete();
+                    ((EntityFarseerGeometry)lCollision.EntityA).Parent.flagForDelete();
 
                     // Launch the peg revival sequence
                     startDeadPegRevivalSequence();
@@ -484,23 +484,23 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
                 // Check for world collisions, don't trigger anything if we didn't hit the edge or ball colliders
-                if (aCollision.EntityB.UserData != null)
+                if (lCollision.EntityB.UserData != null)
                 {
                     // Only the cannonball or multiball turns a small bubble into a peg; world
                     // edges carry no user data and are skipped.
-                    if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
-                        ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                    if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
+                        ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                     {
-                        EntityFarseerBody aBubble = (EntityFarseerBody)aCollision.EntityA.Parent;
+                        EntityFarseerBody lBubble = (EntityFarseerBody)lCollision.EntityA.Parent;
                         // The bubble is passed by reference to be converted into a peg before its
                         // body and transform are removed.
-                        smallBubbleToPeg(ref aBubble);
+                        smallBubbleToPeg(ref lBubble);
 
                         // Delete the body & transform
-                        ((EntityBase)aBubble).Parent.flagForDelete();
+                        ((EntityBase)lBubble).Parent.flagForDelete();
                     }
                 }
             }
@@ -508,48 +508,48 @@ namespace Game_01
 
         private void applyCommonBubbleBehaviour(EventBase aEvent)
         {
-            EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+            EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
             // Check for world collisions, don't trigger anything if we didn't hit the cannonball or ball
-            if (aCollision.EntityB.UserData != null)
+            if (lCollision.EntityB.UserData != null)
             {
-                if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
-                    ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
+                    ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                 {
                     // Gather references to the bodies
-                    EntityFarseerBody BubbleBody = (EntityFarseerBody)aCollision.EntityA.Parent;
-                    EntityFarseerBody BallBody = (EntityFarseerBody)aCollision.EntityB.Parent;
+                    EntityFarseerBody BubbleBody = (EntityFarseerBody)lCollision.EntityA.Parent;
+                    EntityFarseerBody BallBody = (EntityFarseerBody)lCollision.EntityB.Parent;
 
                     // Determine the vector for impulse to send the ball away
-                    Matrix aMatrix = BubbleBody.getWorldTransform();
-                    Vector2 aVector = new Vector2();
-                    aVector.X = BallBody.Transform.Position.X - aMatrix.Translation.X;
-                    aVector.Y = BallBody.Transform.Position.Y - aMatrix.Translation.Y;
-                    aVector.Normalize();
-                    aVector *= ((UserData_Peg)aCollision.EntityA.UserData).Impulse;
+                    Matrix lMatrix = BubbleBody.getWorldTransform();
+                    Vector2 lVector = new Vector2();
+                    lVector.X = BallBody.Transform.Position.X - lMatrix.Translation.X;
+                    lVector.Y = BallBody.Transform.Position.Y - lMatrix.Translation.Y;
+                    lVector.Normalize();
+                    lVector *= ((UserData_Peg)lCollision.EntityA.UserData).Impulse;
 
                     // Apply the impulse
-                    Vector2 aBallPosition = BallBody.Data.Body.Position;
+                    Vector2 lBallPosition = BallBody.Data.Body.Position;
                     BallBody.Data.Body.ResetDynamics();
-                    BallBody.Data.Body.Position = aBallPosition;
-                    BallBody.Data.Body.ApplyImpulse(aVector);
+                    BallBody.Data.Body.Position = lBallPosition;
+                    BallBody.Data.Body.ApplyImpulse(lVector);
 
                     // Add to the score
-                    UserData_Peg aUserDataPeg = (UserData_Peg)aCollision.EntityA.UserData;
+                    UserData_Peg lUserDataPeg = (UserData_Peg)lCollision.EntityA.UserData;
                     // Bubble points use only the multiplier and ignore the consecutive hit count
                     // that peg scoring includes.
-                    int aPointsWon = aUserDataPeg.Points * iCounter_Multiplier.Value;
-                    iCounter_SecondaryScoreBoard.Value += aPointsWon;
+                    int lPointsWon = lUserDataPeg.Points * iCounter_Multiplier.Value;
+                    iCounter_SecondaryScoreBoard.Value += lPointsWon;
 
                     // And show some floaty bonus pointers!
-                    String aString = Utils.numberToString(aUserDataPeg.Points) + " x " + iCounter_Multiplier.Value.ToString();
-                    GameplayFloatingTextItem aFloatBacon = new GameplayFloatingTextItem(aString, BallBody.Transform.Position, iGroupHUD, Color.White, 1500);
+                    String lString = Utils.numberToString(lUserDataPeg.Points) + " x " + iCounter_Multiplier.Value.ToString();
+                    GameplayFloatingTextItem lFloatBacon = new GameplayFloatingTextItem(lString, BallBody.Transform.Position, iGroupHUD, Color.White, 1500);
 
                     // Bubble Popping Oybroochaw!
                     if (iBonusBubblePopData != null)
                     {
-                        EntityParticleEmitter aEmitter = new EntityParticleEmitter(iBonusBubblePopData);
-                        aCollision.EntityA.Parent.addChild(aEmitter);
+                        EntityParticleEmitter lEmitter = new EntityParticleEmitter(iBonusBubblePopData);
+                        lCollision.EntityA.Parent.addChild(lEmitter);
                     }
 
                     // Sfx!
@@ -562,13 +562,13 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
                 // Check for world collisions, don't trigger anything if we didn't hit the cannonball or ball
-                if (aCollision.EntityB.UserData != null)
+                if (lCollision.EntityB.UserData != null)
                 {
-                    if (((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
-                        ((UserDataBase)aCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
+                    if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType ||
+                        ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                     {
                         iCounter_ConsecutiveHits.increment();
                         iConsecHitBar.increment();
@@ -581,8 +581,8 @@ namespace Game_01
                         applyCommonBubbleBehaviour(aEvent);
 
                         // This sensor is responsible for removing the entire bubble from the game world
-                        aCollision.EntityA.flagForDelete();
-                        aCollision.EntityA.Parent.Base_Data.LifeTimeRemaining = 3000;
+                        lCollision.EntityA.flagForDelete();
+                        lCollision.EntityA.Parent.Base_Data.LifeTimeRemaining = 3000;
                     }
                 }
             }
@@ -590,49 +590,49 @@ namespace Game_01
 
         private void applyCommonBlockCollisionBehaviour(EventGeometryCollision aEvent)
         {
-            EntityFarseerBody aBubble = (EntityFarseerBody)aEvent.EntityA.Parent;
-            EntityFarseerBody aBall = (EntityFarseerBody)aEvent.EntityB.Parent;
+            EntityFarseerBody lBubble = (EntityFarseerBody)aEvent.EntityA.Parent;
+            EntityFarseerBody lBall = (EntityFarseerBody)aEvent.EntityB.Parent;
 
             // The bounce follows the first contact's normal; this expects the event to carry at
             // least one contact.
-            Contact aContact = aEvent.ContactList[0];
-            Vector2 aNormal = aContact.Normal;
-            aNormal.Normalize();
+            Contact lContact = aEvent.ContactList[0];
+            Vector2 lNormal = lContact.Normal;
+            lNormal.Normalize();
 
-            Vector2 aVector = new Vector2();
-            aVector = (aNormal * BLOCK_IMPULSE);
+            Vector2 lVector = new Vector2();
+            lVector = (lNormal * BLOCK_IMPULSE);
 
-            Vector2 aBallPosition = aBall.Data.Body.Position;
-            aBall.Data.Body.ResetDynamics();
-            aBall.Data.Body.Position = aBallPosition;
+            Vector2 lBallPosition = lBall.Data.Body.Position;
+            lBall.Data.Body.ResetDynamics();
+            lBall.Data.Body.Position = lBallPosition;
             // A zero contact normal normalizes to NaN, and applying a NaN impulse would corrupt
             // the ball's body, so the impulse is skipped and the ball is simply left stopped at
             // its position.
-            if (!float.IsNaN(aVector.X) && !float.IsNaN(aVector.Y))
-                aBall.Data.Body.ApplyImpulse(aVector);
+            if (!float.IsNaN(lVector.X) && !float.IsNaN(lVector.Y))
+                lBall.Data.Body.ApplyImpulse(lVector);
         }
         private void handleGreenBlockEvent(EventBase aEvent)
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
                 // Ignore collisions with entities that carry no user data
-                if (aCollision.EntityB.UserData == null)
+                if (lCollision.EntityB.UserData == null)
                     return;
 
                 // Stop the current frame from processing this block more than once
-                if (Globals.CurrentFrameUID == iLastGreenBlockCollisionFrame && aCollision.EntityA == iLastGreenBlockCollided)
+                if (Globals.CurrentFrameUID == iLastGreenBlockCollisionFrame && lCollision.EntityA == iLastGreenBlockCollided)
                     return;
                 iLastGreenBlockCollisionFrame = (long)Globals.CurrentFrameUID;
-                iLastGreenBlockCollided = aCollision.EntityA;
+                iLastGreenBlockCollided = lCollision.EntityA;
 
                 // If this block is already dead, don't interact with the event
-                if (((UserData_Peg)aCollision.EntityA.UserData).IsDead)
+                if (((UserData_Peg)lCollision.EntityA.UserData).IsDead)
                     return;
 
                 // Update the ball physics for bounce
-                applyCommonBlockCollisionBehaviour(aCollision);
+                applyCommonBlockCollisionBehaviour(lCollision);
             }
         }
 
@@ -640,18 +640,18 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision aCollision = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
 
-                if (aCollision.EntityB.UserData == null)
+                if (lCollision.EntityB.UserData == null)
                     return;
 
                 // Small bubbles are excluded so they are never bounced by bumpers.
-                if (aCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
+                if (lCollision.EntityB.Base_Data.UserTag == USERTAG_BUBBLE_SMALL)
                     return;
 
-                float aImpulse = ((UserData_Bumper)aCollision.EntityA.UserData).Impulse;
+                float lImpulse = ((UserData_Bumper)lCollision.EntityA.UserData).Impulse;
 
-                applyCommonBumperCollisionBehaviour(aCollision, aImpulse, true);
+                applyCommonBumperCollisionBehaviour(lCollision, lImpulse, true);
             }
         }
 

@@ -27,27 +27,27 @@ namespace Game_01
             aBody.Data.Body.IgnoreGravity = true;
             aBody.Base_Data.Visible = false;
                        
-            EntityFarseerGeometry aGeom = new EntityFarseerGeometry();
-            aBody.addChild(aGeom);            
-            aGeom.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat2;
-            aGeom.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
-            aGeom.makeCircle(5.65f, 32);
-            aGeom.EventReportTarget = this;
-            aGeom.Data.Circle.LineColour = Color.Lime;
-            aGeom.Base_Data.Visible = false;
-            aGeom.Base_Data.UserTag = USERTAG_BONUSBUBBLE;
+            EntityFarseerGeometry lGeom = new EntityFarseerGeometry();
+            aBody.addChild(lGeom);            
+            lGeom.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat2;
+            lGeom.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
+            lGeom.makeCircle(5.65f, 32);
+            lGeom.EventReportTarget = this;
+            lGeom.Data.Circle.LineColour = Color.Lime;
+            lGeom.Base_Data.Visible = false;
+            lGeom.Base_Data.UserTag = USERTAG_BONUSBUBBLE;
             // Indexed by aPrizeIdx together with modelpath below, so both arrays must keep the
             // same order and length. An index outside 0..2 throws.
             int[] prizeValues = { 2000, 200, 50 };
-            aGeom.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourUnknown, BONUSBUBBLE_IMPULSE, prizeValues[aPrizeIdx], false);
+            lGeom.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourUnknown, BONUSBUBBLE_IMPULSE, prizeValues[aPrizeIdx], false);
 
-            EntityStaticModel aModel = new EntityStaticModel();
+            EntityStaticModel lModel = new EntityStaticModel();
             string[] modelpath = { "Models/bubble_prize_5000", "Models/bubble_prize_500", "Models/bubble_prize_100" };
-            aModel.setModel(modelpath[aPrizeIdx]);
+            lModel.setModel(modelpath[aPrizeIdx]);
                         
             Entity3DTransform t = new Entity3DTransform();
-            aGeom.addChild(t);
-            t.addChild(aModel);
+            lGeom.addChild(t);
+            t.addChild(lModel);
 
             iDynamicEntities.addChild(aBody);
         }
@@ -59,15 +59,15 @@ namespace Game_01
             int bubbleidx = iRandom.Next( 2 );
 
             // Make a bubble and throw it into the fray.
-            EntityFarseerBody aBubbleBody = new EntityFarseerBody();
-            makeBonusBubble(ref aBubbleBody, 1+bubbleidx);
+            EntityFarseerBody lBubbleBody = new EntityFarseerBody();
+            makeBonusBubble(ref lBubbleBody, 1+bubbleidx);
 
             double rr = iRandom.NextDouble();
             // Maps NextDouble's [0,1) onto x in [-40,40): rr 0.25 gives -20.
             float x = ((float)(80d * rr)) - 40f;
             
-            aBubbleBody.Transform.Position = new Vector3(x, 55, 0f );
-            aBubbleBody.moveBodyToTransformMatrix(Matrix.Identity);
+            lBubbleBody.Transform.Position = new Vector3(x, 55, 0f );
+            lBubbleBody.moveBodyToTransformMatrix(Matrix.Identity);
 
             // Give it a totally random velocity.
             rr = iRandom.NextDouble();
@@ -79,10 +79,10 @@ namespace Game_01
             // with some sideways drift in [-5,5).
             float vy = (float)(20d * rr ) + 5f;
 
-            aBubbleBody.Data.Body.ApplyImpulse(new Vector2(vx, -vy));
+            lBubbleBody.Data.Body.ApplyImpulse(new Vector2(vx, -vy));
             // Lifetime is in the same units as the other LifeTimeRemaining values here (5000 for
             // the tip text); the bubble expires on its own if never popped.
-            aBubbleBody.Base_Data.LifeTimeRemaining = 10000f;
+            lBubbleBody.Base_Data.LifeTimeRemaining = 10000f;
         }
 
         private void makeSmallBubble(ref EntityBase aPlaceholder)
@@ -90,14 +90,14 @@ namespace Game_01
             // Once a small bubble exists, a drag no longer starts the ghost ball sequence.
             iGhostBallAllowed = false;
 
-            EntityFarseerBody aBubbleBody = new EntityFarseerBody();
-            aBubbleBody.makeCircle(7f, 1f);
-            aBubbleBody.Data.Body.IgnoreGravity = true;
-            aBubbleBody.Base_Data.Visible = false;
+            EntityFarseerBody lBubbleBody = new EntityFarseerBody();
+            lBubbleBody.makeCircle(7f, 1f);
+            lBubbleBody.Data.Body.IgnoreGravity = true;
+            lBubbleBody.Base_Data.Visible = false;
 
             EntityFarseerGeometry myGeom = new EntityFarseerGeometry();
             myGeom.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourUnknown, PEG_IMPULSE, BUMPER_POINTS, false);
-            aBubbleBody.addChild(myGeom);
+            lBubbleBody.addChild(myGeom);
             myGeom.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
             // Collides with every category from Cat1 to Cat5, including other small bubbles
             // (Cat5).
@@ -126,15 +126,15 @@ namespace Game_01
             myGeom.addChild(modeltransform_transparent);
             modeltransform_transparent.addChild(modelsetter_transparent);
 
-            EntityScreenQuad aQuad = new EntityScreenQuad();
-            aQuad.Data.ScreenQuad.setTexture("Textures/MoveXY", true);
-            myGeom.addChild(aQuad);
+            EntityScreenQuad lQuad = new EntityScreenQuad();
+            lQuad.Data.ScreenQuad.setTexture("Textures/MoveXY", true);
+            myGeom.addChild(lQuad);
 
             // The bubble is parented where the placeholder sat, then moved onto its world
             // transform. The placeholder is flagged for delete only after that, because its
             // transform is still read here.
-            aPlaceholder.Parent.addChild(aBubbleBody);
-            aBubbleBody.moveBodyToTransformMatrix(aPlaceholder.getWorldTransform());
+            aPlaceholder.Parent.addChild(lBubbleBody);
+            lBubbleBody.moveBodyToTransformMatrix(aPlaceholder.getWorldTransform());
                         
             // Give it a totally random velocity.
             double rr = iRandom.NextDouble();
@@ -145,7 +145,7 @@ namespace Game_01
             // drift in any direction.
             float vy = (float)(10d * rr ) - 5f;
 
-            aBubbleBody.Data.Body.ApplyImpulse(new Vector2(vx, vy));
+            lBubbleBody.Data.Body.ApplyImpulse(new Vector2(vx, vy));
 
             // Delete the bubble from the pool.
             aPlaceholder.flagForDelete();   
@@ -162,28 +162,28 @@ namespace Game_01
             iDynamicEntities.addChild(myTransform);
 
             // Create a newly-minted peg.
-            EntityFarseerBody aNewPegBody = new EntityFarseerBody();
+            EntityFarseerBody lNewPegBody = new EntityFarseerBody();
             // The density argument differs from the bubble's, but IsStatic below makes the body
             // immovable anyway.
-            aNewPegBody.makeCircle(1.85f, 10f);
-            aNewPegBody.Data.Body.IgnoreGravity = true;
-            aNewPegBody.Data.Body.IsStatic = true;
-            aNewPegBody.Base_Data.Visible = true;
-            myTransform.addChild(aNewPegBody);
+            lNewPegBody.makeCircle(1.85f, 10f);
+            lNewPegBody.Data.Body.IgnoreGravity = true;
+            lNewPegBody.Data.Body.IsStatic = true;
+            lNewPegBody.Base_Data.Visible = true;
+            myTransform.addChild(lNewPegBody);
 
-            EntityFarseerGeometry aGreenPeg = new EntityFarseerGeometry();
-            aNewPegBody.addChild(aGreenPeg);
+            EntityFarseerGeometry lGreenPeg = new EntityFarseerGeometry();
+            lNewPegBody.addChild(lGreenPeg);
             // Green peg data and the USERTAG_GREEN_PEG tag make collisions route to
             // handleGreenPegEvent through reportEvent.
-            aGreenPeg.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourGreen, PEG_IMPULSE, GREEN_PEG_POINTS, false);
-            aGreenPeg.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat1;
-            aGreenPeg.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
+            lGreenPeg.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourGreen, PEG_IMPULSE, GREEN_PEG_POINTS, false);
+            lGreenPeg.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat1;
+            lGreenPeg.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
 
-            aGreenPeg.makeCircle(1.85f, 33);
-            aGreenPeg.Data.Circle.LineColour = Color.Lime;
-            aGreenPeg.Base_Data.Visible = true;
-            aGreenPeg.Base_Data.UserTag = USERTAG_GREEN_PEG;
-            aGreenPeg.EventReportTarget = this;
+            lGreenPeg.makeCircle(1.85f, 33);
+            lGreenPeg.Data.Circle.LineColour = Color.Lime;
+            lGreenPeg.Base_Data.Visible = true;
+            lGreenPeg.Base_Data.UserTag = USERTAG_GREEN_PEG;
+            lGreenPeg.EventReportTarget = this;
 
             EntityStaticModel modelsetter = new EntityStaticModel();
             modelsetter.setModel("Models/peg_blue");
@@ -191,7 +191,7 @@ namespace Game_01
             Entity3DTransform modeltransform = new Entity3DTransform();
             modeltransform.iTransform.Scale = new Vector3(PEG_MODEL_SCALE, 1, PEG_MODEL_SCALE);
             modeltransform.iTransform.rotateOnAxis(new Vector3(1, 0, 0), MathHelper.PiOver2);
-            aGreenPeg.addChild(modeltransform);
+            lGreenPeg.addChild(modeltransform);
             modeltransform.addChild(modelsetter);
         }
         #endregion
@@ -228,14 +228,14 @@ namespace Game_01
                 // fewer than 8 levels.
                 if (iLadder_Balls.Value == 9 && MasterGameController.CurrentGamerData != null && MasterGameController.CurrentGamerData.TotalLevelsUnlocked < 8)
                 {
-                    EntityTextItem aText = new EntityTextItem();
-                    aText.Data.Text = "Use the left thumb-stick to move the blue paddle.";
-                    aText.Data.FontName = "Fonts/Candara_Med";
-                    aText.Data.ScreenQuad.Position.X = 400f;
-                    aText.Data.ScreenQuad.Position.Y = 500f;
-                    aText.Data.ScreenQuad.flagForRebuild();
-                    aText.Base_Data.LifeTimeRemaining = 5000;
-                    iDynamicEntities.addChild(aText);
+                    EntityTextItem lText = new EntityTextItem();
+                    lText.Data.Text = "Use the left thumb-stick to move the blue paddle.";
+                    lText.Data.FontName = "Fonts/Candara_Med";
+                    lText.Data.ScreenQuad.Position.X = 400f;
+                    lText.Data.ScreenQuad.Position.Y = 500f;
+                    lText.Data.ScreenQuad.flagForRebuild();
+                    lText.Base_Data.LifeTimeRemaining = 5000;
+                    iDynamicEntities.addChild(lText);
                 }          
             
                 // Show the paddle if the cannon is also hidden.
@@ -330,20 +330,20 @@ namespace Game_01
         {
             // If there is exactly one yellow peg remaining, a sensor is placed around it.
 
-            List<EntityBase> aYellowPegs = new List<EntityBase>();
-            iLevelObjectsPivot.findDescendantsByUserTag(USERTAG_YELLOW_PEG, ref aYellowPegs);
+            List<EntityBase> lYellowPegs = new List<EntityBase>();
+            iLevelObjectsPivot.findDescendantsByUserTag(USERTAG_YELLOW_PEG, ref lYellowPegs);
             int ypegcount = 0;
-            EntityBase aYellowPeg = null;
-            for ( int i = 0; i < aYellowPegs.Count; i++ )
+            EntityBase lYellowPeg = null;
+            for ( int i = 0; i < lYellowPegs.Count; i++ )
             {
                 // Dead pegs stay in the tree with IsDead set, so they are filtered out here. The
                 // colour check also skips pegs whose colour was changed away from yellow.
-                if ( aYellowPegs[i].UserData != null && !((UserData_Peg)aYellowPegs[i].UserData).IsDead )
+                if ( lYellowPegs[i].UserData != null && !((UserData_Peg)lYellowPegs[i].UserData).IsDead )
                 {
-                    if (((UserData_Peg)aYellowPegs[i].UserData).Colour == UserData_Peg.PegColourEnum.PegColourYellow)
+                    if (((UserData_Peg)lYellowPegs[i].UserData).Colour == UserData_Peg.PegColourEnum.PegColourYellow)
                     {
                         ypegcount++;
-                        aYellowPeg = aYellowPegs[i];
+                        lYellowPeg = lYellowPegs[i];
                     }
                 }
             }
@@ -355,7 +355,7 @@ namespace Game_01
                 if (iFinalYellowPegSensor == null)
                 {
                     iFinalYellowPegSensor = new EntityFarseerGeometry();
-                    aYellowPeg.Parent.addChild(iFinalYellowPegSensor);
+                    lYellowPeg.Parent.addChild(iFinalYellowPegSensor);
 
                     iFinalYellowPegSensor.makeCircle(7.4f, 32);
                     iFinalYellowPegSensor.Base_Data.Visible = false;
@@ -425,9 +425,9 @@ namespace Game_01
             float rr = (float)(iRandom.NextDouble()*100) - 50f;
             float ry = (float)(iRandom.NextDouble()*20);
         
-            Vector3 aSim = new Vector3(rr, ry, 0);
-            reportEvent(iClickzone, new EventMouseMove(aSim, this));
-            reportEvent(iClickzone, new EventLButtonReleased(aSim, this));
+            Vector3 lSim = new Vector3(rr, ry, 0);
+            reportEvent(iClickzone, new EventMouseMove(lSim, this));
+            reportEvent(iClickzone, new EventLButtonReleased(lSim, this));
         }
 
         private void setPegColour(EntityFarseerGeometry aEntity, UserData_Peg.PegColourEnum aColour)
