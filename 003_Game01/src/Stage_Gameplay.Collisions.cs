@@ -103,7 +103,7 @@ namespace Game_01
                     lLetterList.ElementAt(0).Base_Data.Visible = true;
 
                     // Delete the letter
-                    ((EntityFarseerGeometry)lCollision.EntityA).Parent.flagForDelete();
+                    lCollision.EntityA.Parent.flagForDelete();
 
                     // Increment the letter counter
                     iMagicLetterHitCount++;
@@ -472,7 +472,7 @@ namespace Game_01
                     }
 
                     // Delete the peg
-                    ((EntityFarseerGeometry)lCollision.EntityA).Parent.flagForDelete();
+                    lCollision.EntityA.Parent.flagForDelete();
 
                     // Launch the peg revival sequence
                     startDeadPegRevivalSequence();
@@ -500,7 +500,7 @@ namespace Game_01
                         smallBubbleToPeg(ref lBubble);
 
                         // Delete the body & transform
-                        ((EntityBase)lBubble).Parent.flagForDelete();
+                        lBubble.Parent.flagForDelete();
                     }
                 }
             }
@@ -624,7 +624,7 @@ namespace Game_01
                 // Stop the current frame from processing this block more than once
                 if (Globals.CurrentFrameUID == iLastGreenBlockCollisionFrame && lCollision.EntityA == iLastGreenBlockCollided)
                     return;
-                iLastGreenBlockCollisionFrame = (long)Globals.CurrentFrameUID;
+                iLastGreenBlockCollisionFrame = Globals.CurrentFrameUID;
                 iLastGreenBlockCollided = lCollision.EntityA;
 
                 // If this block is already dead, don't interact with the event

@@ -159,8 +159,8 @@ namespace Game_01
                 lFreeBallParticlesPath += @"Particle Emitter - Freeball.xml";
                 iFreeBallParticles = (EntityGroup)EntityBase.loadHierarchyFromFile(Globals.CurrentSceneGraph, lFreeBallParticlesPath);
                 iFreeBallBucket.addChild(iFreeBallParticles);
-                ((EntityParticleEmitter)iFreeBallParticles.Children[0]).Base_Data.Enabled = false;
-                ((EntityParticleEmitter)iFreeBallParticles.Children[1]).Base_Data.Enabled = false;
+                iFreeBallParticles.Children[0].Base_Data.Enabled = false;
+                iFreeBallParticles.Children[1].Base_Data.Enabled = false;
             }
 
             // Particle hierarchies are loaded only on the first setup; later calls reuse the

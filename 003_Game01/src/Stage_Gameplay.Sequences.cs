@@ -59,7 +59,7 @@ namespace Game_01
                     // A hit count of 0 is shown as 1 so the popup never reads "0 x". This only
                     // affects the text, because the awarded score comes from multipliedPoints.
                     if (lScore2 == 0) lScore2 = 1;
-                    String lPopupMessageStr = Utils.numberToString((int)(BUMPER_POINTS * lScore2)) + " x " + iCounter_Multiplier.Value.ToString();
+                    String lPopupMessageStr = Utils.numberToString(BUMPER_POINTS * lScore2) + " x " + iCounter_Multiplier.Value.ToString();
                     GameplayFloatingTextItem lPopupMessage = new GameplayFloatingTextItem(lPopupMessageStr, lBody.Transform.Position, iGroupHUD, Color.White, 1500);
                 }
 
@@ -148,7 +148,7 @@ namespace Game_01
                     EntityFarseerBody lBody = (EntityFarseerBody)lEvent.EntityB.Parent;
                     // Only the first contact's normal is used as the bounce direction. It is
                     // scaled by PADDLE_IMPULSE below.
-                    Vector2 lPaddleNormal = ((Contact)(lEvent.ContactList[0])).Normal;
+                    Vector2 lPaddleNormal = lEvent.ContactList[0].Normal;
 
                     // The bounce applies only when the contact normal has a positive Y. Contacts
                     // from the other side leave the ball to the physics alone.
@@ -237,7 +237,7 @@ namespace Game_01
             iLevelObjectsPivot.findDescendantsByUserTag(USERTAG_YELLOW_PEG, ref lPegList);
             for (int i = 0; i < lPegList.Count; ++i)
             {
-                setPegColour((EntityFarseerGeometry)(lPegList[i] as EntityFarseerGeometry), UserData_Peg.PegColourEnum.PegColourYellow);
+                setPegColour(lPegList[i] as EntityFarseerGeometry, UserData_Peg.PegColourEnum.PegColourYellow);
             }
 
             iGhostBallAllowed = true;
@@ -329,7 +329,7 @@ namespace Game_01
                     lPesAmount = 35;
                 //Delay between each peg removal is always 120ms. If we added much more soundbites, it would be like a continuous sound, what we want to avoid.
                 
-                MasterGameController.Audio.Sfx_HitPeg[(int)(lPesAmount - 1)].play();
+                MasterGameController.Audio.Sfx_HitPeg[lPesAmount - 1].play();
                 // The head of the list is removed only after its effects are attached, and the
                 // next step is scheduled 120 ms later. This repeats until the list is empty, which
                 // then ends the sequence.
@@ -463,11 +463,11 @@ namespace Game_01
 
                     if (((UserData_Peg)iDeadPegs[lIdx].Children[0].UserData).Colour == UserData_Peg.PegColourEnum.PegColourGreen)
                     {
-                        setPegColour((EntityFarseerGeometry)(iDeadPegs[lIdx].Children[0] as EntityFarseerGeometry), UserData_Peg.PegColourEnum.PegColourGreen);
+                        setPegColour(iDeadPegs[lIdx].Children[0] as EntityFarseerGeometry, UserData_Peg.PegColourEnum.PegColourGreen);
                     }
                     else if (((UserData_Peg)iDeadPegs[lIdx].Children[0].UserData).Colour == UserData_Peg.PegColourEnum.PegColourYellow)
                     {
-                        setPegColour((EntityFarseerGeometry)(iDeadPegs[lIdx].Children[0] as EntityFarseerGeometry), UserData_Peg.PegColourEnum.PegColourYellow);
+                        setPegColour(iDeadPegs[lIdx].Children[0] as EntityFarseerGeometry, UserData_Peg.PegColourEnum.PegColourYellow);
                         iYellowPegsRemaining += 1;
                     }
                 }
@@ -507,10 +507,10 @@ namespace Game_01
 			// Emitters 0 and 1 are only touched when more than one child exists.
 			if (iFreeBallParticles.Children.Count > 1)
 			{
-				((EntityParticleEmitter)iFreeBallParticles.Children[0]).Base_Data.Enabled = true;
-				((EntityParticleEmitter)iFreeBallParticles.Children[1]).Base_Data.Enabled = true;
-				((EntityParticleEmitter)iFreeBallParticles.Children[0]).Base_Data.Visible = true;
-				((EntityParticleEmitter)iFreeBallParticles.Children[1]).Base_Data.Visible = true;
+				iFreeBallParticles.Children[0].Base_Data.Enabled = true;
+				iFreeBallParticles.Children[1].Base_Data.Enabled = true;
+				iFreeBallParticles.Children[0].Base_Data.Visible = true;
+				iFreeBallParticles.Children[1].Base_Data.Visible = true;
 				((EntityParticleEmitter)iFreeBallParticles.Children[0]).flagForRebuild();
 				((EntityParticleEmitter)iFreeBallParticles.Children[1]).flagForRebuild();
 			}

@@ -226,9 +226,9 @@ namespace Game_01
             pivot.addChild(iMagicExplosionParticles);
             iDynamicEntities.addChild(pivot);
 
-            ((EntityParticleEmitter)iMagicExplosionParticles.Children[0]).Base_Data.Enabled = true;
-            ((EntityParticleEmitter)iMagicExplosionParticles.Children[1]).Base_Data.Enabled = true;
-            ((EntityParticleEmitter)iMagicExplosionParticles.Children[2]).Base_Data.Enabled = true;
+            iMagicExplosionParticles.Children[0].Base_Data.Enabled = true;
+            iMagicExplosionParticles.Children[1].Base_Data.Enabled = true;
+            iMagicExplosionParticles.Children[2].Base_Data.Enabled = true;
 
             ((EntityParticleEmitter)(iMagicExplosionParticles.Children[0])).flagForRebuild();
             ((EntityParticleEmitter)(iMagicExplosionParticles.Children[1])).flagForRebuild();
