@@ -121,7 +121,7 @@ namespace Game_01.Tests
         /// <summary>Fires at wherever the cursor is, as soon as the cannon is ready.</summary>
         void launch()
         {
-            H.until(() => stageField<bool>("CannonReadyForLaunch"), 900, "the cannon");
+            H.until(() => stageField<bool>("iCannonReadyForLaunch"), 900, "the cannon");
             H.iQuiet = true;
             H.frames(1);
             H.button(A, true);
@@ -190,7 +190,7 @@ namespace Game_01.Tests
                 H.until(() => label("Window - Level Paused") != null, 600, "the first-play card");
                 H.press(A);
             }
-            H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the cannon after the intro");
+            H.until(() => stageField<bool>("iCannonReadyForLaunch"), 600, "the cannon after the intro");
             return lTitle;
         }
 
@@ -239,7 +239,7 @@ namespace Game_01.Tests
             H.press(A);
             H.until(() => label("Window - Level Start") != null, 300, "the level start window");
             H.press(A);
-            H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the cannon after the intro");
+            H.until(() => stageField<bool>("iCannonReadyForLaunch"), 600, "the cannon after the intro");
             Assert.True(tag(45600 + aCharIdx).Base_Data.Visible);
         }
 
@@ -503,7 +503,7 @@ namespace Game_01.Tests
             Assert.Equal("10", text(4011));
             Assert.Equal(3, livePegs(YELLOW_PEG).Count);
             H.until(() => label("Window - Level Paused") != null, 600, "the first-play pause card after the intro");
-            Assert.True(stageField<bool>("CannonReadyForLaunch"));
+            Assert.True(stageField<bool>("iCannonReadyForLaunch"));
             Assert.False(tag(77778).Base_Data.Visible);
             H.press(A);
             Assert.Null(label("Window - Level Paused"));
@@ -541,7 +541,7 @@ namespace Game_01.Tests
             Assert.Equal("0", text(4014));
             H.until(() => !Globals.PhysicsSimulatorPaused, 120, "motion resumed");
             drain();
-            H.until(() => stageField<bool>("CannonReadyForLaunch"), 900, "the cannon re-armed");
+            H.until(() => stageField<bool>("iCannonReadyForLaunch"), 900, "the cannon re-armed");
         }
 
         [Fact]
@@ -552,7 +552,7 @@ namespace Game_01.Tests
             EntityBase lPeg = livePegs(YELLOW_PEG).OrderBy(p => Math.Abs(position(p).X)).First();
             shootAt(position(lPeg) + new Vector3(0.5f, 0, 0));
             Assert.Equal("8", text(4011));
-            Assert.False(stageField<bool>("CannonReadyForLaunch"));
+            Assert.False(stageField<bool>("iCannonReadyForLaunch"));
             Assert.True(stageField<bool>("iCannonballIsAlive"));
 
             // A ball that stands still for an update adds a trail segment with no width, not NaN.
@@ -583,7 +583,7 @@ namespace Game_01.Tests
         [Fact]
         public void S15_J25_ShotTallyBanksPointsAndClearsHitPegs()
         {
-            H.until(() => stageField<bool>("CannonReadyForLaunch"), 900, "the cannon re-armed after the tally");
+            H.until(() => stageField<bool>("iCannonReadyForLaunch"), 900, "the cannon re-armed after the tally");
             Assert.Equal("0", text(4014));
             Assert.True(int.Parse(text(4013), System.Globalization.NumberStyles.AllowThousands) >= 1000);
             List<EntityBase> lPegs = new List<EntityBase>();
@@ -598,7 +598,7 @@ namespace Game_01.Tests
         [Fact]
         public void S15a_J15_HoldingAStartsTheGhostBallBeforeTheReleaseLaunches()
         {
-            H.until(() => stageField<bool>("CannonReadyForLaunch"), 900, "the cannon");
+            H.until(() => stageField<bool>("iCannonReadyForLaunch"), 900, "the cannon");
             EntityFarseerBody lGhost = stageField<EntityFarseerBody>("iGhostBall");
             H.iQuiet = true;
             H.frames(1);
@@ -607,7 +607,7 @@ namespace Game_01.Tests
             Assert.True(lGhost.Base_Data.Enabled);
             Assert.True(lGhost.Data.Body.LinearVelocity.Length() > 10);
             Assert.True(lGhost.Data.Body.Position.Y < 100);
-            Assert.True(stageField<bool>("CannonReadyForLaunch"));
+            Assert.True(stageField<bool>("iCannonReadyForLaunch"));
             Assert.Null(ball());
             H.button(A, false);
             H.until(() => ball() != null, 5, "the launch on release");
@@ -651,7 +651,7 @@ namespace Game_01.Tests
             File.WriteAllText(Path.Combine(lFolder, "ScoreTable_001.dat"), string.Concat(Enumerable.Repeat("Nobody\n1\n0\n1\n3\n2009\n", 5)));
             for (int i = 0; i < 9 && livePegs(YELLOW_PEG).Count > 0; i++)
             {
-                H.until(() => stageField<bool>("CannonReadyForLaunch") || livePegs(YELLOW_PEG).Count == 0, 900, "the cannon");
+                H.until(() => stageField<bool>("iCannonReadyForLaunch") || livePegs(YELLOW_PEG).Count == 0, 900, "the cannon");
                 if (livePegs(YELLOW_PEG).Count > 0)
                 {
                     shootAt(position(livePegs(YELLOW_PEG)[0]) + new Vector3(0.5f, 0, 0));
@@ -792,7 +792,7 @@ namespace Game_01.Tests
             H.until(() => lFirst.Position.X == (int)(400 - lFirst.Width / 2), 120, "the first message presenting");
             H.onGame(() => stageField<GameplayMessageTicker>("iMessageTicker").addMessage(stageField<EntityScreenQuad>("iMessage_Excellent"), 250, 1000, 250));
             Assert.Equal((int)(400 - lFirst.Width / 2), lFirst.Position.X);
-            H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the tally after the free ball");
+            H.until(() => stageField<bool>("iCannonReadyForLaunch"), 600, "the tally after the free ball");
             Assert.Equal("10", text(4013));
         }
 
@@ -806,7 +806,7 @@ namespace Game_01.Tests
             H.until(() => label("Window - Character Select") != null, 600, "character select again");
             Assert.NotNull(label("Level 024"));
             H.press(A);
-            H.until(() => stageField<bool>("CannonReadyForLaunch"), 600, "the cannon after the intro");
+            H.until(() => stageField<bool>("iCannonReadyForLaunch"), 600, "the cannon after the intro");
             Assert.Null(label("Window - Level Start"));
             Assert.Equal("10", text(4011));
             Assert.Equal("0", text(4013));

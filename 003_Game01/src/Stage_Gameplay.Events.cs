@@ -200,7 +200,7 @@ namespace Game_01
         {
             iCannon.Base_Data.Visible = true;
             Globals.MouseInputHandler.CursorVisible = true;                        
-            CannonReadyForLaunch = true;
+            iCannonReadyForLaunch = true;
 
             // Showing the cannon and showing the paddle are mutually exclusive: the paddle drops
             // 10 units below its start Y when the cannon appears. iPaddleHidden keeps the move
@@ -219,7 +219,7 @@ namespace Game_01
         private void hideCannon()
         {            
             Globals.MouseInputHandler.CursorVisible = false;
-            CannonReadyForLaunch = false;
+            iCannonReadyForLaunch = false;
 
             // Mirror of showCannon: the paddle only rises back to iPaddleStartY if it was hidden.
             if (iPaddle != null && iPaddleHidden)
@@ -619,8 +619,8 @@ namespace Game_01
             else if (aEvent.Type == EventBase.EventType.LButtonReleasedEvent )
             {
                 // A release only launches once per show of the cannon, because hideCannon clears
-                // CannonReadyForLaunch.
-                if (CannonReadyForLaunch)
+                // iCannonReadyForLaunch.
+                if (iCannonReadyForLaunch)
                 {
                     // Launch ball in to the game.
                     launchBall(((EventLButtonReleased)aEvent).Intersection);

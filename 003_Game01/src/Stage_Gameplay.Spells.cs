@@ -98,7 +98,7 @@ namespace Game_01
         private void startGhostBallSequence()
         {
 
-            if (!CannonReadyForLaunch) return;
+            if (!iCannonReadyForLaunch) return;
             if (!iGhostBallReadyToLaunch) return;
             
             relaunchGhostBall(iLatestClickZoneIntersectionPosition);

@@ -541,7 +541,7 @@ namespace Game_01
 				case WindowBase.Window_Response_Enum.Window_Response_OK:
 					// The cursor, hidden when the window opened, comes back only if the cannon is
 					// ready to aim.
-					if (CannonReadyForLaunch)
+					if (iCannonReadyForLaunch)
 						Globals.MouseInputHandler.CursorVisible = true;
 					break;
 				case WindowBase.Window_Response_Enum.Window_Response_Retry:
@@ -852,7 +852,7 @@ namespace Game_01
 	   private int                     iMotionPausedRefCounter = 0;
 	   private bool                    iGameplayPaused = false;
 
-		private bool                    CannonReadyForLaunch = false;
+		private bool                    iCannonReadyForLaunch = false;
 
 		public bool CommonObjectsPaused
 		{
