@@ -45,9 +45,9 @@ namespace Game_01
             string[] modelpath = { "Models/bubble_prize_5000", "Models/bubble_prize_500", "Models/bubble_prize_100" };
             lModel.setModel(modelpath[aPrizeIdx]);
                         
-            Entity3DTransform t = new Entity3DTransform();
-            lGeom.addChild(t);
-            t.addChild(lModel);
+            Entity3DTransform lTransform = new Entity3DTransform();
+            lGeom.addChild(lTransform);
+            lTransform.addChild(lModel);
 
             iDynamicEntities.addChild(aBody);
         }
@@ -95,18 +95,18 @@ namespace Game_01
             lBubbleBody.Data.Body.IgnoreGravity = true;
             lBubbleBody.Base_Data.Visible = false;
 
-            EntityFarseerGeometry myGeom = new EntityFarseerGeometry();
-            myGeom.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourUnknown, PEG_IMPULSE, BUMPER_POINTS, false);
-            lBubbleBody.addChild(myGeom);
-            myGeom.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
+            EntityFarseerGeometry lGeom = new EntityFarseerGeometry();
+            lGeom.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourUnknown, PEG_IMPULSE, BUMPER_POINTS, false);
+            lBubbleBody.addChild(lGeom);
+            lGeom.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
             // Collides with every category from Cat1 to Cat5, including other small bubbles
             // (Cat5).
-            myGeom.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat1 | FarseerGames.FarseerPhysics.CollisionCategory.Cat2 | FarseerGames.FarseerPhysics.CollisionCategory.Cat3 | FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
-            myGeom.makeCircle(7f, 33);
-            myGeom.EventReportTarget = this;
-            myGeom.Data.Circle.LineColour = Color.Lime;
-            myGeom.Base_Data.Visible = false;
-            myGeom.Base_Data.UserTag = USERTAG_BUBBLE_SMALL;
+            lGeom.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat1 | FarseerGames.FarseerPhysics.CollisionCategory.Cat2 | FarseerGames.FarseerPhysics.CollisionCategory.Cat3 | FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
+            lGeom.makeCircle(7f, 33);
+            lGeom.EventReportTarget = this;
+            lGeom.Data.Circle.LineColour = Color.Lime;
+            lGeom.Base_Data.Visible = false;
+            lGeom.Base_Data.UserTag = USERTAG_BUBBLE_SMALL;
 
             // This is the peg model scaled up so it resembles a little tiny planet
             EntityStaticModel modelsetter = new EntityStaticModel();
@@ -115,7 +115,7 @@ namespace Game_01
             Entity3DTransform modeltransform = new Entity3DTransform();
             modeltransform.iTransform.Scale = new Vector3(PEG_MODEL_SCALE, 1, PEG_MODEL_SCALE);
             modeltransform.iTransform.rotateOnAxis(new Vector3(1, 0, 0), MathHelper.PiOver2);
-            myGeom.addChild(modeltransform);
+            lGeom.addChild(modeltransform);
             modeltransform.addChild(modelsetter);
 
             // This is the transparent bubble we wrap around that model. 
@@ -123,12 +123,12 @@ namespace Game_01
             modelsetter_transparent.setModel("Models/bubble");
             Entity3DTransform modeltransform_transparent = new Entity3DTransform();
             modeltransform_transparent.iTransform.Scale = new Vector3(1.45f, 1.45f, 1.45f);
-            myGeom.addChild(modeltransform_transparent);
+            lGeom.addChild(modeltransform_transparent);
             modeltransform_transparent.addChild(modelsetter_transparent);
 
             EntityScreenQuad lQuad = new EntityScreenQuad();
             lQuad.Data.ScreenQuad.setTexture("Textures/MoveXY", true);
-            myGeom.addChild(lQuad);
+            lGeom.addChild(lQuad);
 
             // The bubble is parented where the placeholder sat, then moved onto its world
             // transform. The placeholder is flagged for delete only after that, because its
@@ -155,11 +155,11 @@ namespace Game_01
         {
             // Pull the bubble off of the physics tree because we are going to turn it
             // into a peg.
-            Entity3DTransform myTransform = new Entity3DTransform();
+            Entity3DTransform lTransform = new Entity3DTransform();
             // Only the world position is carried over. The new peg is static and sits under a
             // fresh transform in iDynamicEntities, so rotation and velocity are dropped.
-            myTransform.iTransform.Position = aBody.getWorldTransform().Translation;
-            iDynamicEntities.addChild(myTransform);
+            lTransform.iTransform.Position = aBody.getWorldTransform().Translation;
+            iDynamicEntities.addChild(lTransform);
 
             // Create a newly-minted peg.
             EntityFarseerBody lNewPegBody = new EntityFarseerBody();
@@ -169,7 +169,7 @@ namespace Game_01
             lNewPegBody.Data.Body.IgnoreGravity = true;
             lNewPegBody.Data.Body.IsStatic = true;
             lNewPegBody.Base_Data.Visible = true;
-            myTransform.addChild(lNewPegBody);
+            lTransform.addChild(lNewPegBody);
 
             EntityFarseerGeometry lGreenPeg = new EntityFarseerGeometry();
             lNewPegBody.addChild(lGreenPeg);
@@ -208,10 +208,10 @@ namespace Game_01
             if ( iPaddle != null && !iPaddleHidden )
             {
                 // Also hide the paddle if applicable.
-                Entity3DTransform t = (Entity3DTransform)iPaddle.Parent.Parent;
-                Vector3 v = t.iTransform.Position;
-                v.Y = iPaddleStartY-10;
-                t.iTransform.moveTo(v, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
+                Entity3DTransform lPaddleTransform = (Entity3DTransform)iPaddle.Parent.Parent;
+                Vector3 lPosition = lPaddleTransform.iTransform.Position;
+                lPosition.Y = iPaddleStartY-10;
+                lPaddleTransform.iTransform.moveTo(lPosition, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
                 iPaddleHidden = true;
             }
         }
@@ -239,10 +239,10 @@ namespace Game_01
                 }          
             
                 // Show the paddle if the cannon is also hidden.
-                Entity3DTransform t = (Entity3DTransform)iPaddle.Parent.Parent;
-                Vector3 v = t.iTransform.Position;
-                v.Y = iPaddleStartY;
-                t.iTransform.moveTo(v, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
+                Entity3DTransform lPaddleTransform = (Entity3DTransform)iPaddle.Parent.Parent;
+                Vector3 lPosition = lPaddleTransform.iTransform.Position;
+                lPosition.Y = iPaddleStartY;
+                lPaddleTransform.iTransform.moveTo(lPosition, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
                 iPaddleHidden = false;           
             }
 
@@ -422,10 +422,10 @@ namespace Game_01
         private void autoLaunchBall()
         {
             // Help player get rid of their final balls.
-            float rr = (float)(iRandom.NextDouble()*100) - 50f;
-            float ry = (float)(iRandom.NextDouble()*20);
+            float lX = (float)(iRandom.NextDouble()*100) - 50f;
+            float lY = (float)(iRandom.NextDouble()*20);
         
-            Vector3 lSim = new Vector3(rr, ry, 0);
+            Vector3 lSim = new Vector3(lX, lY, 0);
             reportEvent(iClickzone, new EventMouseMove(lSim, this));
             reportEvent(iClickzone, new EventLButtonReleased(lSim, this));
         }
@@ -579,12 +579,12 @@ namespace Game_01
             if (aEvent.Type == EventBase.EventType.MouseMoveEvent)
             {
                 // Move the launcher.
-                EventMouseMove mm = (EventMouseMove)aEvent;
+                EventMouseMove lMouseMove = (EventMouseMove)aEvent;
 
                 // For trig to work without hassle, we need nonzero vectors.
-                if ( (iLaunchOriginAnchor.WorldPosition - mm.Intersection).Length() > 1f )
+                if ( (iLaunchOriginAnchor.WorldPosition - lMouseMove.Intersection).Length() > 1f )
                 {
-                    Vector3 vectorToMouse = iLaunchOriginAnchor.WorldPosition - mm.Intersection;
+                    Vector3 vectorToMouse = iLaunchOriginAnchor.WorldPosition - lMouseMove.Intersection;
                     vectorToMouse.Normalize();
                     Vector2 baseVector = new Vector2(0, 1);
                 
@@ -597,9 +597,9 @@ namespace Game_01
                 // Paddle stuff.
                 if (iPaddle != null)
                 {
-                    Entity3DTransform t = (Entity3DTransform)iPaddle.Parent.Parent;
+                    Entity3DTransform lPaddleTransform = (Entity3DTransform)iPaddle.Parent.Parent;
 
-                    float clampedx = mm.Intersection.X;
+                    float clampedx = lMouseMove.Intersection.X;
                     // Keeps the paddle within x in [-51,51] while it follows the mouse.
                     if (clampedx < -51f)
                     {
@@ -611,10 +611,10 @@ namespace Game_01
                         clampedx = 51f;
                     }
 
-                    t.iTransform.Position = new Vector3(clampedx, t.iTransform.Position.Y, t.iTransform.Position.Z);
+                    lPaddleTransform.iTransform.Position = new Vector3(clampedx, lPaddleTransform.iTransform.Position.Y, lPaddleTransform.iTransform.Position.Z);
                 }
 
-                iLatestClickZoneIntersectionPosition = mm.Intersection;
+                iLatestClickZoneIntersectionPosition = lMouseMove.Intersection;
             }
             else if (aEvent.Type == EventBase.EventType.LButtonReleasedEvent )
             {
@@ -645,38 +645,38 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision my_e = (EventGeometryCollision)aEvent;                
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;                
                 // Geometry without user data is ignored here, since the casts below would throw on
                 // it.
-                if (my_e.EntityB.UserData == null )
+                if (lCollision.EntityB.UserData == null )
                 {
                     return; // Ignore this case. The collision reporting will be end, but it will
                     // throw if we don't check for this.
                 }
 
-                if (((UserDataBase)my_e.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType)
                 {
                     // In teleport mode the first deadzone hit sends the ball back instead of
                     // destroying it; the second one destroys it.
                     if ( iTeleportMode && !iCannonballAlreadyTeleported )
                     {
-                        startTeleportSequence(my_e.EntityB);
+                        startTeleportSequence(lCollision.EntityB);
                     }
                     else
                     {
-                        destroyCannonBall(my_e.EntityB);
+                        destroyCannonBall(lCollision.EntityB);
                     }
                 }
-                else if (((UserDataBase)my_e.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
+                else if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
                 {
                     freezeGhostBall();
                     // Returns early so the ghost ball never counts toward ending the turn.
                     return;
                 }
-                else if ( ((UserDataBase)my_e.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType )
+                else if ( ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType )
                 {
                     iMultiballsRemaining--;
-                    my_e.EntityB.Parent.flagForDelete();
+                    lCollision.EntityB.Parent.flagForDelete();
                 }
 
                 // The turn ends and dead pegs are removed only when no multiballs remain and the
@@ -693,12 +693,12 @@ namespace Game_01
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {                
                 // Cal it in.
-                EventGeometryCollision my_e = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
                 // Assumes EntityA is the ball's geometry and its parent is the body. Gravity is
                 // switched on at the first contact, so a ball with gravity off travels straight
                 // until it hits something.
-                EntityFarseerBody someBall = (EntityFarseerBody)my_e.EntityA.Parent;
-                someBall.Data.Body.IgnoreGravity = false;
+                EntityFarseerBody lBall = (EntityFarseerBody)lCollision.EntityA.Parent;
+                lBall.Data.Body.IgnoreGravity = false;
             }
         }
         #endregion
