@@ -194,7 +194,7 @@ namespace Game_01
                     // then the multiplier, for example 10 points at 3 hits with a multiplier of 2
                     // reads "30 x 2".
                     String lString = Utils.numberToString(lUserDataPeg.Points * iCounter_ConsecutiveHits.Value) + " x " + iCounter_Multiplier.Value.ToString();
-                    GameplayFloatingTextItem lFloatBacon = new GameplayFloatingTextItem(lString, lBall.Transform.Position, iGroupHUD, Color.White, 1500);
+                    new GameplayFloatingTextItem(lString, lBall.Transform.Position, iGroupHUD, Color.White, 1500);
                 }
             }
         }
@@ -450,7 +450,7 @@ namespace Game_01
                         EntityFarseerBody lBody = (EntityFarseerBody)lCollision.EntityB.Parent;
 
                         // Make a floater for it
-                        GameplayFloatingTextItem lFloatBacon = new GameplayFloatingTextItem(
+                        new GameplayFloatingTextItem(
                             Utils.numberToString(lPointsLost) + " Points Lost",
                             lBody.Transform.Position,
                             iGroupHUD,
@@ -543,7 +543,7 @@ namespace Game_01
 
                     // And show some floaty bonus pointers!
                     String lString = Utils.numberToString(lUserDataPeg.Points) + " x " + iCounter_Multiplier.Value.ToString();
-                    GameplayFloatingTextItem lFloatBacon = new GameplayFloatingTextItem(lString, BallBody.Transform.Position, iGroupHUD, Color.White, 1500);
+                    new GameplayFloatingTextItem(lString, BallBody.Transform.Position, iGroupHUD, Color.White, 1500);
 
                     // Bubble Popping Oybroochaw!
                     if (iBonusBubblePopData != null)

@@ -53,14 +53,13 @@ namespace Game_01
                 // no popup.
                 if (aEvent.EntityA.Base_Data.UserTag != USERTAG_BIG_BUMPER)
                 {
-                    int lScore1 = multipliedPoints(BUMPER_POINTS);
-                    iCounter_SecondaryScoreBoard.Value += lScore1;
+                    iCounter_SecondaryScoreBoard.Value += multipliedPoints(BUMPER_POINTS);
                     int lScore2 = iCounter_ConsecutiveHits.Value;
                     // A hit count of 0 is shown as 1 so the popup never reads "0 x". This only
                     // affects the text, because the awarded score comes from multipliedPoints.
                     if (lScore2 == 0) lScore2 = 1;
                     String lPopupMessageStr = Utils.numberToString(BUMPER_POINTS * lScore2) + " x " + iCounter_Multiplier.Value.ToString();
-                    GameplayFloatingTextItem lPopupMessage = new GameplayFloatingTextItem(lPopupMessageStr, lBody.Transform.Position, iGroupHUD, Color.White, 1500);
+                    new GameplayFloatingTextItem(lPopupMessageStr, lBody.Transform.Position, iGroupHUD, Color.White, 1500);
                 }
 
                 if (aPlayDefaultSound) MasterGameController.Audio.Sfx_HitBumper.play();
