@@ -517,22 +517,22 @@ namespace Game_01
                     ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType)
                 {
                     // Gather references to the bodies
-                    EntityFarseerBody BubbleBody = (EntityFarseerBody)lCollision.EntityA.Parent;
-                    EntityFarseerBody BallBody = (EntityFarseerBody)lCollision.EntityB.Parent;
+                    EntityFarseerBody lBubbleBody = (EntityFarseerBody)lCollision.EntityA.Parent;
+                    EntityFarseerBody lBallBody = (EntityFarseerBody)lCollision.EntityB.Parent;
 
                     // Determine the vector for impulse to send the ball away
-                    Matrix lMatrix = BubbleBody.getWorldTransform();
+                    Matrix lMatrix = lBubbleBody.getWorldTransform();
                     Vector2 lVector = new Vector2();
-                    lVector.X = BallBody.Transform.Position.X - lMatrix.Translation.X;
-                    lVector.Y = BallBody.Transform.Position.Y - lMatrix.Translation.Y;
+                    lVector.X = lBallBody.Transform.Position.X - lMatrix.Translation.X;
+                    lVector.Y = lBallBody.Transform.Position.Y - lMatrix.Translation.Y;
                     lVector.Normalize();
                     lVector *= ((UserData_Peg)lCollision.EntityA.UserData).Impulse;
 
                     // Apply the impulse
-                    Vector2 lBallPosition = BallBody.Data.Body.Position;
-                    BallBody.Data.Body.ResetDynamics();
-                    BallBody.Data.Body.Position = lBallPosition;
-                    BallBody.Data.Body.ApplyImpulse(lVector);
+                    Vector2 lBallPosition = lBallBody.Data.Body.Position;
+                    lBallBody.Data.Body.ResetDynamics();
+                    lBallBody.Data.Body.Position = lBallPosition;
+                    lBallBody.Data.Body.ApplyImpulse(lVector);
 
                     // Add to the score
                     UserData_Peg lUserDataPeg = (UserData_Peg)lCollision.EntityA.UserData;
@@ -543,7 +543,7 @@ namespace Game_01
 
                     // And show some floaty bonus pointers!
                     String lString = Utils.numberToString(lUserDataPeg.Points) + " x " + iCounter_Multiplier.Value.ToString();
-                    new GameplayFloatingTextItem(lString, BallBody.Transform.Position, iGroupHUD, Color.White, 1500);
+                    new GameplayFloatingTextItem(lString, lBallBody.Transform.Position, iGroupHUD, Color.White, 1500);
 
                     // Bubble Popping Oybroochaw!
                     if (iBonusBubblePopData != null)

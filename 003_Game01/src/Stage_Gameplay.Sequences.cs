@@ -54,11 +54,11 @@ namespace Game_01
                 if (aEvent.EntityA.Base_Data.UserTag != USERTAG_BIG_BUMPER)
                 {
                     iCounter_SecondaryScoreBoard.Value += multipliedPoints(BUMPER_POINTS);
-                    int lScore2 = iCounter_ConsecutiveHits.Value;
+                    int lHitCount = iCounter_ConsecutiveHits.Value;
                     // A hit count of 0 is shown as 1 so the popup never reads "0 x". This only
                     // affects the text, because the awarded score comes from multipliedPoints.
-                    if (lScore2 == 0) lScore2 = 1;
-                    String lPopupMessageStr = Utils.numberToString(BUMPER_POINTS * lScore2) + " x " + iCounter_Multiplier.Value.ToString();
+                    if (lHitCount == 0) lHitCount = 1;
+                    String lPopupMessageStr = Utils.numberToString(BUMPER_POINTS * lHitCount) + " x " + iCounter_Multiplier.Value.ToString();
                     new GameplayFloatingTextItem(lPopupMessageStr, lBody.Transform.Position, iGroupHUD, Color.White, 1500);
                 }
 
@@ -193,26 +193,26 @@ namespace Game_01
               Globals.CurrentCameraRig = Globals.CurrentSceneGraph.iDefaultCameraRig;
             // Level name
             string lLevelName = MasterGameController.LevelNames[iCurrentLevelNumber - 1];
-            EntityTextItem lLevelName1 = new EntityTextItem();
-            lLevelName1.Data.FontName = "Fonts/AvQest_Large";
-            lLevelName1.Data.Text = lLevelName;
-            lLevelName1.Data.Colour = Color.Black;
-            lLevelName1.Data.ScreenQuad.Position.X = 398f;
-            lLevelName1.Data.ScreenQuad.Position.Y = 352f;
-            lLevelName1.Data.ScreenQuad.flagForRebuild();
-            iDynamicEntities.addChild(lLevelName1);
+            EntityTextItem lLevelNameShadow = new EntityTextItem();
+            lLevelNameShadow.Data.FontName = "Fonts/AvQest_Large";
+            lLevelNameShadow.Data.Text = lLevelName;
+            lLevelNameShadow.Data.Colour = Color.Black;
+            lLevelNameShadow.Data.ScreenQuad.Position.X = 398f;
+            lLevelNameShadow.Data.ScreenQuad.Position.Y = 352f;
+            lLevelNameShadow.Data.ScreenQuad.flagForRebuild();
+            iDynamicEntities.addChild(lLevelNameShadow);
 
             // This second copy sits 2 px up and left of the black copy, which acts as its shadow.
             // It is a child of the first copy, so both go when the 4 s lifetime ends.
-            EntityTextItem lLevelName2 = new EntityTextItem();
-            lLevelName2.Data.FontName = "Fonts/AvQest_Large";
-            lLevelName2.Data.Text = lLevelName1.Data.Text;
-            lLevelName2.Data.ScreenQuad.Position.X = 400f;
-            lLevelName2.Data.ScreenQuad.Position.Y = 350f;
-            lLevelName2.Data.ScreenQuad.flagForRebuild();
-            lLevelName1.addChild(lLevelName2);
+            EntityTextItem lLevelNameText = new EntityTextItem();
+            lLevelNameText.Data.FontName = "Fonts/AvQest_Large";
+            lLevelNameText.Data.Text = lLevelNameShadow.Data.Text;
+            lLevelNameText.Data.ScreenQuad.Position.X = 400f;
+            lLevelNameText.Data.ScreenQuad.Position.Y = 350f;
+            lLevelNameText.Data.ScreenQuad.flagForRebuild();
+            lLevelNameShadow.addChild(lLevelNameText);
 
-            lLevelName1.Base_Data.LifeTimeRemaining = 4000.0f;
+            lLevelNameShadow.Base_Data.LifeTimeRemaining = 4000.0f;
 
             MasterGameController.Audio.Music_BonusMode.stop();
             MasterGameController.Audio.Music_BonusMode.setVolume(1f);
@@ -321,14 +321,14 @@ namespace Game_01
                 // The sound index falls as the list shrinks and is clamped to 1..35, so Sfx_HitPeg
                 // needs at least 35 entries. With 3 pegs left, 3 + 7 = 10 plays entry 9. With 40
                 // left it is capped at entry 34.
-                int lPesAmount = iDeadPegs.Count + soundScaleFactor;
-                if (lPesAmount < 1)
-                    lPesAmount = 1;
-                if (lPesAmount > 35)
-                    lPesAmount = 35;
+                int lPegSoundNo = iDeadPegs.Count + soundScaleFactor;
+                if (lPegSoundNo < 1)
+                    lPegSoundNo = 1;
+                if (lPegSoundNo > 35)
+                    lPegSoundNo = 35;
                 //Delay between each peg removal is always 120ms. If we added much more soundbites, it would be like a continuous sound, what we want to avoid.
                 
-                MasterGameController.Audio.Sfx_HitPeg[lPesAmount - 1].play();
+                MasterGameController.Audio.Sfx_HitPeg[lPegSoundNo - 1].play();
                 // The head of the list is removed only after its effects are attached, and the
                 // next step is scheduled 120 ms later. This repeats until the list is empty, which
                 // then ends the sequence.
