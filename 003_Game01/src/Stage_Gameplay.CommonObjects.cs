@@ -81,10 +81,10 @@ namespace Game_01
             iClickzone.EventReportTarget = this;
 
             //Find the default ball launch anchor using by user tag (there should be only one found)
-            List<EntityBase> bla_list = new List<EntityBase>();
-            Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_DEFAULT_BALL_LAUNCH_ANCHOR, ref bla_list);
+            List<EntityBase> launchanchor_list = new List<EntityBase>();
+            Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_DEFAULT_BALL_LAUNCH_ANCHOR, ref launchanchor_list);
             // Only the first match is used; further entities with the same tag are ignored.
-            iDefaultBallLaunchAnchor = (Entity3DTransform)bla_list[0];
+            iDefaultBallLaunchAnchor = (Entity3DTransform)launchanchor_list[0];
 
             List<EntityBase> messageicon_list = new List<EntityBase>();
             Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_EXCELLENT, ref messageicon_list);
@@ -161,10 +161,10 @@ namespace Game_01
             // Get the 'large' multiplier icons; which are above the peg board and often in view
             for (int iconidx = 0; iconidx < MULTIPLIER_COUNT + 1; ++iconidx)
             {
-                List<EntityBase> largeionlist = new List<EntityBase>();
-                Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_MULTIPLIER_LARGE_ICON_BASE + iconidx, ref largeionlist);
-                if (largeionlist.Count > 0)
-                { iMultiplierIconsLarge.Add((EntityScreenQuad)largeionlist[0]); }
+                List<EntityBase> largeiconlist = new List<EntityBase>();
+                Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_MULTIPLIER_LARGE_ICON_BASE + iconidx, ref largeiconlist);
+                if (largeiconlist.Count > 0)
+                { iMultiplierIconsLarge.Add((EntityScreenQuad)largeiconlist[0]); }
             }
 
             //Get the large multiplier text
@@ -260,12 +260,12 @@ namespace Game_01
             iOrbShardData_Yellow = new EntityParticleEmitter_Data(orbshardyellow_emitter.Data);
             orbshardyellow_emitter.flagForDelete();
 
-            EntityParticleEmitter orbsharred_emitter = new EntityParticleEmitter();
+            EntityParticleEmitter orbshardred_emitter = new EntityParticleEmitter();
             string orbshardparticlered_path = Globals.SceneGraphPath;
             orbshardparticlered_path += "Particles - Peg Shards Red.xml";
-            orbsharred_emitter = (EntityParticleEmitter)EntityBase.loadHierarchyFromFile(Globals.CurrentSceneGraph, orbshardparticlered_path);
-            iOrbShardData_Red = new EntityParticleEmitter_Data(orbsharred_emitter.Data);
-            orbsharred_emitter.flagForDelete();
+            orbshardred_emitter = (EntityParticleEmitter)EntityBase.loadHierarchyFromFile(Globals.CurrentSceneGraph, orbshardparticlered_path);
+            iOrbShardData_Red = new EntityParticleEmitter_Data(orbshardred_emitter.Data);
+            orbshardred_emitter.flagForDelete();
 
             EntityParticleEmitter orbshardblue_emitter = new EntityParticleEmitter();
             string orbshardparticleblue_path = Globals.SceneGraphPath;
@@ -318,11 +318,11 @@ namespace Game_01
             orbglow_red_emitter.flagForDelete();
 
             // Make sure all the fade texts are invisible at game start
-            for (int destroyedpegtxtidx = 8880; destroyedpegtxtidx < 8885; ++destroyedpegtxtidx)
+            for (int letterpicidx = 8880; letterpicidx < 8885; ++letterpicidx)
             {
-                List<EntityBase> destroyedpegtxt_list = new List<EntityBase>();
-                Globals.CurrentSceneGraph.findDescendantsByUserTag(destroyedpegtxtidx, ref destroyedpegtxt_list);
-                destroyedpegtxt_list[0].Base_Data.Visible = false;
+                List<EntityBase> letterpic_list = new List<EntityBase>();
+                Globals.CurrentSceneGraph.findDescendantsByUserTag(letterpicidx, ref letterpic_list);
+                letterpic_list[0].Base_Data.Visible = false;
             }
 
             // Cleared first so a repeat call does not append a second set. The order green,

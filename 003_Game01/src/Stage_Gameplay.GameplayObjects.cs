@@ -457,10 +457,10 @@ namespace Game_01
             }
 
             // The camera rig is labelled "Rig" and sits 50 units in front of the visual.
-            EntityCameraRig lRigid1_Rig = new EntityCameraRig();
-            lRigid1_Rig.Base_Data.Label = "Rig";
-            lRigid1_Rig.Camera.LocalTransform.Position = new Vector3(0.0f, 0.0f, 50.0f);
-            lCannonballVisual.addChild(lRigid1_Rig);
+            EntityCameraRig lCannonball_Rig = new EntityCameraRig();
+            lCannonball_Rig.Base_Data.Label = "Rig";
+            lCannonball_Rig.Camera.LocalTransform.Position = new Vector3(0.0f, 0.0f, 50.0f);
+            lCannonballVisual.addChild(lCannonball_Rig);
 
 
             //  Launch the ball in the direction of the target

@@ -142,9 +142,9 @@ namespace Game_01
         {
             for (int i = 8880; i < 8885; i++)
             {
-                List<EntityBase> dest = new List<EntityBase>();
-                Globals.CurrentSceneGraph.findDescendantsByUserTag(i, ref dest);
-                dest[0].Base_Data.Visible = false;
+                List<EntityBase> lLetterPictures = new List<EntityBase>();
+                Globals.CurrentSceneGraph.findDescendantsByUserTag(i, ref lLetterPictures);
+                lLetterPictures[0].Base_Data.Visible = false;
             }
 
             switch (iCharacterIdx)
@@ -183,12 +183,12 @@ namespace Game_01
         {
             if (!iMultiballInProgress) return;
             
-            double t = 0.3 * Math.PI + iMultiballsLaunched * (0.35 * Math.PI);
+            double lAngle = 0.3 * Math.PI + iMultiballsLaunched * (0.35 * Math.PI);
 
-            float i = (float)(-20 * Math.Sin(t));
-            float j = (float)(20 * Math.Cos(t));
-            j += 30;
-            Vector3 targetPt = new Vector3(i, j, 0);
+            float lX = (float)(-20 * Math.Sin(lAngle));
+            float lY = (float)(20 * Math.Cos(lAngle));
+            lY += 30;
+            Vector3 targetPt = new Vector3(lX, lY, 0);
             EventMouseMove move = new EventMouseMove(targetPt,  this);
             reportEvent(iClickzone, move);
 
@@ -255,14 +255,14 @@ namespace Game_01
 
                     if (distVect.Length() < 40)
                     {
-                        EntityFarseerGeometry listItem = (EntityFarseerGeometry)greenPegs[i];
+                        EntityFarseerGeometry lPeg = (EntityFarseerGeometry)greenPegs[i];
                         
                         iCounter_ConsecutiveHits.increment();
                         iConsecHitBar.increment();
 
                         updateMultiplier(true);
 
-                        processGreenPegHit(listItem);
+                        processGreenPegHit(lPeg);
                     }
                 }
             }
@@ -378,33 +378,33 @@ namespace Game_01
 
             for (int i = 0; i < 13; i++)
             {
-                Entity3DTransform direction3DTransform = new Entity3DTransform();
-                direction3DTransform.iTransform.Position = new Vector3(-60 + i * 10, -65, 0);
-                direction3DTransform.iTransform.moveTo(new Vector3(-60 + i * 10, -53, 0), MAGIC_BUMPER_SLIDE_DURATION,
+                Entity3DTransform lBumperPivot = new Entity3DTransform();
+                lBumperPivot.iTransform.Position = new Vector3(-60 + i * 10, -65, 0);
+                lBumperPivot.iTransform.moveTo(new Vector3(-60 + i * 10, -53, 0), MAGIC_BUMPER_SLIDE_DURATION,
                     ValueModifier.InterpolationStyleType.Sinusoidal);
                 
-                EntityFarseerBody eb = new EntityFarseerBody();
-                eb.makeCircle(5, 10);
-                eb.Data.Body.IgnoreGravity = true;
-                eb.Data.Body.IsStatic = true;
-                eb.Base_Data.Visible = false;
+                EntityFarseerBody lBody = new EntityFarseerBody();
+                lBody.makeCircle(5, 10);
+                lBody.Data.Body.IgnoreGravity = true;
+                lBody.Data.Body.IsStatic = true;
+                lBody.Base_Data.Visible = false;
                 
-                EntityFarseerGeometry eg = new EntityFarseerGeometry();
-                eg.UserData = new UserDataBase(UserDataBase.UserDataType.MagicBumperUserDataType);
-                eb.addChild(eg);
-                eg.Data.CollisionCategories = CollisionCategory.Cat2;
-                eg.Data.CollidesWith = CollisionCategory.Cat4 | CollisionCategory.Cat5;
-                eg.makeCircle(5, 32);
-                eg.EventReportTarget = this;
-                eg.Base_Data.Visible = false;
+                EntityFarseerGeometry lGeom = new EntityFarseerGeometry();
+                lGeom.UserData = new UserDataBase(UserDataBase.UserDataType.MagicBumperUserDataType);
+                lBody.addChild(lGeom);
+                lGeom.Data.CollisionCategories = CollisionCategory.Cat2;
+                lGeom.Data.CollidesWith = CollisionCategory.Cat4 | CollisionCategory.Cat5;
+                lGeom.makeCircle(5, 32);
+                lGeom.EventReportTarget = this;
+                lGeom.Base_Data.Visible = false;
 
-                EntityStaticModel em = new EntityStaticModel();
-                em.setModel("Models/magic_bumper");
+                EntityStaticModel lModel = new EntityStaticModel();
+                lModel.setModel("Models/magic_bumper");
                 
-                direction3DTransform.addChild(eb);
-                direction3DTransform.addChild(em);
+                lBumperPivot.addChild(lBody);
+                lBumperPivot.addChild(lModel);
                 
-                iMagicBumpers.addChild(direction3DTransform);
+                iMagicBumpers.addChild(lBumperPivot);
             }
             
             iDynamicEntities.addChild(iMagicBumpers);
