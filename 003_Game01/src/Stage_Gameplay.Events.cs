@@ -27,27 +27,27 @@ namespace Game_01
             aBody.Data.Body.IgnoreGravity = true;
             aBody.Base_Data.Visible = false;
                        
-            EntityFarseerGeometry aGeom = new EntityFarseerGeometry();
-            aBody.addChild(aGeom);            
-            aGeom.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat2;
-            aGeom.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
-            aGeom.makeCircle(5.65f, 32);
-            aGeom.EventReportTarget = this;
-            aGeom.Data.Circle.LineColour = Color.Lime;
-            aGeom.Base_Data.Visible = false;
-            aGeom.Base_Data.UserTag = USERTAG_BONUSBUBBLE;
+            EntityFarseerGeometry lGeom = new EntityFarseerGeometry();
+            aBody.addChild(lGeom);            
+            lGeom.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat2;
+            lGeom.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
+            lGeom.makeCircle(5.65f, 32);
+            lGeom.EventReportTarget = this;
+            lGeom.Data.Circle.LineColour = Color.Lime;
+            lGeom.Base_Data.Visible = false;
+            lGeom.Base_Data.UserTag = USERTAG_BONUSBUBBLE;
             // Indexed by aPrizeIdx together with modelpath below, so both arrays must keep the
             // same order and length. An index outside 0..2 throws.
             int[] prizeValues = { 2000, 200, 50 };
-            aGeom.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourUnknown, BONUSBUBBLE_IMPULSE, prizeValues[aPrizeIdx], false);
+            lGeom.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourUnknown, BONUSBUBBLE_IMPULSE, prizeValues[aPrizeIdx], false);
 
-            EntityStaticModel aModel = new EntityStaticModel();
+            EntityStaticModel lModel = new EntityStaticModel();
             string[] modelpath = { "Models/bubble_prize_5000", "Models/bubble_prize_500", "Models/bubble_prize_100" };
-            aModel.setModel(modelpath[aPrizeIdx]);
+            lModel.setModel(modelpath[aPrizeIdx]);
                         
-            Entity3DTransform t = new Entity3DTransform();
-            aGeom.addChild(t);
-            t.addChild(aModel);
+            Entity3DTransform lTransform = new Entity3DTransform();
+            lGeom.addChild(lTransform);
+            lTransform.addChild(lModel);
 
             iDynamicEntities.addChild(aBody);
         }
@@ -59,15 +59,15 @@ namespace Game_01
             int bubbleidx = iRandom.Next( 2 );
 
             // Make a bubble and throw it into the fray.
-            EntityFarseerBody aBubbleBody = new EntityFarseerBody();
-            makeBonusBubble(ref aBubbleBody, 1+bubbleidx);
+            EntityFarseerBody lBubbleBody = new EntityFarseerBody();
+            makeBonusBubble(ref lBubbleBody, 1+bubbleidx);
 
             double rr = iRandom.NextDouble();
             // Maps NextDouble's [0,1) onto x in [-40,40): rr 0.25 gives -20.
             float x = ((float)(80d * rr)) - 40f;
             
-            aBubbleBody.Transform.Position = new Vector3(x, 55, 0f );
-            aBubbleBody.moveBodyToTransformMatrix(Matrix.Identity);
+            lBubbleBody.Transform.Position = new Vector3(x, 55, 0f );
+            lBubbleBody.moveBodyToTransformMatrix(Matrix.Identity);
 
             // Give it a totally random velocity.
             rr = iRandom.NextDouble();
@@ -79,10 +79,10 @@ namespace Game_01
             // with some sideways drift in [-5,5).
             float vy = (float)(20d * rr ) + 5f;
 
-            aBubbleBody.Data.Body.ApplyImpulse(new Vector2(vx, -vy));
+            lBubbleBody.Data.Body.ApplyImpulse(new Vector2(vx, -vy));
             // Lifetime is in the same units as the other LifeTimeRemaining values here (5000 for
             // the tip text); the bubble expires on its own if never popped.
-            aBubbleBody.Base_Data.LifeTimeRemaining = 10000f;
+            lBubbleBody.Base_Data.LifeTimeRemaining = 10000f;
         }
 
         private void makeSmallBubble(ref EntityBase aPlaceholder)
@@ -90,23 +90,23 @@ namespace Game_01
             // Once a small bubble exists, a drag no longer starts the ghost ball sequence.
             iGhostBallAllowed = false;
 
-            EntityFarseerBody aBubbleBody = new EntityFarseerBody();
-            aBubbleBody.makeCircle(7f, 1f);
-            aBubbleBody.Data.Body.IgnoreGravity = true;
-            aBubbleBody.Base_Data.Visible = false;
+            EntityFarseerBody lBubbleBody = new EntityFarseerBody();
+            lBubbleBody.makeCircle(7f, 1f);
+            lBubbleBody.Data.Body.IgnoreGravity = true;
+            lBubbleBody.Base_Data.Visible = false;
 
-            EntityFarseerGeometry myGeom = new EntityFarseerGeometry();
-            myGeom.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourUnknown, PEG_IMPULSE, BUMPER_POINTS, false);
-            aBubbleBody.addChild(myGeom);
-            myGeom.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
+            EntityFarseerGeometry lGeom = new EntityFarseerGeometry();
+            lGeom.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourUnknown, PEG_IMPULSE, BUMPER_POINTS, false);
+            lBubbleBody.addChild(lGeom);
+            lGeom.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
             // Collides with every category from Cat1 to Cat5, including other small bubbles
             // (Cat5).
-            myGeom.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat1 | FarseerGames.FarseerPhysics.CollisionCategory.Cat2 | FarseerGames.FarseerPhysics.CollisionCategory.Cat3 | FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
-            myGeom.makeCircle(7f, 33);
-            myGeom.EventReportTarget = this;
-            myGeom.Data.Circle.LineColour = Color.Lime;
-            myGeom.Base_Data.Visible = false;
-            myGeom.Base_Data.UserTag = USERTAG_BUBBLE_SMALL;
+            lGeom.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat1 | FarseerGames.FarseerPhysics.CollisionCategory.Cat2 | FarseerGames.FarseerPhysics.CollisionCategory.Cat3 | FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
+            lGeom.makeCircle(7f, 33);
+            lGeom.EventReportTarget = this;
+            lGeom.Data.Circle.LineColour = Color.Lime;
+            lGeom.Base_Data.Visible = false;
+            lGeom.Base_Data.UserTag = USERTAG_BUBBLE_SMALL;
 
             // This is the peg model scaled up so it resembles a little tiny planet
             EntityStaticModel modelsetter = new EntityStaticModel();
@@ -115,7 +115,7 @@ namespace Game_01
             Entity3DTransform modeltransform = new Entity3DTransform();
             modeltransform.iTransform.Scale = new Vector3(PEG_MODEL_SCALE, 1, PEG_MODEL_SCALE);
             modeltransform.iTransform.rotateOnAxis(new Vector3(1, 0, 0), MathHelper.PiOver2);
-            myGeom.addChild(modeltransform);
+            lGeom.addChild(modeltransform);
             modeltransform.addChild(modelsetter);
 
             // This is the transparent bubble we wrap around that model. 
@@ -123,18 +123,18 @@ namespace Game_01
             modelsetter_transparent.setModel("Models/bubble");
             Entity3DTransform modeltransform_transparent = new Entity3DTransform();
             modeltransform_transparent.iTransform.Scale = new Vector3(1.45f, 1.45f, 1.45f);
-            myGeom.addChild(modeltransform_transparent);
+            lGeom.addChild(modeltransform_transparent);
             modeltransform_transparent.addChild(modelsetter_transparent);
 
-            EntityScreenQuad aQuad = new EntityScreenQuad();
-            aQuad.Data.ScreenQuad.setTexture("Textures/MoveXY", true);
-            myGeom.addChild(aQuad);
+            EntityScreenQuad lQuad = new EntityScreenQuad();
+            lQuad.Data.ScreenQuad.setTexture("Textures/MoveXY", true);
+            lGeom.addChild(lQuad);
 
             // The bubble is parented where the placeholder sat, then moved onto its world
             // transform. The placeholder is flagged for delete only after that, because its
             // transform is still read here.
-            aPlaceholder.Parent.addChild(aBubbleBody);
-            aBubbleBody.moveBodyToTransformMatrix(aPlaceholder.getWorldTransform());
+            aPlaceholder.Parent.addChild(lBubbleBody);
+            lBubbleBody.moveBodyToTransformMatrix(aPlaceholder.getWorldTransform());
                         
             // Give it a totally random velocity.
             double rr = iRandom.NextDouble();
@@ -145,7 +145,7 @@ namespace Game_01
             // drift in any direction.
             float vy = (float)(10d * rr ) - 5f;
 
-            aBubbleBody.Data.Body.ApplyImpulse(new Vector2(vx, vy));
+            lBubbleBody.Data.Body.ApplyImpulse(new Vector2(vx, vy));
 
             // Delete the bubble from the pool.
             aPlaceholder.flagForDelete();   
@@ -155,35 +155,35 @@ namespace Game_01
         {
             // Pull the bubble off of the physics tree because we are going to turn it
             // into a peg.
-            Entity3DTransform myTransform = new Entity3DTransform();
+            Entity3DTransform lTransform = new Entity3DTransform();
             // Only the world position is carried over. The new peg is static and sits under a
             // fresh transform in iDynamicEntities, so rotation and velocity are dropped.
-            myTransform.iTransform.Position = aBody.getWorldTransform().Translation;
-            iDynamicEntities.addChild(myTransform);
+            lTransform.iTransform.Position = aBody.getWorldTransform().Translation;
+            iDynamicEntities.addChild(lTransform);
 
             // Create a newly-minted peg.
-            EntityFarseerBody aNewPegBody = new EntityFarseerBody();
+            EntityFarseerBody lNewPegBody = new EntityFarseerBody();
             // The density argument differs from the bubble's, but IsStatic below makes the body
             // immovable anyway.
-            aNewPegBody.makeCircle(1.85f, 10f);
-            aNewPegBody.Data.Body.IgnoreGravity = true;
-            aNewPegBody.Data.Body.IsStatic = true;
-            aNewPegBody.Base_Data.Visible = true;
-            myTransform.addChild(aNewPegBody);
+            lNewPegBody.makeCircle(1.85f, 10f);
+            lNewPegBody.Data.Body.IgnoreGravity = true;
+            lNewPegBody.Data.Body.IsStatic = true;
+            lNewPegBody.Base_Data.Visible = true;
+            lTransform.addChild(lNewPegBody);
 
-            EntityFarseerGeometry aGreenPeg = new EntityFarseerGeometry();
-            aNewPegBody.addChild(aGreenPeg);
+            EntityFarseerGeometry lGreenPeg = new EntityFarseerGeometry();
+            lNewPegBody.addChild(lGreenPeg);
             // Green peg data and the USERTAG_GREEN_PEG tag make collisions route to
             // handleGreenPegEvent through reportEvent.
-            aGreenPeg.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourGreen, PEG_IMPULSE, GREEN_PEG_POINTS, false);
-            aGreenPeg.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat1;
-            aGreenPeg.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
+            lGreenPeg.UserData = new UserData_Peg(UserData_Peg.PegColourEnum.PegColourGreen, PEG_IMPULSE, GREEN_PEG_POINTS, false);
+            lGreenPeg.Data.CollisionCategories = FarseerGames.FarseerPhysics.CollisionCategory.Cat1;
+            lGreenPeg.Data.CollidesWith = FarseerGames.FarseerPhysics.CollisionCategory.Cat4 | FarseerGames.FarseerPhysics.CollisionCategory.Cat5;
 
-            aGreenPeg.makeCircle(1.85f, 33);
-            aGreenPeg.Data.Circle.LineColour = Color.Lime;
-            aGreenPeg.Base_Data.Visible = true;
-            aGreenPeg.Base_Data.UserTag = USERTAG_GREEN_PEG;
-            aGreenPeg.EventReportTarget = this;
+            lGreenPeg.makeCircle(1.85f, 33);
+            lGreenPeg.Data.Circle.LineColour = Color.Lime;
+            lGreenPeg.Base_Data.Visible = true;
+            lGreenPeg.Base_Data.UserTag = USERTAG_GREEN_PEG;
+            lGreenPeg.EventReportTarget = this;
 
             EntityStaticModel modelsetter = new EntityStaticModel();
             modelsetter.setModel("Models/peg_blue");
@@ -191,7 +191,7 @@ namespace Game_01
             Entity3DTransform modeltransform = new Entity3DTransform();
             modeltransform.iTransform.Scale = new Vector3(PEG_MODEL_SCALE, 1, PEG_MODEL_SCALE);
             modeltransform.iTransform.rotateOnAxis(new Vector3(1, 0, 0), MathHelper.PiOver2);
-            aGreenPeg.addChild(modeltransform);
+            lGreenPeg.addChild(modeltransform);
             modeltransform.addChild(modelsetter);
         }
         #endregion
@@ -200,7 +200,7 @@ namespace Game_01
         {
             iCannon.Base_Data.Visible = true;
             Globals.MouseInputHandler.CursorVisible = true;                        
-            CannonReadyForLaunch = true;
+            iCannonReadyForLaunch = true;
 
             // Showing the cannon and showing the paddle are mutually exclusive: the paddle drops
             // 10 units below its start Y when the cannon appears. iPaddleHidden keeps the move
@@ -208,10 +208,10 @@ namespace Game_01
             if ( iPaddle != null && !iPaddleHidden )
             {
                 // Also hide the paddle if applicable.
-                Entity3DTransform t = (Entity3DTransform)iPaddle.Parent.Parent;
-                Vector3 v = t.iTransform.Position;
-                v.Y = iPaddleStartY-10;
-                t.iTransform.moveTo(v, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
+                Entity3DTransform lPaddleTransform = (Entity3DTransform)iPaddle.Parent.Parent;
+                Vector3 lPosition = lPaddleTransform.iTransform.Position;
+                lPosition.Y = iPaddleStartY-10;
+                lPaddleTransform.iTransform.moveTo(lPosition, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
                 iPaddleHidden = true;
             }
         }
@@ -219,7 +219,7 @@ namespace Game_01
         private void hideCannon()
         {            
             Globals.MouseInputHandler.CursorVisible = false;
-            CannonReadyForLaunch = false;
+            iCannonReadyForLaunch = false;
 
             // Mirror of showCannon: the paddle only rises back to iPaddleStartY if it was hidden.
             if (iPaddle != null && iPaddleHidden)
@@ -228,21 +228,21 @@ namespace Game_01
                 // fewer than 8 levels.
                 if (iLadder_Balls.Value == 9 && MasterGameController.CurrentGamerData != null && MasterGameController.CurrentGamerData.TotalLevelsUnlocked < 8)
                 {
-                    EntityTextItem aText = new EntityTextItem();
-                    aText.Data.Text = "Use the left thumb-stick to move the blue paddle.";
-                    aText.Data.FontName = "Fonts/Candara_Med";
-                    aText.Data.ScreenQuad.Position.X = 400f;
-                    aText.Data.ScreenQuad.Position.Y = 500f;
-                    aText.Data.ScreenQuad.flagForRebuild();
-                    aText.Base_Data.LifeTimeRemaining = 5000;
-                    iDynamicEntities.addChild(aText);
+                    EntityTextItem lText = new EntityTextItem();
+                    lText.Data.Text = "Use the left thumb-stick to move the blue paddle.";
+                    lText.Data.FontName = "Fonts/Candara_Med";
+                    lText.Data.ScreenQuad.Position.X = 400f;
+                    lText.Data.ScreenQuad.Position.Y = 500f;
+                    lText.Data.ScreenQuad.flagForRebuild();
+                    lText.Base_Data.LifeTimeRemaining = 5000;
+                    iDynamicEntities.addChild(lText);
                 }          
             
                 // Show the paddle if the cannon is also hidden.
-                Entity3DTransform t = (Entity3DTransform)iPaddle.Parent.Parent;
-                Vector3 v = t.iTransform.Position;
-                v.Y = iPaddleStartY;
-                t.iTransform.moveTo(v, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
+                Entity3DTransform lPaddleTransform = (Entity3DTransform)iPaddle.Parent.Parent;
+                Vector3 lPosition = lPaddleTransform.iTransform.Position;
+                lPosition.Y = iPaddleStartY;
+                lPaddleTransform.iTransform.moveTo(lPosition, 1000f, ValueModifier.InterpolationStyleType.InverseSinusoidal, null);
                 iPaddleHidden = false;           
             }
 
@@ -330,20 +330,20 @@ namespace Game_01
         {
             // If there is exactly one yellow peg remaining, a sensor is placed around it.
 
-            List<EntityBase> aYellowPegs = new List<EntityBase>();
-            iLevelObjectsPivot.findDescendantsByUserTag(USERTAG_YELLOW_PEG, ref aYellowPegs);
+            List<EntityBase> lYellowPegs = new List<EntityBase>();
+            iLevelObjectsPivot.findDescendantsByUserTag(USERTAG_YELLOW_PEG, ref lYellowPegs);
             int ypegcount = 0;
-            EntityBase aYellowPeg = null;
-            for ( int i = 0; i < aYellowPegs.Count; i++ )
+            EntityBase lYellowPeg = null;
+            for ( int i = 0; i < lYellowPegs.Count; i++ )
             {
                 // Dead pegs stay in the tree with IsDead set, so they are filtered out here. The
                 // colour check also skips pegs whose colour was changed away from yellow.
-                if ( aYellowPegs[i].UserData != null && !((UserData_Peg)aYellowPegs[i].UserData).IsDead )
+                if ( lYellowPegs[i].UserData != null && !((UserData_Peg)lYellowPegs[i].UserData).IsDead )
                 {
-                    if (((UserData_Peg)aYellowPegs[i].UserData).Colour == UserData_Peg.PegColourEnum.PegColourYellow)
+                    if (((UserData_Peg)lYellowPegs[i].UserData).Colour == UserData_Peg.PegColourEnum.PegColourYellow)
                     {
                         ypegcount++;
-                        aYellowPeg = aYellowPegs[i];
+                        lYellowPeg = lYellowPegs[i];
                     }
                 }
             }
@@ -355,7 +355,7 @@ namespace Game_01
                 if (iFinalYellowPegSensor == null)
                 {
                     iFinalYellowPegSensor = new EntityFarseerGeometry();
-                    aYellowPeg.Parent.addChild(iFinalYellowPegSensor);
+                    lYellowPeg.Parent.addChild(iFinalYellowPegSensor);
 
                     iFinalYellowPegSensor.makeCircle(7.4f, 32);
                     iFinalYellowPegSensor.Base_Data.Visible = false;
@@ -422,12 +422,12 @@ namespace Game_01
         private void autoLaunchBall()
         {
             // Help player get rid of their final balls.
-            float rr = (float)(iRandom.NextDouble()*100) - 50f;
-            float ry = (float)(iRandom.NextDouble()*20);
+            float lX = (float)(iRandom.NextDouble()*100) - 50f;
+            float lY = (float)(iRandom.NextDouble()*20);
         
-            Vector3 aSim = new Vector3(rr, ry, 0);
-            reportEvent(iClickzone, new EventMouseMove(aSim, this));
-            reportEvent(iClickzone, new EventLButtonReleased(aSim, this));
+            Vector3 lSim = new Vector3(lX, lY, 0);
+            reportEvent(iClickzone, new EventMouseMove(lSim, this));
+            reportEvent(iClickzone, new EventLButtonReleased(lSim, this));
         }
 
         private void setPegColour(EntityFarseerGeometry aEntity, UserData_Peg.PegColourEnum aColour)
@@ -579,12 +579,12 @@ namespace Game_01
             if (aEvent.Type == EventBase.EventType.MouseMoveEvent)
             {
                 // Move the launcher.
-                EventMouseMove mm = (EventMouseMove)aEvent;
+                EventMouseMove lMouseMove = (EventMouseMove)aEvent;
 
                 // For trig to work without hassle, we need nonzero vectors.
-                if ( (iLaunchOriginAnchor.WorldPosition - mm.Intersection).Length() > 1f )
+                if ( (iLaunchOriginAnchor.WorldPosition - lMouseMove.Intersection).Length() > 1f )
                 {
-                    Vector3 vectorToMouse = iLaunchOriginAnchor.WorldPosition - mm.Intersection;
+                    Vector3 vectorToMouse = iLaunchOriginAnchor.WorldPosition - lMouseMove.Intersection;
                     vectorToMouse.Normalize();
                     Vector2 baseVector = new Vector2(0, 1);
                 
@@ -597,9 +597,9 @@ namespace Game_01
                 // Paddle stuff.
                 if (iPaddle != null)
                 {
-                    Entity3DTransform t = (Entity3DTransform)iPaddle.Parent.Parent;
+                    Entity3DTransform lPaddleTransform = (Entity3DTransform)iPaddle.Parent.Parent;
 
-                    float clampedx = mm.Intersection.X;
+                    float clampedx = lMouseMove.Intersection.X;
                     // Keeps the paddle within x in [-51,51] while it follows the mouse.
                     if (clampedx < -51f)
                     {
@@ -611,16 +611,16 @@ namespace Game_01
                         clampedx = 51f;
                     }
 
-                    t.iTransform.Position = new Vector3(clampedx, t.iTransform.Position.Y, t.iTransform.Position.Z);
+                    lPaddleTransform.iTransform.Position = new Vector3(clampedx, lPaddleTransform.iTransform.Position.Y, lPaddleTransform.iTransform.Position.Z);
                 }
 
-                iLatestClickZoneIntersectionPosition = mm.Intersection;
+                iLatestClickZoneIntersectionPosition = lMouseMove.Intersection;
             }
             else if (aEvent.Type == EventBase.EventType.LButtonReleasedEvent )
             {
                 // A release only launches once per show of the cannon, because hideCannon clears
-                // CannonReadyForLaunch.
-                if (CannonReadyForLaunch)
+                // iCannonReadyForLaunch.
+                if (iCannonReadyForLaunch)
                 {
                     // Launch ball in to the game.
                     launchBall(((EventLButtonReleased)aEvent).Intersection);
@@ -645,38 +645,38 @@ namespace Game_01
         {
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {
-                EventGeometryCollision my_e = (EventGeometryCollision)aEvent;                
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;                
                 // Geometry without user data is ignored here, since the casts below would throw on
                 // it.
-                if (my_e.EntityB.UserData == null )
+                if (lCollision.EntityB.UserData == null )
                 {
                     return; // Ignore this case. The collision reporting will be end, but it will
                     // throw if we don't check for this.
                 }
 
-                if (((UserDataBase)my_e.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType)
+                if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.CannonballUserDataType)
                 {
                     // In teleport mode the first deadzone hit sends the ball back instead of
                     // destroying it; the second one destroys it.
                     if ( iTeleportMode && !iCannonballAlreadyTeleported )
                     {
-                        startTeleportSequence(my_e.EntityB);
+                        startTeleportSequence(lCollision.EntityB);
                     }
                     else
                     {
-                        destroyCannonBall(my_e.EntityB);
+                        destroyCannonBall(lCollision.EntityB);
                     }
                 }
-                else if (((UserDataBase)my_e.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
+                else if (((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.GhostballUserDataType)
                 {
                     freezeGhostBall();
                     // Returns early so the ghost ball never counts toward ending the turn.
                     return;
                 }
-                else if ( ((UserDataBase)my_e.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType )
+                else if ( ((UserDataBase)lCollision.EntityB.UserData).Type == UserDataBase.UserDataType.MultiballUserDataType )
                 {
                     iMultiballsRemaining--;
-                    my_e.EntityB.Parent.flagForDelete();
+                    lCollision.EntityB.Parent.flagForDelete();
                 }
 
                 // The turn ends and dead pegs are removed only when no multiballs remain and the
@@ -693,12 +693,12 @@ namespace Game_01
             if (aEvent.Type == EventBase.EventType.GeometryCollisionEvent)
             {                
                 // Cal it in.
-                EventGeometryCollision my_e = (EventGeometryCollision)aEvent;
+                EventGeometryCollision lCollision = (EventGeometryCollision)aEvent;
                 // Assumes EntityA is the ball's geometry and its parent is the body. Gravity is
                 // switched on at the first contact, so a ball with gravity off travels straight
                 // until it hits something.
-                EntityFarseerBody someBall = (EntityFarseerBody)my_e.EntityA.Parent;
-                someBall.Data.Body.IgnoreGravity = false;
+                EntityFarseerBody lBall = (EntityFarseerBody)lCollision.EntityA.Parent;
+                lBall.Data.Body.IgnoreGravity = false;
             }
         }
         #endregion

@@ -27,12 +27,12 @@ namespace Game_01
             if (!iAllowCannonballZoomSequence) return;
             iCannonballZoomInProgress = true;
             iZoomToCameraRig = aZoomToCameraRig;
-            Globals.CurrentCameraRig.moveTo(ref aZoomToCameraRig, 600.0f, ValueModifier.InterpolationStyleType.Linear, MoveToCannonCameraRigComplete);
+            Globals.CurrentCameraRig.moveTo(ref aZoomToCameraRig, CANNONBALL_ZOOM_IN_DURATION, ValueModifier.InterpolationStyleType.Linear, MoveToCannonCameraRigComplete);
             Globals.iGameSpeedFactor = SLOWMO_SPEED_FACTOR;
             MasterGameController.Audio.Sfx_ApproachFinalPeg.play();
             if (Globals.BloomEffect != null)
             {
-                Globals.BloomEffect.moveTo(7, 600, ValueModifier.InterpolationStyleType.Linear);
+                Globals.BloomEffect.moveTo(7, CANNONBALL_ZOOM_IN_DURATION, ValueModifier.InterpolationStyleType.Linear);
             }
             GameplayFloatingTextItem.disposeAll();
         }
@@ -50,13 +50,13 @@ namespace Game_01
             {
                 iSlowMoModifier.cancel();
             }
-            iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, 3000, SlowMoValueUpdate);
+            iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, CANNONBALL_CANCELLATION_DURATION, SlowMoValueUpdate);
         }
 
         private void MoveToCannonCameraRigComplete()
         {
             Globals.CurrentCameraRig = iZoomToCameraRig;
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, zoomOnCannonballTimeout), 150, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, zoomOnCannonballTimeout), CANNONBALL_ZOOM_DURATION, false);
         }
 
         private void zoomOnCannonballTimeout(EntityBase aEntity, EventBase aEvent)
@@ -68,7 +68,7 @@ namespace Game_01
 
             Globals.CurrentCameraRig.moveTo(
                 defaultCameraPos,
-                600, ValueModifier.InterpolationStyleType.Linear, endCannonballZoomSequence
+                CANNONBALL_ZOOM_OUT_DURATION, ValueModifier.InterpolationStyleType.Linear, endCannonballZoomSequence
             );
 
             if (!iCannonballZoomSequenceCancelled)
@@ -76,10 +76,10 @@ namespace Game_01
 
                 if (Globals.BloomEffect != null)
                 {
-                    Globals.BloomEffect.moveTo(6, 600, ValueModifier.InterpolationStyleType.Linear);
+                    Globals.BloomEffect.moveTo(6, CANNONBALL_ZOOM_OUT_DURATION, ValueModifier.InterpolationStyleType.Linear);
                 }
 
-                iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, 600, SlowMoValueUpdate);
+                iSlowMoModifier = new ValueModifier(Globals.iGameSpeedFactor, 1.0f, CANNONBALL_ZOOM_OUT_DURATION, SlowMoValueUpdate);
             }
 
         }
@@ -98,7 +98,7 @@ namespace Game_01
         private void startGhostBallSequence()
         {
 
-            if (!CannonReadyForLaunch) return;
+            if (!iCannonReadyForLaunch) return;
             if (!iGhostBallReadyToLaunch) return;
             
             relaunchGhostBall(iLatestClickZoneIntersectionPosition);
@@ -106,7 +106,7 @@ namespace Game_01
             iGhostBallEventManager.scheduleEvent(
                 new EventTimerExpiry(
                     this, endGhostBallSequence
-                ), 2000.0f, false
+                ), GHOST_BALL_LIFESPAN, false
             );
         }
 
@@ -124,27 +124,27 @@ namespace Game_01
             MasterGameController.Audio.Sfx_MagicSpell.play();
             if (Globals.BloomEffect != null)
             {
-                Globals.BloomEffect.moveTo(9, 1000, ValueModifier.InterpolationStyleType.Linear);
+                Globals.BloomEffect.moveTo(9, MAGIC_SPELL_IN_DURATION, ValueModifier.InterpolationStyleType.Linear);
             }
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellIn), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellIn), MAGIC_SPELL_IN_DURATION, false);
         }
 
         public void endMagicSpellIn(EntityBase aEntity, EventBase aEvent)
         {
             if (Globals.BloomEffect != null)
             {
-                Globals.BloomEffect.moveTo(6, 1000, ValueModifier.InterpolationStyleType.Linear);
+                Globals.BloomEffect.moveTo(6, MAGIC_SPELL_OUT_DURATION, ValueModifier.InterpolationStyleType.Linear);
             }
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellSequence), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, endMagicSpellSequence), MAGIC_SPELL_OUT_DURATION, false);
         }
 
         public void endMagicSpellSequence(EntityBase aEntity, EventBase aEvent)
         {
             for (int i = 8880; i < 8885; i++)
             {
-                List<EntityBase> dest = new List<EntityBase>();
-                Globals.CurrentSceneGraph.findDescendantsByUserTag(i, ref dest);
-                dest[0].Base_Data.Visible = false;
+                List<EntityBase> lLetterPictures = new List<EntityBase>();
+                Globals.CurrentSceneGraph.findDescendantsByUserTag(i, ref lLetterPictures);
+                lLetterPictures[0].Base_Data.Visible = false;
             }
 
             switch (iCharacterIdx)
@@ -175,7 +175,7 @@ namespace Game_01
             if (iMultiballsRemaining > 0) return; // if there are already balls in play, this one is picked up by the currently active session
             iMultiballInProgress = true;
             iMultiballsLaunched = 0;
-            iMultiballsRemaining = 5;
+            iMultiballsRemaining = MULTIBALL_COUNT;
             multiBallTimeout(null, null);
         }
 
@@ -183,18 +183,18 @@ namespace Game_01
         {
             if (!iMultiballInProgress) return;
             
-            double t = 0.3 * Math.PI + iMultiballsLaunched * (0.35 * Math.PI);
+            double lAngle = 0.3 * Math.PI + iMultiballsLaunched * (0.35 * Math.PI);
 
-            float i = (float)(-20 * Math.Sin(t));
-            float j = (float)(20 * Math.Cos(t));
-            j += 30;
-            Vector3 targetPt = new Vector3(i, j, 0);
+            float lX = (float)(-20 * Math.Sin(lAngle));
+            float lY = (float)(20 * Math.Cos(lAngle));
+            lY += 30;
+            Vector3 targetPt = new Vector3(lX, lY, 0);
             EventMouseMove move = new EventMouseMove(targetPt,  this);
             reportEvent(iClickzone, move);
 
             launchMultiball(targetPt);
             iMultiballsLaunched++;
-            if (iMultiballsLaunched == 5)
+            if (iMultiballsLaunched == MULTIBALL_COUNT)
             {
                 endMultiBallSpellSequence();
             }
@@ -226,9 +226,9 @@ namespace Game_01
             pivot.addChild(iMagicExplosionParticles);
             iDynamicEntities.addChild(pivot);
 
-            ((EntityParticleEmitter)iMagicExplosionParticles.Children[0]).Base_Data.Enabled = true;
-            ((EntityParticleEmitter)iMagicExplosionParticles.Children[1]).Base_Data.Enabled = true;
-            ((EntityParticleEmitter)iMagicExplosionParticles.Children[2]).Base_Data.Enabled = true;
+            iMagicExplosionParticles.Children[0].Base_Data.Enabled = true;
+            iMagicExplosionParticles.Children[1].Base_Data.Enabled = true;
+            iMagicExplosionParticles.Children[2].Base_Data.Enabled = true;
 
             ((EntityParticleEmitter)(iMagicExplosionParticles.Children[0])).flagForRebuild();
             ((EntityParticleEmitter)(iMagicExplosionParticles.Children[1])).flagForRebuild();
@@ -237,7 +237,7 @@ namespace Game_01
             MasterGameController.Audio.Sfx_Magic_Explosion.play();
 
             Globals.EventManager.scheduleEvent(
-                new EventTimerExpiry(this, endExplosionSpellSequence), 3000, false
+                new EventTimerExpiry(this, endExplosionSpellSequence), EXPLOSION_MAGIC_SPELL_DURATION, false
             );
         }
 
@@ -255,14 +255,14 @@ namespace Game_01
 
                     if (distVect.Length() < 40)
                     {
-                        EntityFarseerGeometry listItem = (EntityFarseerGeometry)greenPegs[i];
+                        EntityFarseerGeometry lPeg = (EntityFarseerGeometry)greenPegs[i];
                         
                         iCounter_ConsecutiveHits.increment();
                         iConsecHitBar.increment();
 
                         updateMultiplier(true);
 
-                        processGreenPegHit(listItem);
+                        processGreenPegHit(lPeg);
                     }
                 }
             }
@@ -286,7 +286,7 @@ namespace Game_01
             body2.moveBodyToTransformMatrix(Matrix.Identity);
 
             dropBonusBubble();
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), BONUSBUBBLEDROP_INTERVAL, false);
         }
         private void startBonusBubbleDropSequence()
         {
@@ -299,7 +299,7 @@ namespace Game_01
         {
             if (!iDroppingBonusBubbles) return;
             dropBonusBubble();
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, dropNextBonusBubble), BONUSBUBBLEDROP_INTERVAL, false);
         }
 
         private void stopBonusBubbleDropSequence()
@@ -322,7 +322,7 @@ namespace Game_01
             wave.X = new Wave(Wave.WaveformType.SinWaveformType, 0.5, 3.0, 0, 0);
             wave.Y = new Wave(Wave.WaveformType.SinWaveformType, 0.5, 3.0, 0, 0);
             wave.Z = new Wave(Wave.WaveformType.TriangleWaveformType, 0.5, 2.0, 0, -1);
-            iTeleportSwirl.triggerScaleModifier(wave, 3000);
+            iTeleportSwirl.triggerScaleModifier(wave, TELEPORT_DURATION);
 
             EntityStaticModel model = new EntityStaticModel();
             model.setModel("Models/teleport_swirl");
@@ -378,39 +378,39 @@ namespace Game_01
 
             for (int i = 0; i < 13; i++)
             {
-                Entity3DTransform direction3DTransform = new Entity3DTransform();
-                direction3DTransform.iTransform.Position = new Vector3(-60 + i * 10, -65, 0);
-                direction3DTransform.iTransform.moveTo(new Vector3(-60 + i * 10, -53, 0), 2000.0f,
+                Entity3DTransform lBumperPivot = new Entity3DTransform();
+                lBumperPivot.iTransform.Position = new Vector3(-60 + i * 10, -65, 0);
+                lBumperPivot.iTransform.moveTo(new Vector3(-60 + i * 10, -53, 0), MAGIC_BUMPER_SLIDE_DURATION,
                     ValueModifier.InterpolationStyleType.Sinusoidal);
                 
-                EntityFarseerBody eb = new EntityFarseerBody();
-                eb.makeCircle(5, 10);
-                eb.Data.Body.IgnoreGravity = true;
-                eb.Data.Body.IsStatic = true;
-                eb.Base_Data.Visible = false;
+                EntityFarseerBody lBody = new EntityFarseerBody();
+                lBody.makeCircle(5, 10);
+                lBody.Data.Body.IgnoreGravity = true;
+                lBody.Data.Body.IsStatic = true;
+                lBody.Base_Data.Visible = false;
                 
-                EntityFarseerGeometry eg = new EntityFarseerGeometry();
-                eg.UserData = new UserDataBase(UserDataBase.UserDataType.MagicBumperUserDataType);
-                eb.addChild(eg);
-                eg.Data.CollisionCategories = CollisionCategory.Cat2;
-                eg.Data.CollidesWith = CollisionCategory.Cat4 | CollisionCategory.Cat5;
-                eg.makeCircle(5, 32);
-                eg.EventReportTarget = this;
-                eg.Base_Data.Visible = false;
+                EntityFarseerGeometry lGeom = new EntityFarseerGeometry();
+                lGeom.UserData = new UserDataBase(UserDataBase.UserDataType.MagicBumperUserDataType);
+                lBody.addChild(lGeom);
+                lGeom.Data.CollisionCategories = CollisionCategory.Cat2;
+                lGeom.Data.CollidesWith = CollisionCategory.Cat4 | CollisionCategory.Cat5;
+                lGeom.makeCircle(5, 32);
+                lGeom.EventReportTarget = this;
+                lGeom.Base_Data.Visible = false;
 
-                EntityStaticModel em = new EntityStaticModel();
-                em.setModel("Models/magic_bumper");
+                EntityStaticModel lModel = new EntityStaticModel();
+                lModel.setModel("Models/magic_bumper");
                 
-                direction3DTransform.addChild(eb);
-                direction3DTransform.addChild(em);
+                lBumperPivot.addChild(lBody);
+                lBumperPivot.addChild(lModel);
                 
-                iMagicBumpers.addChild(direction3DTransform);
+                iMagicBumpers.addChild(lBumperPivot);
             }
             
             iDynamicEntities.addChild(iMagicBumpers);
 
             MasterGameController.Audio.Sfx_PresentMagicBumpers.play();
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, stopMagicBumpersSpellSequence), 2000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, stopMagicBumpersSpellSequence), MAGIC_BUMPER_SLIDE_DURATION, false);
         }
 
         private void stopMagicBumpersSpellSequence(EntityBase aEntity, EventBase aEvent)

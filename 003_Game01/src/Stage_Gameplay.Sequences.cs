@@ -53,14 +53,13 @@ namespace Game_01
                 // no popup.
                 if (aEvent.EntityA.Base_Data.UserTag != USERTAG_BIG_BUMPER)
                 {
-                    int lScore1 = multipliedPoints(BUMPER_POINTS);
-                    iCounter_SecondaryScoreBoard.Value += lScore1;
-                    int lScore2 = iCounter_ConsecutiveHits.Value;
+                    iCounter_SecondaryScoreBoard.Value += multipliedPoints(BUMPER_POINTS);
+                    int lHitCount = iCounter_ConsecutiveHits.Value;
                     // A hit count of 0 is shown as 1 so the popup never reads "0 x". This only
                     // affects the text, because the awarded score comes from multipliedPoints.
-                    if (lScore2 == 0) lScore2 = 1;
-                    String lPopupMessageStr = Utils.numberToString((int)(BUMPER_POINTS * lScore2)) + " x " + iCounter_Multiplier.Value.ToString();
-                    GameplayFloatingTextItem lPopupMessage = new GameplayFloatingTextItem(lPopupMessageStr, lBody.Transform.Position, iGroupHUD, Color.White, 1500);
+                    if (lHitCount == 0) lHitCount = 1;
+                    String lPopupMessageStr = Utils.numberToString(BUMPER_POINTS * lHitCount) + " x " + iCounter_Multiplier.Value.ToString();
+                    new GameplayFloatingTextItem(lPopupMessageStr, lBody.Transform.Position, iGroupHUD, Color.White, 1500);
                 }
 
                 if (aPlayDefaultSound) MasterGameController.Audio.Sfx_HitBumper.play();
@@ -148,7 +147,7 @@ namespace Game_01
                     EntityFarseerBody lBody = (EntityFarseerBody)lEvent.EntityB.Parent;
                     // Only the first contact's normal is used as the bounce direction. It is
                     // scaled by PADDLE_IMPULSE below.
-                    Vector2 lPaddleNormal = ((Contact)(lEvent.ContactList[0])).Normal;
+                    Vector2 lPaddleNormal = lEvent.ContactList[0].Normal;
 
                     // The bounce applies only when the contact normal has a positive Y. Contacts
                     // from the other side leave the ball to the physics alone.
@@ -194,33 +193,33 @@ namespace Game_01
               Globals.CurrentCameraRig = Globals.CurrentSceneGraph.iDefaultCameraRig;
             // Level name
             string lLevelName = MasterGameController.LevelNames[iCurrentLevelNumber - 1];
-            EntityTextItem lLevelName1 = new EntityTextItem();
-            lLevelName1.Data.FontName = "Fonts/AvQest_Large";
-            lLevelName1.Data.Text = lLevelName;
-            lLevelName1.Data.Colour = Color.Black;
-            lLevelName1.Data.ScreenQuad.Position.X = 398f;
-            lLevelName1.Data.ScreenQuad.Position.Y = 352f;
-            lLevelName1.Data.ScreenQuad.flagForRebuild();
-            iDynamicEntities.addChild(lLevelName1);
+            EntityTextItem lLevelNameShadow = new EntityTextItem();
+            lLevelNameShadow.Data.FontName = "Fonts/AvQest_Large";
+            lLevelNameShadow.Data.Text = lLevelName;
+            lLevelNameShadow.Data.Colour = Color.Black;
+            lLevelNameShadow.Data.ScreenQuad.Position.X = 398f;
+            lLevelNameShadow.Data.ScreenQuad.Position.Y = 352f;
+            lLevelNameShadow.Data.ScreenQuad.flagForRebuild();
+            iDynamicEntities.addChild(lLevelNameShadow);
 
             // This second copy sits 2 px up and left of the black copy, which acts as its shadow.
             // It is a child of the first copy, so both go when the 4 s lifetime ends.
-            EntityTextItem lLevelName2 = new EntityTextItem();
-            lLevelName2.Data.FontName = "Fonts/AvQest_Large";
-            lLevelName2.Data.Text = lLevelName1.Data.Text;
-            lLevelName2.Data.ScreenQuad.Position.X = 400f;
-            lLevelName2.Data.ScreenQuad.Position.Y = 350f;
-            lLevelName2.Data.ScreenQuad.flagForRebuild();
-            lLevelName1.addChild(lLevelName2);
+            EntityTextItem lLevelNameText = new EntityTextItem();
+            lLevelNameText.Data.FontName = "Fonts/AvQest_Large";
+            lLevelNameText.Data.Text = lLevelNameShadow.Data.Text;
+            lLevelNameText.Data.ScreenQuad.Position.X = 400f;
+            lLevelNameText.Data.ScreenQuad.Position.Y = 350f;
+            lLevelNameText.Data.ScreenQuad.flagForRebuild();
+            lLevelNameShadow.addChild(lLevelNameText);
 
-            lLevelName1.Base_Data.LifeTimeRemaining = 4000.0f;
+            lLevelNameShadow.Base_Data.LifeTimeRemaining = 4000.0f;
 
             MasterGameController.Audio.Music_BonusMode.stop();
             MasterGameController.Audio.Music_BonusMode.setVolume(1f);
             MasterGameController.Audio.Music_Gameplay_01.resume();
 
             // Play resumes 2 s into the name's 4 s display.
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(LevelNameTimeoutCallback)), 2000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(LevelNameTimeoutCallback)), LEVEL_NAME_SHOW_DURATION, false);
         }
 
         public void LevelNameTimeoutCallback(EntityBase aEntity, EventBase aEvent)
@@ -237,7 +236,7 @@ namespace Game_01
             iLevelObjectsPivot.findDescendantsByUserTag(USERTAG_YELLOW_PEG, ref lPegList);
             for (int i = 0; i < lPegList.Count; ++i)
             {
-                setPegColour((EntityFarseerGeometry)(lPegList[i] as EntityFarseerGeometry), UserData_Peg.PegColourEnum.PegColourYellow);
+                setPegColour(lPegList[i] as EntityFarseerGeometry, UserData_Peg.PegColourEnum.PegColourYellow);
             }
 
             iGhostBallAllowed = true;
@@ -283,7 +282,7 @@ namespace Game_01
         #region Dead Peg Removal Sequence Methods
         void startDeadPegRemovalSequence()
         {
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRemovalSequenceCallback)), 120, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRemovalSequenceCallback)), DEAD_PEG_REMOVAL_RATE, false);
         }
 
         public void PegRemovalSequenceCallback(EntityBase aEntity, EventBase aEvent)
@@ -322,19 +321,19 @@ namespace Game_01
                 // The sound index falls as the list shrinks and is clamped to 1..35, so Sfx_HitPeg
                 // needs at least 35 entries. With 3 pegs left, 3 + 7 = 10 plays entry 9. With 40
                 // left it is capped at entry 34.
-                int lPesAmount = iDeadPegs.Count + soundScaleFactor;
-                if (lPesAmount < 1)
-                    lPesAmount = 1;
-                if (lPesAmount > 35)
-                    lPesAmount = 35;
+                int lPegSoundNo = iDeadPegs.Count + soundScaleFactor;
+                if (lPegSoundNo < 1)
+                    lPegSoundNo = 1;
+                if (lPegSoundNo > 35)
+                    lPegSoundNo = 35;
                 //Delay between each peg removal is always 120ms. If we added much more soundbites, it would be like a continuous sound, what we want to avoid.
                 
-                MasterGameController.Audio.Sfx_HitPeg[(int)(lPesAmount - 1)].play();
+                MasterGameController.Audio.Sfx_HitPeg[lPegSoundNo - 1].play();
                 // The head of the list is removed only after its effects are attached, and the
                 // next step is scheduled 120 ms later. This repeats until the list is empty, which
                 // then ends the sequence.
                 iDeadPegs.RemoveAt(0);
-                Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRemovalSequenceCallback)), 120, false);
+                Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRemovalSequenceCallback)), DEAD_PEG_REMOVAL_RATE, false);
             }
             else
             {
@@ -436,7 +435,7 @@ namespace Game_01
 			pauseMotion();
             
 			// Motion is paused and the message runs 2 s before the first peg comes back.
-			Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRevivalSequenceCallback)), 2000, false);
+			Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRevivalSequenceCallback)), DEAD_PEG_REVIVAL_INITIAL_PAUSE, false);
 		}
 
         public void reversionSpellMsgShown()
@@ -463,11 +462,11 @@ namespace Game_01
 
                     if (((UserData_Peg)iDeadPegs[lIdx].Children[0].UserData).Colour == UserData_Peg.PegColourEnum.PegColourGreen)
                     {
-                        setPegColour((EntityFarseerGeometry)(iDeadPegs[lIdx].Children[0] as EntityFarseerGeometry), UserData_Peg.PegColourEnum.PegColourGreen);
+                        setPegColour(iDeadPegs[lIdx].Children[0] as EntityFarseerGeometry, UserData_Peg.PegColourEnum.PegColourGreen);
                     }
                     else if (((UserData_Peg)iDeadPegs[lIdx].Children[0].UserData).Colour == UserData_Peg.PegColourEnum.PegColourYellow)
                     {
-                        setPegColour((EntityFarseerGeometry)(iDeadPegs[lIdx].Children[0] as EntityFarseerGeometry), UserData_Peg.PegColourEnum.PegColourYellow);
+                        setPegColour(iDeadPegs[lIdx].Children[0] as EntityFarseerGeometry, UserData_Peg.PegColourEnum.PegColourYellow);
                         iYellowPegsRemaining += 1;
                     }
                 }
@@ -482,7 +481,7 @@ namespace Game_01
 
                 MasterGameController.Audio.Sfx_RevivePeg.play();
                 
-                Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRevivalSequenceCallback)), 120, false);
+                Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(PegRevivalSequenceCallback)), DEAD_PEG_REVIVAL_RATE, false);
             }
             else
             {
@@ -507,10 +506,10 @@ namespace Game_01
 			// Emitters 0 and 1 are only touched when more than one child exists.
 			if (iFreeBallParticles.Children.Count > 1)
 			{
-				((EntityParticleEmitter)iFreeBallParticles.Children[0]).Base_Data.Enabled = true;
-				((EntityParticleEmitter)iFreeBallParticles.Children[1]).Base_Data.Enabled = true;
-				((EntityParticleEmitter)iFreeBallParticles.Children[0]).Base_Data.Visible = true;
-				((EntityParticleEmitter)iFreeBallParticles.Children[1]).Base_Data.Visible = true;
+				iFreeBallParticles.Children[0].Base_Data.Enabled = true;
+				iFreeBallParticles.Children[1].Base_Data.Enabled = true;
+				iFreeBallParticles.Children[0].Base_Data.Visible = true;
+				iFreeBallParticles.Children[1].Base_Data.Visible = true;
 				((EntityParticleEmitter)iFreeBallParticles.Children[0]).flagForRebuild();
 				((EntityParticleEmitter)iFreeBallParticles.Children[1]).flagForRebuild();
 			}
@@ -518,7 +517,7 @@ namespace Game_01
             iMessageTicker.addMessage(iMessage_FreeBall, MULTIBALL_INTERVAL, 1000, MULTIBALL_INTERVAL, false);
             MasterGameController.Audio.Sfx_GameplayMessage_Good.play();
             // Peg removal starts after 2750 ms, once the free ball messages have had time to show.
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(endFreeBallSequence)), 2250 + 500, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(endFreeBallSequence)), FREE_BALL_PRESENTATION_DURATION, false);
         }
 
         public void endFreeBallSequence(EntityBase aEntity, EventBase aEvent)
@@ -542,7 +541,7 @@ namespace Game_01
             MasterGameController.Audio.Sfx_UpdateMultiplier.play();
             // The spin runs 500 ms, then the large multiplier display shows for 1000 ms before
             // motion resumes.
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(medallionSpinComplete)), 500, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(medallionSpinComplete)), MEDALLION_SPIN_DURATION, false);
         }
 
         void medallionSpinComplete(EntityBase aEntity, EventBase aEvent)
@@ -554,7 +553,7 @@ namespace Game_01
             // iCurrentMultiplierIdx has to index iMultiplierIconsLarge. It is read again at the
             // end, so it must not change between these callbacks.
             iMultiplierIconsLarge[iCurrentMultiplierIdx].Base_Data.Visible = true;
-            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(endMultiplierChangedSequence)), 1000, false);
+            Globals.EventManager.scheduleEvent(new EventTimerExpiry(this, new EventBase.EventCallbackType(endMultiplierChangedSequence)), MULTIPLIER_PRESENTATION_DURATION, false);
         }
 
         void endMultiplierChangedSequence(EntityBase aEntity, EventBase aEvent)
