@@ -212,7 +212,7 @@ namespace TeltaNex.Core
             Vector3.Dot(ref edge1, ref normal, out determinant);
 
             // Treat triangles very close to 0 as never intersecting
-            if (determinant > -1E-45f && determinant < float.Epsilon)
+            if (determinant > -float.Epsilon && determinant < float.Epsilon)
             {
                 intersectionDistance = null;
                 return;
