@@ -1239,18 +1239,18 @@ private void initialiseAdvertMenuObjects()
     iAdvertModelTransform = (Entity3DTransform)entities[0];
 
     // Get a reference to message text items
-    List<EntityBase> entities_1 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVERT_MENU_MESSAGE_SHADOW, ref entities_1);
-    iAdvertMessageShadow = (EntityTextItem)entities_1[0];
+    List<EntityBase> lMessageShadows = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVERT_MENU_MESSAGE_SHADOW, ref lMessageShadows);
+    iAdvertMessageShadow = (EntityTextItem)lMessageShadows[0];
 
-    List<EntityBase> entities_2 = new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVERT_MENU_MESSAGE, ref entities_2);
-    iAdvertMessage = (EntityTextItem)entities_2[0];
+    List<EntityBase> lMessages = new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVERT_MENU_MESSAGE, ref lMessages);
+    iAdvertMessage = (EntityTextItem)lMessages[0];
 
 	// Find the input button object
-    List<EntityBase> entities_3= new List<EntityBase>();
-    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVERT_MENU_INPUT_BUTTON, ref entities_3);
-	iAdvertInputButton = (EntityPushButton)entities_3[0];
+    List<EntityBase> lInputButtons= new List<EntityBase>();
+    Globals.CurrentSceneGraph.findDescendantsByUserTag(USERTAG_ADVERT_MENU_INPUT_BUTTON, ref lInputButtons);
+	iAdvertInputButton = (EntityPushButton)lInputButtons[0];
 	iAdvertInputButton.EventReportTarget = this;
 
 	// Create a pushbutton mesh node from it
